@@ -558,5 +558,15 @@ namespace Selreto {
             }            
         }
 
+        /// <summary>
+        /// Maps a justification name ("BottomLeft" … "TopRight") to Rhino's alignments: the
+        /// vertical part from the start of the name, the horizontal part from its end. A part
+        /// that is not named falls back to Bottom or Left.
+        /// </summary>
+        protected static void MapJustification(string justification, out TextVerticalAlignment vertical, out TextHorizontalAlignment horizontal) {
+            vertical = justification.StartsWith("Top") ? TextVerticalAlignment.Top : justification.StartsWith("Middle") ? TextVerticalAlignment.Middle : TextVerticalAlignment.Bottom;
+            horizontal = justification.EndsWith("Right") ? TextHorizontalAlignment.Right : justification.EndsWith("Center") ? TextHorizontalAlignment.Center : TextHorizontalAlignment.Left;
+        }
+
     }
 }

@@ -46,7 +46,7 @@ namespace Selreto
             {
                 // Only Basic mode keeps the source chosen in the colour. Every other mode forces
                 // the object's own colour, so the value set below is what shows.
-                if (efColor.mode == SelretoColorMode.Basic)
+                if (efColor.mode == SelretoColor.ColorMode.BySource)
                 {
                     efAtt.Attributes.ColorSource = efColor.source;
                 }

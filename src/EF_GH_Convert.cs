@@ -368,7 +368,7 @@ namespace Selreto
             GH_Point castg = bgoo as GH_Point;
             if (castg != null)
             {
-                bgoo = new SelretoPoint(castg, g as Point);
+                bgoo = new SelretoPoint(castg, g as Rhino.Geometry.Point);
             }
             
             return bgoo;
@@ -404,7 +404,7 @@ namespace Selreto
             GH_Point castg = goo as GH_Point;
             if (castg != null)
             {
-                goo = new SelretoPoint(castg, g as Point);
+                goo = new SelretoPoint(castg, g as Rhino.Geometry.Point);
             }
 
             return goo;

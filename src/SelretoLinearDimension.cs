@@ -113,13 +113,13 @@ namespace Selreto
 
                 if (FrontUTFunctions.ScreenFlipY(pxy))
                 {
-                    crv.Transform(Transform.Mirror(pxz));
-                    crv.Transform(Transform.Mirror(pyz));
+                    crv.Transform(Rhino.Geometry.Transform.Mirror(pxz));
+                    crv.Transform(Rhino.Geometry.Transform.Mirror(pyz));
                 }
 
                 if (FrontUTFunctions.ScreenFlipX(pxy))
                 {
-                    crv.Transform(Transform.Mirror(pyz));
+                    crv.Transform(Rhino.Geometry.Transform.Mirror(pyz));
                 }
                 
                 ls.Add(crv);

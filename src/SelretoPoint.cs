@@ -13,8 +13,8 @@ namespace Selreto
     /// </summary>
     public class SelretoPoint : GH_Point, IEF_GeometricGoo
     {
-		public Point PointData { get; set; }
-        public SelretoPoint(GH_Point other, Point pt) : base(other)
+		public Rhino.Geometry.Point PointData { get; set; }
+        public SelretoPoint(GH_Point other, Rhino.Geometry.Point pt) : base(other)
         {
             PointData = pt;
         }

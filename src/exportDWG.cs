@@ -27,7 +27,7 @@ namespace Selreto
             pManager.AddTextParameter("Folder Path", "F", "Folder to save exported objects", GH_ParamAccess.item);
             pManager.AddTextParameter("File Name", "N", "Exported file name.", GH_ParamAccess.item);
             pManager.AddTextParameter("File Extension", "E", "Extension of file will determine the output file format", GH_ParamAccess.item, ".3dm");
-            AddParameter(new Param_Guid(), pManager, "Rhino Objects", "ID", "Rhino objects to export", GH_ParamAccess.list);
+            AddParameter<Param_Guid>(pManager, "Rhino Objects", "ID", "Rhino objects to export", GH_ParamAccess.list);
             pManager.AddPlaneParameter("Axis System", "P", "Plane that defines Axis System. If omitted, worldXY will be used", GH_ParamAccess.list, Plane.WorldXY);
             pManager.AddTextParameter("Export Scheme", "S", "Export Scheme. If omitted, the last used scheme will be used",GH_ParamAccess.item);
             pManager.AddBooleanParameter("Export", "A", "Activate component. Do not use a button but rather a toggle for this input", GH_ParamAccess.item, false);

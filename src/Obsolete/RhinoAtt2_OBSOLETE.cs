@@ -11,7 +11,6 @@ using Rhino.DocObjects;
 
 using GH_IO.Serialization;
 
-using Selreto.StandAlone_Functions;
 
 
 namespace Selreto.Obsolete

@@ -17,7 +17,6 @@ using Rhino.DocObjects.Tables;
 using Rhino.DocObjects.Custom;
 
 using Grasshopper.Kernel.Data;
-using Selreto.Util;
 
 namespace Selreto.Component.Attributes
 {

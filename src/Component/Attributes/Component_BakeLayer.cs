@@ -9,7 +9,6 @@ using Rhino;
 using Rhino.DocObjects;
 using Grasshopper.Kernel.Data;
 using Selreto;
-using Selreto.Util;
 using Rhino.Collections;
 
 

@@ -1,4 +1,3 @@
-using Selreto.Component.Param;
 using Selreto.Properties;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;

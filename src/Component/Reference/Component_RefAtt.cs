@@ -16,7 +16,6 @@ using Selreto.Component;
 using System.Windows.Forms;
 using GUI = Grasshopper.GUI;
 
-using Selreto.StandAlone_Functions;
 
 namespace Selreto.Component.Reference
 {
@@ -114,13 +113,13 @@ namespace Selreto.Component.Reference
             List<List<GH_Path>> userSourcePathList = new List<List<GH_Path>>();
             //Definition of Users and Systems, system==filter
             DataTree<RhinoObject> objTree = EF_FilterFunctions.filterGeo<RhinoObject>(
-                data:objList,
-                keysName:myKeyString,
-                valueTree:valueTree,
-                lookupIndex: lookupPath,
-                keyParser: (g,k) => g.Attributes.GetUserString(k),
-                valuePath: out userSourcePathList,
-                ignoreCase: ignoreCase
+                goos:objList,
+                key:myKeyString,
+                valTree:valueTree,
+                rootPath: lookupPath,
+                getValue: (g,k) => g.Attributes.GetUserString(k),
+                pathLists: out userSourcePathList,
+                caseSensitive: ignoreCase
             );
 
             // The output keeps the paths of the filtered tree, so branches line up with the value

@@ -19,7 +19,6 @@ using Rhino.Input.Custom;
 
 using Grasshopper;
 using Selreto.Component;
-using Selreto.StandAlone_Functions;
 
 namespace Selreto.Component.Reference
 {

@@ -1,5 +1,4 @@
 using Selreto.Component;
-using Selreto.StandAlone_Functions;
 using GH_IO.Serialization;
 using Grasshopper;
 using Grasshopper.Kernel;
