@@ -110,7 +110,7 @@ namespace Selreto.Obsolete
 
 
 
-            var dim = new SelretoAngularDimension((AngularDimension)angleDim, Arc);
+            var dim = new Selreto.SelretoAngularDimension((AngularDimension)angleDim, Arc);
             DA.SetData(0, dim);
         }
 

@@ -10,6 +10,7 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel.Attributes;
 using Rhino.DocObjects;
+using Rhino.DocObjects.Tables;
 namespace Selreto.Obsolete
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Grasshopper.GUI;
 using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel.Attributes;
 using Rhino.DocObjects;
+using Rhino.DocObjects.Tables;
 using Rhino;
 
 namespace Selreto.Obsolete

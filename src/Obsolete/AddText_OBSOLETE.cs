@@ -220,7 +220,7 @@ namespace Selreto.Obsolete
                     }
 
                     // A font not installed on this machine is replaced by Arial.
-                    if (!(new List<string>(Font.AvailableFontFaceNames()).Contains(font)))
+                    if (!(new List<string>(Rhino.DocObjects.Font.AvailableFontFaceNames()).Contains(font)))
                     {
                         font = "Arial";
                     }

@@ -8,6 +8,7 @@ using System.Collections.Specialized;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Types;
 using Grasshopper.Kernel.Data;
+using Grasshopper;
 
 //Rhino Libraries
 using Rhino;

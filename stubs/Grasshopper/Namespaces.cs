@@ -1,20 +1,11 @@
-namespace Grasshopper { }
-namespace Grasshopper.Kernel { }
-namespace Grasshopper.Kernel.Types { }
-namespace Grasshopper.Kernel.Data { }
-namespace Grasshopper.Kernel.Special { }
-namespace Grasshopper.Kernel.Parameters { }
-namespace Grasshopper.GUI.Canvas { }
-namespace Grasshopper.GUI { }
-namespace Grasshopper.Kernel.Attributes { }
-namespace Grasshopper.Documentation { }
-namespace GH_IO.Serialization { }
-namespace GH_IO { }
-namespace Grasshopper.GUI.Gradient { }
-namespace Grasshopper.GUI.Base { }
-namespace Grasshopper.Special { }
-namespace Grasshopper.Kernel.Parameters.Hints { }
-namespace Grasshopper.Kernel.Geometry { }
-namespace Grasshopper.Kernel.Collections { }
-namespace Grasshopper.Kernel.Types.Transforms { }
-namespace Grasshopper.Kernel.Expressions { }
+// Stand-in for Grasshopper's SDK: namespaces src/ imports but takes no type from; a namespace only exists in
+// the assembly when it holds a type, so each gets an empty internal marker.
+namespace Grasshopper.Documentation { internal static class NamespaceMarker { } }
+namespace Grasshopper.GUI.Gradient { internal static class NamespaceMarker { } }
+namespace Grasshopper.GUI.Base { internal static class NamespaceMarker { } }
+namespace Grasshopper.Special { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Parameters.Hints { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Geometry { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Collections { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Types.Transforms { internal static class NamespaceMarker { } }
+namespace Grasshopper.Kernel.Expressions { internal static class NamespaceMarker { } }

@@ -19,7 +19,6 @@ namespace GH_IO.Serialization
         string Name { get; }
         bool ItemExists(string name);
         bool ItemExists(string name, int index);
-        int ItemCount { get; }
     }
 
     public interface GH_IWriter : GH_IChunk
@@ -29,39 +28,29 @@ namespace GH_IO.Serialization
         void SetBoolean(string name, bool value);
         void SetInt32(string name, int value);
         void SetInt32(string name, int index, int value);
-        void SetInt64(string name, long value);
         void SetDouble(string name, double value);
         void SetString(string name, string value);
         void SetString(string name, int index, string value);
         void SetGuid(string name, Guid value);
         void SetDrawingColor(string name, Color value);
         void SetDoubleArray(string name, double[] value);
-        void SetByteArray(string name, byte[] value);
-        void RemoveItem(string name);
     }
 
     public interface GH_IReader : GH_IChunk
     {
         GH_IReader FindChunk(string name);
         GH_IReader FindChunk(string name, int index);
-        bool ChunkExists(string name);
         bool GetBoolean(string name);
         int GetInt32(string name);
         int GetInt32(string name, int index);
-        long GetInt64(string name);
-        double GetDouble(string name);
         string GetString(string name);
         string GetString(string name, int index);
         Guid GetGuid(string name);
-        Color GetDrawingColor(string name);
         double[] GetDoubleArray(string name);
-        byte[] GetByteArray(string name);
         bool TryGetBoolean(string name, ref bool value);
         bool TryGetInt32(string name, ref int value);
-        bool TryGetDouble(string name, ref double value);
         bool TryGetString(string name, ref string value);
         bool TryGetGuid(string name, ref Guid value);
-        bool TryGetDrawingColor(string name, ref Color value);
     }
 
     // One chunk is both writer and reader: items and sub-chunks are kept in memory by name (and index).
@@ -71,28 +60,23 @@ namespace GH_IO.Serialization
         readonly Dictionary<string, GH_Chunk> m_chunks = new Dictionary<string, GH_Chunk>();
         public GH_Chunk(string name) { Name = name; }
         public string Name { get; }
-        public int ItemCount => m_items.Count;
         static string Key(string name, int index) => name + "\u0001" + index;
         public IEnumerable<string> ItemNames => m_items.Keys;
         public bool ItemExists(string name) => m_items.ContainsKey(name);
         public bool ItemExists(string name, int index) => m_items.ContainsKey(Key(name, index));
-        public bool ChunkExists(string name) => m_chunks.ContainsKey(name);
         public GH_IWriter CreateChunk(string name) => m_chunks[name] = new GH_Chunk(name);
         public GH_IWriter CreateChunk(string name, int index) => m_chunks[Key(name, index)] = new GH_Chunk(name);
         public GH_IReader FindChunk(string name) => m_chunks.TryGetValue(name, out var c) ? c : null;
         public GH_IReader FindChunk(string name, int index) => m_chunks.TryGetValue(Key(name, index), out var c) ? c : null;
-        public void RemoveItem(string name) => m_items.Remove(name);
         public void SetBoolean(string name, bool value) => m_items[name] = value;
         public void SetInt32(string name, int value) => m_items[name] = value;
         public void SetInt32(string name, int index, int value) => m_items[Key(name, index)] = value;
-        public void SetInt64(string name, long value) => m_items[name] = value;
         public void SetDouble(string name, double value) => m_items[name] = value;
         public void SetString(string name, string value) => m_items[name] = value;
         public void SetString(string name, int index, string value) => m_items[Key(name, index)] = value;
         public void SetGuid(string name, Guid value) => m_items[name] = value;
         public void SetDrawingColor(string name, Color value) => m_items[name] = value;
         public void SetDoubleArray(string name, double[] value) => m_items[name] = value?.Clone();
-        public void SetByteArray(string name, byte[] value) => m_items[name] = value?.Clone();
         T Get<T>(string key)
         {
             if (!m_items.TryGetValue(key, out var v)) throw new KeyError(key);
@@ -106,32 +90,17 @@ namespace GH_IO.Serialization
         public bool GetBoolean(string name) => Get<bool>(name);
         public int GetInt32(string name) => Get<int>(name);
         public int GetInt32(string name, int index) => Get<int>(Key(name, index));
-        public long GetInt64(string name) => Get<long>(name);
-        public double GetDouble(string name) => Get<double>(name);
         public string GetString(string name) => Get<string>(name);
         public string GetString(string name, int index) => Get<string>(Key(name, index));
         public Guid GetGuid(string name) => Get<Guid>(name);
-        public Color GetDrawingColor(string name) => Get<Color>(name);
         public double[] GetDoubleArray(string name) => (double[])Get<double[]>(name)?.Clone();
-        public byte[] GetByteArray(string name) => (byte[])Get<byte[]>(name)?.Clone();
         public bool TryGetBoolean(string name, ref bool value) => TryGet(name, ref value);
         public bool TryGetInt32(string name, ref int value) => TryGet(name, ref value);
-        public bool TryGetDouble(string name, ref double value) => TryGet(name, ref value);
         public bool TryGetString(string name, ref string value) => TryGet(name, ref value);
         public bool TryGetGuid(string name, ref Guid value) => TryGet(name, ref value);
-        public bool TryGetDrawingColor(string name, ref Color value) => TryGet(name, ref value);
         public object GetItem(string name) => m_items.TryGetValue(name, out var v) ? v : null;
         public void SetItem(string name, object value) => m_items[name] = value;
 
         class KeyError : Exception { public KeyError(string k) : base("GH_IO: item '" + k.Replace("\u0001", "#") + "' does not exist") { } }
-    }
-
-    // An archive holds one root chunk; Serialize/Deserialize use it for one object.
-    public class GH_Archive
-    {
-        GH_Chunk m_root = new GH_Chunk("Archive");
-        public GH_IWriter GetRootNode => m_root;
-        public bool AppendObject(GH_ISerializable obj, string name) { var c = m_root.CreateChunk(name); return obj.Write(c); }
-        public bool ExtractObject(GH_ISerializable obj, string name) { var c = m_root.FindChunk(name); return c != null && obj.Read(c); }
     }
 }

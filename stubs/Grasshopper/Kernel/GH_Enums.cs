@@ -12,10 +12,8 @@ namespace Grasshopper.Kernel
     public enum GH_RuntimeMessageLevel { Blank, Remark, Warning, Error }
     public enum GH_SolutionPhase { Blank, Collecting, Collected, Computing, Computed, Failed }
     public enum GH_ProcessStep { PreProcess, Process, PostProcess }
-    public enum GH_ObjectEventType { NickName, NickNameAccepted, Icon, IconDisplayMode, Sources, Selected, Enabled, Preview, PersistentData, DataMapping, DataMatching, Layout, Options, Custom }
+    public enum GH_ObjectEventType { NickName, NickNameAccepted, Description, Icon, IconDisplayMode, Sources, Selected, Enabled, Preview, PersistentData, DataMapping, DataMatching, Layout, Options, Custom }
     public enum GH_DocumentContext { None, Loaded, Unloaded, Open, Close, Lock, Unlock }
-    public enum GH_DataMapping { None, Flatten, Graft }
-    public enum GH_SolutionMode { Default, Silent, CommandLine }
 
     public class GH_ObjectChangedEventArgs : EventArgs
     {
@@ -45,7 +43,6 @@ namespace Grasshopper.Kernel
     {
         public GH_SolutionEventArgs(GH_Document document) { Document = document; }
         public GH_Document Document { get; }
-        public double Duration { get; set; }
     }
 
 }

@@ -116,8 +116,19 @@ namespace Grasshopper.Kernel.Types
             return CastTo(ref target);
         }
 
-        public virtual bool Write(GH_IWriter writer) { return true; }
-        public virtual bool Read(GH_IReader reader) { return true; }
+        // The in-memory archive keeps the value itself (geometry as a copy), so Write/Read round-trip.
+        public virtual bool Write(GH_IWriter writer)
+        {
+            if (writer is GH_Chunk chunk) chunk.SetItem("GooValue", m_value is GeometryBase g ? g.Duplicate() : (object)m_value);
+            return true;
+        }
+        public virtual bool Read(GH_IReader reader)
+        {
+            object v = (reader as GH_Chunk)?.GetItem("GooValue");
+            if (v is GeometryBase g) v = g.Duplicate();
+            if (v is T t) m_value = t;
+            return true;
+        }
     }
 
     public abstract class GH_GeometricGoo<T> : GH_Goo<T>, IGH_GeometricGoo
@@ -158,20 +169,16 @@ namespace Grasshopper.Kernel.Types
 
         public override IGH_Goo Duplicate() { return DuplicateGeometry(); }
 
-        // Returns a transformed copy of held Rhino geometry; the copy is no longer referenced.
+        // Transforms held Rhino geometry in place and returns this goo, which then no longer counts as referenced.
         public virtual IGH_GeometricGoo Transform(Transform xform)
         {
-            var copy = (GH_GeometricGoo<T>)DuplicateGeometry();
-            if (copy.m_value is GeometryBase g) { g.Transform(xform); copy.m_refId = Guid.Empty; }
-            return copy;
+            if (m_value is GeometryBase g) g.Transform(xform);
+            m_refId = Guid.Empty;
+            return this;
         }
 
-        public virtual IGH_GeometricGoo Morph(SpaceMorph xmorph)
-        {
-            var copy = (GH_GeometricGoo<T>)DuplicateGeometry();
-            if (copy.m_value is GeometryBase g) { xmorph.Morph(g); copy.m_refId = Guid.Empty; }
-            return copy;
-        }
+        // Morphing needs a geometry kernel: nothing is morphed and null is returned.
+        public virtual IGH_GeometricGoo Morph(SpaceMorph xmorph) { return null; }
 
         public virtual bool LoadGeometry() { return LoadGeometry(RhinoDoc.ActiveDoc); }
 
@@ -194,7 +201,6 @@ namespace Grasshopper.Kernel.Types
                 Guid keep = m_refId;
                 m_refId = id;
                 RhinoObject obj = RhinoDoc.ActiveDoc?.Objects.Find(id);
-                if (obj != null && obj.Geometry != null && base.CastFrom(obj.Geometry.Duplicate()) ) return true;
                 if (obj != null && obj.Geometry != null && CastFrom(obj.Geometry.Duplicate())) { m_refId = id; return true; }
                 m_refId = keep;
                 return false;
@@ -208,12 +214,18 @@ namespace Grasshopper.Kernel.Types
             return base.CastFrom(source);
         }
 
-        protected static bool BakeHeld(RhinoDoc doc, ObjectAttributes att, GeometryBase geo, out Guid obj_guid)
+        public override bool Write(GH_IWriter writer)
         {
-            obj_guid = Guid.Empty;
-            if (doc == null || geo == null) return false;
-            obj_guid = doc.Objects.Add(geo, att);
-            return obj_guid != Guid.Empty;
+            base.Write(writer);
+            writer.SetGuid("RefID", ReferenceID);
+            return true;
+        }
+        public override bool Read(GH_IReader reader)
+        {
+            base.Read(reader);
+            Guid id = Guid.Empty;
+            if (reader.TryGetGuid("RefID", ref id)) m_refId = id;
+            return true;
         }
     }
 }

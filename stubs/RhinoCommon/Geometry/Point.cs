@@ -71,6 +71,7 @@ namespace Rhino.Geometry
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
         public static Vector3d Unset => new Vector3d(Num.UnsetValue, Num.UnsetValue, Num.UnsetValue);
         public bool IsValid => Num.IsValidDouble(X) && Num.IsValidDouble(Y) && Num.IsValidDouble(Z);
+        public double this[int i] => i == 0 ? X : i == 1 ? Y : Z;
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double SquareLength => X * X + Y * Y + Z * Z;
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
