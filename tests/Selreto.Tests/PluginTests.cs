@@ -17,6 +17,7 @@ namespace Selreto.Tests
             foreach (IGH_Component component in objects.OfType<IGH_Component>())
                 Assert.True(component.Params.Input.Count + component.Params.Output.Count > 0, component.Name);
             Assert.Contains(objects, o => o is Param_BakeButton);
+            Assert.Equal(24, new Selreto.Obsolete.SelreToPluginInfo().Icon.Width);
         }
 
         [Fact]
