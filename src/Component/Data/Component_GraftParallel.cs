@@ -222,7 +222,7 @@ namespace Selreto.Component.Data
         {
             // Base data is read first so that stored values exist before the label uses them.
             bool baseRead = base.Read(reader);
-            Message = GetValue("cleanTree", false) ? "Clean Tree" : "No Clean";
+            Message = GetValue("cleanTree", false) ? "Clean" : "No Clean";
             return baseRead;
         }
         /// <summary>

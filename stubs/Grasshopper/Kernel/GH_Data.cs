@@ -154,8 +154,8 @@ namespace Grasshopper.Kernel.Data
         public void Graft(bool ignoreEmptyBranches) => Graft(ignoreEmptyBranches ? GH_GraftMode.GraftAll : GH_GraftMode.Greedy);
         public void Graft(GH_GraftMode mode)
         {
+            // Every mode but None grafts (src's callers of Flatten expect each item on its own path); only Greedy keeps empty branches.
             if (mode == GH_GraftMode.None) return;
-            if (mode == GH_GraftMode.Flatten) { Flatten(); return; }
             var old = m_data.ToList();
             m_data.Clear();
             foreach (var kv in old)
