@@ -180,7 +180,7 @@ namespace Selreto
             // gives an invalid dimension.
             if (!ad.IsValid) 
             {
-                ad = null;
+                d = null;
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, @"Angular Dimension is not valid. Might be zero angle.");
             }
 

@@ -110,7 +110,7 @@ namespace Selreto
             {
                 DimPoint = Center + xaxis * radius;
             }
-            var DimObj = RadialDimension.Create(dimensionStyle, AnnotationType.Diameter, DimPlane, Center, Tip, DimPoint);
+            var DimObj = RadialDimension.Create(dimensionStyle, AnnotationType.Radius, DimPlane, Center, Tip, DimPoint);
             // An empty override leaves the measured value as the text.
             if (OverwriteText != string.Empty)
             {

@@ -1051,6 +1051,7 @@ namespace Selreto
                                 // Overrides are copied only onto the deepest level. Parent levels
                                 // created on the way keep default settings.
                                 DuplicateLayerAtt(layer, layer3);
+                                layer3.CommitChanges();
                             }
                             if (num != -1)
                             {

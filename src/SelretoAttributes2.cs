@@ -141,7 +141,16 @@ namespace Selreto
 
         public bool CastTo<T>(out T target)
         {
-
+            // A SelretoAttributes is built from the wrapped attributes, with the layer and material
+            // that travel beside them when they are set.
+            if (typeof(T) == typeof(SelretoAttributes))
+            {
+                SelretoAttributes att = new SelretoAttributes(Attributes);
+                if (Layer != null) att.Layer = Layer;
+                if (Material != null) att.Material = Material;
+                target = (T)(object)att;
+                return true;
+            }
             if (typeof(ObjectAttributes).IsAssignableFrom(typeof(T)))
             {
                 // Returns the wrapped attributes, not a copy. This is null if Attributes was never

@@ -169,7 +169,7 @@ namespace Rhino
                 if (path == null) return false;
                 var file = new File3dm();
                 var layers = new Dictionary<int, int>();
-                foreach (var o in def.GetObjects()) AddToFile(doc, file, o.Geometry, o.committed, layers, false);
+                foreach (var o in def.GetObjects()) AddToFile(doc, file, o.geometry, o.committed, layers, false);
                 return file.Write(path, 5);
             }
             if (!args[0].Equals("P", StringComparison.OrdinalIgnoreCase)) return false;
@@ -199,7 +199,7 @@ namespace Rhino
             var layers = new Dictionary<int, int>();
             foreach (var o in objects)
             {
-                var g = o.Geometry.Duplicate();
+                var g = o.geometry.Duplicate();
                 g.Transform(xform);
                 AddToFile(doc, file, g, o.committed, layers, false);
             }
@@ -220,7 +220,7 @@ namespace Rhino
                     foreach (var m in def.GetObjects())
                     {
                         var before = file.Objects.Count;
-                        AddToFile(doc, file, m.Geometry, m.committed, layers, true);
+                        AddToFile(doc, file, m.geometry, m.committed, layers, true);
                         if (file.Objects.Count > before) fd.ObjectIds.Add(file.Objects.Items.Last().Id);
                     }
                 }

@@ -36,6 +36,11 @@ namespace Selreto.Component.Parameter
         /// </summary>
         private string _oldNick;
 
+        public Parameter_EF_Generic()
+        {
+            ObjectChanged += EF_Generic_ObjectChanged;
+        }
+
     #region Parameter Exoposure
         protected override Bitmap Icon
         {

@@ -142,6 +142,7 @@ namespace Selreto.Component.Reference
         {
             //Get Doc
             StringComparison myStringCompare = GetValue("ignoreCase", true) ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            caseSensitive = !GetValue("ignoreCase", true);
             
             string layerName = "*";//in case no input is given;
             if (DA.GetData(0, ref layerName)) { }

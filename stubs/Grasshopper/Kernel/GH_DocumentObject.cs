@@ -319,7 +319,7 @@ namespace Grasshopper.Kernel
         }
         public virtual void Menu_AppendObjectName(ToolStripDropDown menu) => Menu_AppendItem(menu, NickName);
 
-        public override string ToString() => Name ?? base.ToString();
+        // ToString is object's: the full type name, as in Grasshopper.
     }
 
     public abstract class GH_ActiveObject : GH_DocumentObject, IGH_ActiveObject

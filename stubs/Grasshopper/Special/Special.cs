@@ -3,10 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Windows.Forms;
 using GH_IO.Serialization;
 using Grasshopper.Kernel.Attributes;
 using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Types;
+using Grasshopper.GUI.Canvas;
 
 namespace Grasshopper.Kernel.Special
 {
@@ -126,10 +128,31 @@ namespace Grasshopper.Kernel.Special
         public GH_ButtonObject() : base(new GH_InstanceDescription("Button", "Button", "Button object with two values", "Params", "Input")) { }
         public override Guid ComponentGuid { get { return new Guid("a8b97322-2d53-47cd-905e-b932c3ccd74e"); } }
         public bool ButtonDown { get; set; }
-        public override void CreateAttributes() { m_attributes = new GH_FloatingParamAttributes(this); }
+        public override void CreateAttributes() { m_attributes = new GH_ButtonObjectAttributes(this); }
         protected override void CollectVolatileData_Custom()
         {
             m_data.Append(new GH_Boolean(ButtonDown), new GH_Path(0));
+        }
+    }
+
+    // A left press inside the box holds the button down and solves; releasing lets it up and solves again.
+    public class GH_ButtonObjectAttributes : GH_FloatingParamAttributes
+    {
+        public GH_ButtonObjectAttributes(GH_ButtonObject owner) : base(owner) { }
+        public override GH_ObjectResponse RespondToMouseDown(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            if (e.Button != MouseButtons.Left || !Bounds.Contains(e.CanvasLocation)) return base.RespondToMouseDown(sender, e);
+            ((GH_ButtonObject)Owner).ButtonDown = true;
+            Owner.ExpireSolution(true);
+            return GH_ObjectResponse.Capture;
+        }
+        public override GH_ObjectResponse RespondToMouseUp(GH_Canvas sender, GH_CanvasMouseEvent e)
+        {
+            var button = (GH_ButtonObject)Owner;
+            if (!button.ButtonDown) return base.RespondToMouseUp(sender, e);
+            button.ButtonDown = false;
+            Owner.ExpireSolution(true);
+            return GH_ObjectResponse.Release;
         }
     }
 

@@ -173,7 +173,7 @@ namespace Grasshopper.Kernel.Types
         public virtual IGH_GeometricGoo Transform(Transform xform)
         {
             if (m_value is GeometryBase g) g.Transform(xform);
-            m_refId = Guid.Empty;
+            ReferenceID = Guid.Empty;
             return this;
         }
 
@@ -188,7 +188,7 @@ namespace Grasshopper.Kernel.Types
             if (!IsReferencedGeometry || doc == null) return false;
             RhinoObject obj = doc.Objects.Find(ReferenceID);
             if (obj == null || obj.Geometry == null) return false;
-            return CastFrom(obj.Geometry.Duplicate()) || IsGeometryLoaded;
+            return CastFrom(obj.Geometry.Duplicate());
         }
 
         // Accepts T, goo of T, and a Guid (or GH_Guid) of a document object, which it then references.
@@ -197,18 +197,15 @@ namespace Grasshopper.Kernel.Types
             if (source is GH_Guid gg) source = gg.Value;
             if (source is Guid id)
             {
-                if (id == Guid.Empty) return false;
-                Guid keep = m_refId;
-                m_refId = id;
-                RhinoObject obj = RhinoDoc.ActiveDoc?.Objects.Find(id);
-                if (obj != null && obj.Geometry != null && CastFrom(obj.Geometry.Duplicate())) { m_refId = id; return true; }
-                m_refId = keep;
-                return false;
+                RhinoObject obj = id == Guid.Empty ? null : RhinoDoc.ActiveDoc?.Objects.Find(id);
+                if (obj == null || obj.Geometry == null || !CastFrom(obj.Geometry.Duplicate())) return false;
+                ReferenceID = id;
+                return true;
             }
             if (source is IGH_GeometricGoo other && !(source is GH_Goo<T>))
             {
                 object inner = (other as IGH_Goo).ScriptVariable();
-                if (inner != null && inner != source && CastFrom(inner)) { m_refId = other.ReferenceID; return true; }
+                if (inner != null && inner != source && CastFrom(inner)) { ReferenceID = other.ReferenceID; return true; }
                 return false;
             }
             return base.CastFrom(source);
@@ -224,7 +221,7 @@ namespace Grasshopper.Kernel.Types
         {
             base.Read(reader);
             Guid id = Guid.Empty;
-            if (reader.TryGetGuid("RefID", ref id)) m_refId = id;
+            if (reader.TryGetGuid("RefID", ref id)) ReferenceID = id;
             return true;
         }
     }

@@ -24,7 +24,8 @@ namespace Rhino.DocObjects
 
     public class ObjectAttributes
     {
-        Dictionary<string, string> userStrings = new Dictionary<string, string>();
+        // Keys ignore case, as Rhino's user strings do.
+        Dictionary<string, string> userStrings = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         List<int> groups = new List<int>();
 
         public Guid ObjectId { get; set; } = Guid.Empty;
@@ -68,7 +69,7 @@ namespace Rhino.DocObjects
                 MaterialSource = MaterialSource, MaterialIndex = MaterialIndex, LinetypeIndex = LinetypeIndex,
                 PlotColorSource = PlotColorSource, PlotColor = PlotColor, PlotWeightSource = PlotWeightSource, PlotWeight = PlotWeight,
                 WireDensity = WireDensity, Visible = Visible, IsInstanceDefinitionObject = IsInstanceDefinitionObject,
-                userStrings = new Dictionary<string, string>(userStrings), groups = new List<int>(groups)
+                userStrings = new Dictionary<string, string>(userStrings, StringComparer.OrdinalIgnoreCase), groups = new List<int>(groups)
             };
         }
 
@@ -76,7 +77,7 @@ namespace Rhino.DocObjects
         public bool SetUserString(string key, string value)
         {
             if (string.IsNullOrEmpty(key)) return false;
-            if (value == null) userStrings.Remove(key); else userStrings[key] = value;
+            if (string.IsNullOrEmpty(value)) userStrings.Remove(key); else userStrings[key] = value;
             return true;
         }
         public string GetUserString(string key) => key != null && userStrings.TryGetValue(key, out var v) ? v : null;

@@ -134,16 +134,19 @@ namespace Rhino.DocObjects
 
         public RhinoObject[] GetObjects() => Objects.ToArray();
 
-        // whereToLook: 0 = top level instances in the document, 1 = also instances nested in other blocks, 2 = nested only.
+        // whereToLook: 0 = top level instances in the document, 1 = also the top level instances of blocks
+        // that hold this one nested (at any depth), 2 = the instances inside other blocks' definitions.
         public InstanceObject[] GetReferences(int wheretoLook)
         {
             if (Doc == null) return new InstanceObject[0];
             var top = Doc.Objects.Live.OfType<InstanceObject>().Where(o => o.InstanceDefinition == this).ToList();
-            var nested = Doc.InstanceDefinitions.Live.Where(d => d != this).SelectMany(d => d.Objects)
-                .OfType<InstanceObject>().Where(o => o.InstanceDefinition == this).ToList();
+            if (wheretoLook == 2)
+                return Doc.InstanceDefinitions.Live.Where(d => d != this).SelectMany(d => d.Objects)
+                    .OfType<InstanceObject>().Where(o => o.InstanceDefinition == this).ToArray();
             if (wheretoLook == 0) return top.ToArray();
-            if (wheretoLook == 2) return nested.ToArray();
-            return top.Concat(nested).ToArray();
+            return top.Concat(Doc.Objects.Live.OfType<InstanceObject>().Where(o => o.InstanceDefinition != this && Holds(o.InstanceDefinition, 0))).ToArray();
         }
+        bool Holds(InstanceDefinition d, int depth) =>
+            d != null && depth < 32 && d.Objects.OfType<InstanceObject>().Any(o => o.InstanceDefinition == this || Holds(o.InstanceDefinition, depth + 1));
     }
 }

@@ -63,7 +63,9 @@ namespace Rhino.DocObjects.Tables
         }
 
         public RhinoObject Find(Guid objectId) => FindId(objectId);
-        public RhinoObject FindId(Guid id) => id == Guid.Empty ? null : Live.FirstOrDefault(o => o.Id == id);
+        // As in Rhino, the objects of live block definitions are found by id too.
+        public RhinoObject FindId(Guid id) => id == Guid.Empty ? null :
+            Live.FirstOrDefault(o => o.Id == id) ?? doc.InstanceDefinitions.Live.SelectMany(d => d.Objects).FirstOrDefault(o => o.Id == id);
 
         public RhinoObject[] FindByFilter(ObjectEnumeratorSettings filter) => GetObjectList(filter).ToArray();
         public IEnumerable<RhinoObject> GetObjectList(ObjectEnumeratorSettings settings) =>
@@ -82,7 +84,7 @@ namespace Rhino.DocObjects.Tables
             }
             return GetObjectList(filter).Where(o =>
                 (searchAttributes && Match(o.committed.GetUserStrings())) ||
-                (searchGeometry && o.Geometry != null && Match(o.Geometry.GetUserStrings()))).ToArray();
+                (searchGeometry && o.geometry != null && Match(o.geometry.GetUserStrings()))).ToArray();
         }
 
         public bool ModifyAttributes(RhinoObject obj, ObjectAttributes newAttributes, bool quiet)
@@ -125,15 +127,15 @@ namespace Rhino.DocObjects.Tables
             if (o == null) return Guid.Empty;
             var a = o.committed.Duplicate();
             a.ObjectId = Guid.Empty;
-            return Add(o.Geometry, a);
+            return Add(o.geometry, a);
         }
 
         // With deleteOriginal the object keeps its id and takes the transformed geometry.
         public Guid Transform(Guid objectId, Transform xform, bool deleteOriginal)
         {
             var o = FindId(objectId);
-            if (o == null || o.Geometry == null) return Guid.Empty;
-            var g = o.Geometry.Duplicate();
+            if (o == null || o.geometry == null) return Guid.Empty;
+            var g = o.geometry.Duplicate();
             if (!g.Transform(xform)) return Guid.Empty;
             if (deleteOriginal)
             {

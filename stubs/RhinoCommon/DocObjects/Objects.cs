@@ -8,6 +8,8 @@ namespace Rhino.DocObjects
     {
         internal ObjectAttributes committed;
         ObjectAttributes edited;
+        internal GeometryBase geometry;
+        GeometryBase handed;
 
         internal RhinoObject() { }
 
@@ -22,20 +24,27 @@ namespace Rhino.DocObjects
             else if (geometry is AngularDimension) o = new AngularDimensionObject();
             else if (geometry is RadialDimension) o = new RadialDimensionObject();
             else o = new RhinoObject();
-            o.Geometry = geometry;
+            o.geometry = geometry;
             return o;
         }
 
         public RhinoDoc Document { get; internal set; }
-        public GeometryBase Geometry { get; internal set; }
+        // As in Rhino, changing the geometry handed out leaves the document's until CommitChanges,
+        // which takes the copy handed out last.
+        public GeometryBase Geometry
+        {
+            get { return handed = geometry?.Duplicate(); }
+            internal set { geometry = value; handed = null; }
+        }
         public Guid Id => committed.ObjectId;
-        public ObjectType ObjectType => Geometry == null ? ObjectType.None : Geometry.ObjectType;
+        public ObjectType ObjectType => geometry == null ? ObjectType.None : geometry.ObjectType;
         public bool IsDeleted { get; internal set; }
         public bool IsReference => false;
         internal bool Selected;
         public string Name => committed.Name;
 
-        // The attributes handed out can be edited; the document takes them with CommitChanges.
+        // The attributes handed out can be edited; the document takes them with CommitChanges, and
+        // they stay the ones handed out, so later edits to them commit too.
         public ObjectAttributes Attributes
         {
             get { return edited ?? (edited = committed.Duplicate()); }
@@ -45,19 +54,20 @@ namespace Rhino.DocObjects
         public bool CommitChanges()
         {
             if (Document == null || IsDeleted) return false;
-            if (edited != null) { var a = edited; edited = null; return Document.Objects.ModifyAttributes(this, a, false); }
+            if (handed != null) { geometry = handed; handed = null; }
+            if (edited != null) { var a = edited; bool ok = Document.Objects.ModifyAttributes(this, a, false); edited = a; return ok; }
             return true;
         }
 
         internal void ResetEdits() { edited = null; }
-        public GeometryBase DuplicateGeometry() => Geometry?.Duplicate();
+        public GeometryBase DuplicateGeometry() => geometry?.Duplicate();
 
         public override string ToString() => ObjectType + " " + Id;
     }
 
     public class InstanceObject : RhinoObject
     {
-        InstanceReferenceGeometry Ref => Geometry as InstanceReferenceGeometry;
+        InstanceReferenceGeometry Ref => geometry as InstanceReferenceGeometry;
         public InstanceDefinition InstanceDefinition => Document?.InstanceDefinitions.FindIdAny(Ref.ParentIdefId);
         public Transform InstanceXform => Ref.Xform;
     }

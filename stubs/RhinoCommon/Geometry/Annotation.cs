@@ -25,22 +25,22 @@ namespace Rhino.Geometry
 
         public Plane Plane { get; set; } = Plane.WorldXY;
         public virtual string PlainText { get => m_text ?? ""; set => m_text = value; }
-        public string RichText { get => PlainText; set => PlainText = value; }
-        public string PlainTextWithFields => PlainText;
-        public DimensionStyle ParentDimensionStyle { get; set; }
-        // No per-object style overrides are kept apart: the effective style is the parent style.
-        public DimensionStyle DimensionStyle => ParentDimensionStyle;
-        public Guid DimensionStyleId
+        // The style and font are kept by name too, so that a serialized copy finds them again in the active document.
+        [NonSerialized] DimensionStyle m_style;
+        string m_styleName, m_fontName;
+        public DimensionStyle ParentDimensionStyle
         {
-            get => ParentDimensionStyle?.Id ?? Guid.Empty;
-            set { }
+            get => m_style ?? (m_styleName == null ? null : m_style = RhinoDoc.ActiveDoc?.DimStyles.FindName(m_styleName));
+            set { m_style = value; m_styleName = value?.Name; }
         }
+        // No per-object style overrides are kept apart: the effective style is the parent style, else the document's current one.
+        public DimensionStyle DimensionStyle => ParentDimensionStyle ?? RhinoDoc.ActiveDoc?.DimStyles.Current ?? new DimensionStyle();
         public double TextHeight { get => m_height ?? ParentDimensionStyle?.TextHeight ?? 1.0; set => m_height = value; }
         public bool MaskEnabled { get; set; }
         public DimensionStyle.MaskType MaskColorSource { get; set; }
         public Color MaskColor { get; set; }
         public double MaskOffset { get; set; }
-        public Font Font { get; set; }
+        public Font Font { get => m_fontName == null ? null : new Font(m_fontName); set => m_fontName = value?.FaceName; }
         public TextHorizontalAlignment TextHorizontalAlignment { get; set; }
         public TextVerticalAlignment TextVerticalAlignment { get; set; }
         public override ObjectType ObjectType => ObjectType.Annotation;
@@ -80,15 +80,27 @@ namespace Rhino.Geometry
     [Serializable]
     public class TextEntity : AnnotationBase
     {
-        public TextJustification Justification { get; set; } = TextJustification.BottomLeft;
-        public string Text { get => PlainText; set => PlainText = value; }
+        public TextEntity() { TextVerticalAlignment = TextVerticalAlignment.Bottom; }
+        // The justification is the horizontal and vertical alignment read and written together.
+        public TextJustification Justification
+        {
+            get => (TextJustification)((TextHorizontalAlignment == TextHorizontalAlignment.Right ? 4 : TextHorizontalAlignment == TextHorizontalAlignment.Center ? 2 : 1)
+                | (TextVerticalAlignment == TextVerticalAlignment.Top ? 262144 : TextVerticalAlignment == TextVerticalAlignment.Middle ? 131072 : 65536));
+            set
+            {
+                if ((value & TextJustification.Right) != 0) TextHorizontalAlignment = TextHorizontalAlignment.Right;
+                else if ((value & TextJustification.Center) != 0) TextHorizontalAlignment = TextHorizontalAlignment.Center;
+                else if ((value & TextJustification.Left) != 0) TextHorizontalAlignment = TextHorizontalAlignment.Left;
+                if ((value & TextJustification.Top) != 0) TextVerticalAlignment = TextVerticalAlignment.Top;
+                else if ((value & TextJustification.Middle) != 0) TextVerticalAlignment = TextVerticalAlignment.Middle;
+                else if ((value & TextJustification.Bottom) != 0) TextVerticalAlignment = TextVerticalAlignment.Bottom;
+            }
+        }
         // Text outlines need a font engine: none here.
         public Curve[] Explode() => new Curve[0];
         public Curve[] CreateCurves(DimensionStyle dimstyle, bool allowOpen) => new Curve[0];
-        public Curve[] CreateCurves(DimensionStyle dimstyle, bool allowOpen, double smallCapsScale, double spacing) => new Curve[0];
         public Brep[] CreateSurfaces(DimensionStyle dimstyle) => new Brep[0];
-        public Brep[] CreateSurfaces(DimensionStyle dimstyle, double smallCapsScale, double spacing) => new Brep[0];
-        public override GeometryBase Duplicate() { var t = CopyBase(new TextEntity()); t.Justification = Justification; return t; }
+        public override GeometryBase Duplicate() => CopyBase(new TextEntity());
     }
 
     [Serializable]
@@ -96,7 +108,6 @@ namespace Rhino.Geometry
     {
         public TextDot(string text, Point3d location) { Text = text; Point = location; }
         public string Text { get; set; }
-        public string SecondaryText { get; set; }
         public override ObjectType ObjectType => ObjectType.TextDot;
         public Point3d Point { get; set; }
         public int FontHeight { get; set; } = 14;
@@ -104,7 +115,7 @@ namespace Rhino.Geometry
         public override bool IsValid => Point.IsValid && !string.IsNullOrEmpty(Text);
         public override bool Transform(Transform xform) { Point = xform * Point; return true; }
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Point, Point);
-        public override GeometryBase Duplicate() => CopyUserData(new TextDot(Text, Point) { SecondaryText = SecondaryText, FontHeight = FontHeight, FontFace = FontFace });
+        public override GeometryBase Duplicate() => CopyUserData(new TextDot(Text, Point) { FontHeight = FontHeight, FontFace = FontFace });
     }
 
     [Serializable]
@@ -114,14 +125,13 @@ namespace Rhino.Geometry
         public static Leader Create(string text, Plane plane, DimensionStyle dimstyle, Point3d[] points)
         {
             // Points are projected onto the plane and kept in plane coordinates.
-            if (points == null || points.Length < 2 || !plane.IsValid) return null;
+            if (points == null) return null;
             var l = new Leader { Plane = plane, ParentDimensionStyle = dimstyle, PlainText = text };
             l.m_pts = points.Select(l.ToPlane).ToList();
             return l;
         }
         public Point2d[] Points2D { get => m_pts.ToArray(); set => m_pts = value?.ToList() ?? new List<Point2d>(); }
         public Point3d[] Points3D { get => m_pts.Select(ToWorld).ToArray(); set => m_pts = (value ?? new Point3d[0]).Select(ToPlane).ToList(); }
-        public Curve Curve => new PolylineCurve(Points3D);
         public override bool IsValid => base.IsValid && m_pts.Count >= 2;
         protected override void ScaleLocal(double s) { m_pts = m_pts.Select(p => Scaled(p, s)).ToList(); }
         protected override IEnumerable<Point3d> HeldPoints() => Points3D;
@@ -133,11 +143,10 @@ namespace Rhino.Geometry
     {
         public abstract double NumericValue { get; }
         public Point2d TextPosition { get; set; }
-        public bool HasUserText => m_text != null;
         // Without user text the dimension shows its measured value.
         public override string PlainText
         {
-            get => m_text ?? NumericValue.ToString("F" + Math.Max(0, ParentDimensionStyle?.LengthResolution ?? 2), System.Globalization.CultureInfo.InvariantCulture);
+            get => m_text ?? NumericValue.ToString("F" + Math.Max(0, DimensionStyle.LengthResolution), System.Globalization.CultureInfo.InvariantCulture);
             set => m_text = value;
         }
         protected override void ScaleLocal(double s) { TextPosition = Scaled(TextPosition, s); }
@@ -200,18 +209,15 @@ namespace Rhino.Geometry
         public static RadialDimension Create(DimensionStyle dimStyle, AnnotationType type, Plane plane, Point3d centerPoint, Point3d radiusPoint, Point3d dimLinePoint)
         {
             // The plane is moved to the centre; the other points are kept in its coordinates.
-            if (!plane.IsValid) return null;
-            plane.Origin = plane.ClosestPoint(centerPoint);
+            if (plane.IsValid) plane.Origin = plane.ClosestPoint(centerPoint);
             var d = new RadialDimension { Plane = plane, ParentDimensionStyle = dimStyle, IsDiameterDimension = type == AnnotationType.Diameter };
             d.m_radiusPt = d.ToPlane(radiusPoint); d.m_dimline = d.ToPlane(dimLinePoint); d.TextPosition = d.m_dimline;
             return d;
         }
         public bool IsDiameterDimension { get; set; }
-        public AnnotationType AnnotationType => IsDiameterDimension ? AnnotationType.Diameter : AnnotationType.Radius;
         double Radius => Math.Sqrt(m_radiusPt.X * m_radiusPt.X + m_radiusPt.Y * m_radiusPt.Y);
         public override double NumericValue => IsDiameterDimension ? 2 * Radius : Radius;
         public Point2d CenterPoint => new Point2d(0, 0);
-        public Point2d RadiusPoint => m_radiusPt;
         public Point2d DimlinePoint => m_dimline;
         public override bool IsValid => base.IsValid && Radius > 0;
         protected override void ScaleLocal(double s) { base.ScaleLocal(s); m_radiusPt = Scaled(m_radiusPt, s); m_dimline = Scaled(m_dimline, s); }
@@ -225,14 +231,48 @@ namespace Rhino.Geometry
         List<Curve> m_outer = new List<Curve>(), m_inner = new List<Curve>();
         public static Hatch[] Create(IEnumerable<Curve> curves, int hatchPatternIndex, double rotationRadians, double scale, double tolerance)
         {
-            // Each closed planar curve becomes its own hatch; finding holes inside outer loops needs a geometry kernel.
-            var result = new List<Hatch>();
+            // Closed planar curves become loops: a curve inside an odd number of others is a hole of the
+            // innermost one around it, otherwise it is the outer loop of a new hatch. Containment is tested
+            // on sampled polygons (start point of one curve inside the other), not with a geometry kernel.
+            var loops = new List<(Curve crv, Plane pl, List<Point2d> poly)>();
             foreach (var c in curves ?? Enumerable.Empty<Curve>())
             {
-                if (c == null || !c.IsClosed || !c.TryGetPlane(out Plane pl, tolerance)) continue;
-                var h = new Hatch { Plane = pl, PatternIndex = hatchPatternIndex, PatternRotation = rotationRadians, PatternScale = scale };
-                h.m_outer.Add(c.DuplicateCurve());
+                if (c == null || !c.IsClosed || !c.TryGetPlane(out Plane pl, Math.Max(tolerance, 1e-9))) continue;
+                var poly = new List<Point2d>();
+                for (int i = 0; i < 128; i++)
+                {
+                    pl.ClosestParameter(c.PointAt(c.Domain.ParameterAt(i / 128.0)), out double u, out double v);
+                    poly.Add(new Point2d(u, v));
+                }
+                loops.Add((c, pl, poly));
+            }
+            bool Inside(int a, int b)
+            {
+                var (ca, _, _) = loops[a]; var (_, pb, poly) = loops[b];
+                Point3d p = ca.PointAtStart;
+                if (Math.Abs(pb.DistanceTo(p)) > Math.Max(tolerance, 1e-6)) return false;
+                pb.ClosestParameter(p, out double x, out double y);
+                bool ins = false;
+                for (int i = 0, j = poly.Count - 1; i < poly.Count; j = i++)
+                    if ((poly[i].Y > y) != (poly[j].Y > y) && x < (poly[j].X - poly[i].X) * (y - poly[i].Y) / (poly[j].Y - poly[i].Y) + poly[i].X) ins = !ins;
+                return ins;
+            }
+            var parents = Enumerable.Range(0, loops.Count).Select(a => Enumerable.Range(0, loops.Count).Where(b => b != a && Inside(a, b)).ToList()).ToList();
+            var result = new List<Hatch>();
+            var byLoop = new Dictionary<int, Hatch>();
+            for (int a = 0; a < loops.Count; a++)
+            {
+                if (parents[a].Count % 2 != 0) continue;
+                var h = new Hatch { Plane = loops[a].pl, PatternIndex = hatchPatternIndex, PatternRotation = rotationRadians, PatternScale = scale };
+                h.m_outer.Add(loops[a].crv.DuplicateCurve());
+                byLoop[a] = h;
                 result.Add(h);
+            }
+            for (int a = 0; a < loops.Count; a++)
+            {
+                if (parents[a].Count % 2 == 0) continue;
+                int outer = parents[a].OrderByDescending(b => parents[b].Count).First();
+                if (byLoop.TryGetValue(outer, out Hatch h)) h.m_inner.Add(loops[a].crv.DuplicateCurve());
             }
             return result.ToArray();
         }
@@ -243,7 +283,6 @@ namespace Rhino.Geometry
         public override ObjectType ObjectType => ObjectType.Hatch;
         public double PatternRotation { get; set; }
         public double PatternScale { get; set; } = 1.0;
-        public Point3d BasePoint { get; set; }
         public Curve[] Get3dCurves(bool outer) => (outer ? m_outer : m_inner).Select(c => c.DuplicateCurve()).ToArray();
         // Pattern lines and fills need a geometry kernel: nothing here.
         public GeometryBase[] Explode() => new GeometryBase[0];
@@ -251,7 +290,6 @@ namespace Rhino.Geometry
         public override bool Transform(Transform xform)
         {
             var p = Plane; p.Transform(xform); Plane = p;
-            BasePoint = xform * BasePoint;
             foreach (var c in m_outer.Concat(m_inner)) c.Transform(xform);
             return true;
         }
@@ -263,7 +301,7 @@ namespace Rhino.Geometry
         }
         public override GeometryBase Duplicate()
         {
-            var h = new Hatch { Plane = Plane, PatternIndex = PatternIndex, PatternRotation = PatternRotation, PatternScale = PatternScale, BasePoint = BasePoint };
+            var h = new Hatch { Plane = Plane, PatternIndex = PatternIndex, PatternRotation = PatternRotation, PatternScale = PatternScale };
             h.m_outer = m_outer.Select(c => c.DuplicateCurve()).ToList();
             h.m_inner = m_inner.Select(c => c.DuplicateCurve()).ToList();
             return CopyUserData(h);

@@ -1,4 +1,4 @@
-// Stand-in for Rhino's SDK (RhinoCommon): lines, arcs, circles, polylines and plain curve kinds (line, polyline, arc, NURBS from points).
+// Stand-in for Rhino's SDK (RhinoCommon): lines, circles, arcs, polylines and plain curve kinds (line, polyline, arc, NURBS from points).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,8 +11,6 @@ namespace Rhino.Geometry
         public Point3d From, To;
         public Line(Point3d from, Point3d to) { From = from; To = to; }
         public Line(Point3d start, Vector3d span) { From = start; To = start + span; }
-        public Line(double x0, double y0, double z0, double x1, double y1, double z1) : this(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1)) { }
-        public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
         public bool IsValid => From.IsValid && To.IsValid && From != To;
         public double Length => From.DistanceTo(To);
         public Vector3d Direction => To - From;
@@ -29,11 +27,9 @@ namespace Rhino.Geometry
             if (limitToFiniteSegment) t = Math.Max(0, Math.Min(1, t));
             return PointAt(t);
         }
-        public double DistanceTo(Point3d p, bool limitToFiniteSegment) => ClosestPoint(p, limitToFiniteSegment).DistanceTo(p);
         public void Flip() { var t = From; From = To; To = t; }
         public bool Transform(Transform xf) { From = xf * From; To = xf * To; return true; }
         public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
-        public NurbsCurve ToNurbsCurve() => NurbsCurve.Create(false, 1, new[] { From, To });
         public static bool operator ==(Line a, Line b) => a.From == b.From && a.To == b.To;
         public static bool operator !=(Line a, Line b) => !(a == b);
         public bool Equals(Line o) => this == o;
@@ -48,24 +44,6 @@ namespace Rhino.Geometry
         public Plane Plane;
         public double Radius;
         public Circle(Plane plane, double radius) { Plane = plane; Radius = radius; }
-        public Circle(Point3d center, double radius) { Plane = Plane.WorldXY; Plane.Origin = center; Radius = radius; }
-        public Circle(double radius) : this(Plane.WorldXY, radius) { }
-        public Circle(Point3d a, Point3d b, Point3d c)
-        {
-            var arc = new Arc(a, b, c);
-            Plane = arc.Plane; Radius = arc.Radius;
-        }
-        public bool IsValid => Plane.IsValid && Radius > 0 && Num.IsValidDouble(Radius);
-        public Point3d Center { get => Plane.Origin; set => Plane.Origin = value; }
-        public Vector3d Normal => Plane.ZAxis;
-        public double Diameter { get => 2 * Radius; set => Radius = value / 2; }
-        public double Circumference => 2 * Math.PI * Radius;
-        public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
-        public Vector3d TangentAt(double t) { var v = Plane.XAxis * -Math.Sin(t) + Plane.YAxis * Math.Cos(t); v.Unitize(); return v; }
-        public Point3d ClosestPoint(Point3d p) => new Arc(this, 2 * Math.PI).ClosestPoint(p);
-        public bool Transform(Transform xf) { var a = new Arc(this, 2 * Math.PI); bool ok = a.Transform(xf); Plane = a.Plane; Radius = a.Radius; return ok; }
-        public BoundingBox BoundingBox => new Arc(this, 2 * Math.PI).BoundingBox();
-        public NurbsCurve ToNurbsCurve() => new Arc(this, 2 * Math.PI).ToNurbsCurve();
     }
 
     [Serializable]
@@ -76,8 +54,6 @@ namespace Rhino.Geometry
         Interval m_angle;
 
         public Arc(Plane plane, double radius, double angleRadians) { Plane = plane; Radius = radius; m_angle = new Interval(0, angleRadians); }
-        public Arc(Circle circle, double angleRadians) : this(circle.Plane, circle.Radius, angleRadians) { }
-        public Arc(Circle circle, Interval angleIntervalRadians) { Plane = circle.Plane; Radius = circle.Radius; m_angle = angleIntervalRadians; }
         public Arc(Point3d startPoint, Point3d pointOnInterior, Point3d endPoint)
         {
             // Circle through three points; the plane's X axis points to the start, its normal follows start -> interior -> end.
@@ -104,32 +80,16 @@ namespace Rhino.Geometry
         public bool IsValid => Plane.IsValid && Radius > 0 && Num.IsValidDouble(Radius) && m_angle.IsValid && m_angle.Length > 0 && m_angle.Length <= 2 * Math.PI + 1e-12;
         public bool IsCircle => Math.Abs(Angle - 2 * Math.PI) < 1e-12;
         public Interval AngleDomain { get => m_angle; set => m_angle = value; }
-        public double StartAngle { get => m_angle.T0; set => m_angle.T0 = value; }
-        public double EndAngle { get => m_angle.T1; set => m_angle.T1 = value; }
-        public double Angle { get => m_angle.Length; set => m_angle.T1 = m_angle.T0 + value; }
-        public double StartAngleDegrees => m_angle.T0 * 180 / Math.PI;
-        public double EndAngleDegrees => m_angle.T1 * 180 / Math.PI;
-        public double AngleDegrees { get => Angle * 180 / Math.PI; set => Angle = value * Math.PI / 180; }
-        public Point3d Center { get => Plane.Origin; set => Plane.Origin = value; }
-        public Vector3d Normal => Plane.ZAxis;
-        public double Diameter { get => 2 * Radius; set => Radius = value / 2; }
+        public double StartAngle => m_angle.T0;
+        public double Angle => m_angle.Length;
+        public double AngleDegrees => Angle * 180 / Math.PI;
+        public Point3d Center => Plane.Origin;
         public double Length => Math.Abs(Angle * Radius);
-        public double Circumference => 2 * Math.PI * Radius;
         public Point3d StartPoint => PointAt(m_angle.T0);
         public Point3d MidPoint => PointAt(m_angle.Mid);
         public Point3d EndPoint => PointAt(m_angle.T1);
         public Point3d PointAt(double t) => Plane.PointAt(Radius * Math.Cos(t), Radius * Math.Sin(t));
         public Vector3d TangentAt(double t) { var v = Plane.XAxis * -Math.Sin(t) + Plane.YAxis * Math.Cos(t); v.Unitize(); return v; }
-        public double ClosestParameter(Point3d p)
-        {
-            double a = AngleOf(Plane, p);
-            while (a < m_angle.T0) a += 2 * Math.PI;
-            while (a > m_angle.T0 + 2 * Math.PI) a -= 2 * Math.PI;
-            if (a <= m_angle.T1) return a;
-            // Outside the sweep: nearer end.
-            return PointAt(m_angle.T0).DistanceTo(p) <= PointAt(m_angle.T1).DistanceTo(p) ? m_angle.T0 : m_angle.T1;
-        }
-        public Point3d ClosestPoint(Point3d p) => PointAt(ClosestParameter(p));
         public void Reverse()
         {
             // Same points, opposite direction: flip the plane and mirror the angles.
@@ -198,16 +158,9 @@ namespace Rhino.Geometry
     public class Polyline : List<Point3d>
     {
         public Polyline() { }
-        public Polyline(int capacity) : base(capacity) { }
         public Polyline(IEnumerable<Point3d> points) : base(points) { }
-        public bool IsValid => Count >= 2;
         public bool IsClosed => Count > 2 && this[0].DistanceTo(this[Count - 1]) <= 1e-12;
-        public int SegmentCount => Math.Max(0, Count - 1);
         public double Length { get { double l = 0; for (int i = 1; i < Count; i++) l += this[i - 1].DistanceTo(this[i]); return l; } }
-        public Point3d First => this[0];
-        public Point3d Last => this[Count - 1];
-        public Line SegmentAt(int i) => new Line(this[i], this[i + 1]);
-        public Line[] GetSegments() => Enumerable.Range(0, SegmentCount).Select(SegmentAt).ToArray();
         public Point3d PointAt(double t)
         {
             if (Count == 0) return Point3d.Unset;
@@ -217,14 +170,7 @@ namespace Rhino.Geometry
             if (Count == 1) return this[0];
             return new Line(this[i], this[i + 1]).PointAt(t - i);
         }
-        public BoundingBox BoundingBox => new BoundingBox(this);
-        public void Transform(Transform xf) { for (int i = 0; i < Count; i++) this[i] = xf * this[i]; }
-        public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
-        public NurbsCurve ToNurbsCurve() => NurbsCurve.Create(false, 1, this);
-        public Polyline Duplicate() => new Polyline(this);
     }
-
-    public enum CurveOrientation { Undefined = 0, CounterClockwise = 1, Clockwise = -1 }
 
     [Serializable]
     public abstract class Curve : GeometryBase
@@ -247,7 +193,6 @@ namespace Rhino.Geometry
         }
         public Point3d PointAtStart => PointAt(Domain.T0);
         public Point3d PointAtEnd => PointAt(Domain.T1);
-        public Vector3d TangentAtStart => TangentAt(Domain.T0);
         public Vector3d TangentAtEnd => TangentAt(Domain.T1);
         public virtual bool IsClosed => PointAtStart.DistanceTo(PointAtEnd) <= 1e-12 && GetLength() > 0;
         public virtual double GetLength()
@@ -257,23 +202,14 @@ namespace Rhino.Geometry
             return l;
         }
         public override bool IsValid => Domain.IsValid && HullPoints().All(p => p.IsValid);
-        public bool IsPlanar() => IsPlanar(1e-9);
-        public bool IsPlanar(double tolerance) => TryGetPlane(out _, tolerance);
         public bool TryGetPlane(out Plane plane) => TryGetPlane(out plane, 1e-9);
         public virtual bool TryGetPlane(out Plane plane, double tolerance)
         {
             var pts = HullPoints().ToList();
             plane = Plane.Unset;
             if (pts.Count < 2) return false;
-            if (Plane.FitPlaneToPoints(pts, out plane) == PlaneFitResult.Failure)
-            {
-                // Colinear: some plane through the line.
-                Vector3d d = pts[pts.Count - 1] - pts[0];
-                if (d.IsTiny()) return false;
-                var n = Vector3d.Zero; n.PerpendicularTo(d);
-                plane = new Plane(pts[0], d, Vector3d.CrossProduct(n, d));
-                return plane.IsValid;
-            }
+            // Points on a line fit a plane through it.
+            if (Plane.FitPlaneToPoints(pts, out plane) == PlaneFitResult.Failure) return false;
             var pl = plane;
             return pts.All(p => Math.Abs(pl.DistanceTo(p)) <= Math.Max(tolerance, 1e-9));
         }
@@ -288,24 +224,7 @@ namespace Rhino.Geometry
             if (!ok) arc = Arc.Unset;
             return ok;
         }
-        public virtual bool TryGetPolyline(out Polyline polyline) { polyline = null; return false; }
-        public CurveOrientation ClosedCurveOrientation() => ClosedCurveOrientation(Plane.WorldXY);
-        public CurveOrientation ClosedCurveOrientation(Vector3d upDirection) => ClosedCurveOrientation(new Plane(Point3d.Origin, upDirection));
-        public CurveOrientation ClosedCurveOrientation(Plane plane)
-        {
-            if (!IsClosed) return CurveOrientation.Undefined;
-            // Signed area of a fine sampling, in plane coordinates.
-            double area = 0; int n = 256; Point3d prev;
-            plane.RemapToPlaneSpace(PointAtStart, out prev);
-            for (int i = 1; i <= n; i++)
-            {
-                plane.RemapToPlaneSpace(PointAt(Domain.ParameterAt(i / (double)n)), out Point3d p);
-                area += prev.X * p.Y - p.X * prev.Y; prev = p;
-            }
-            return area > 0 ? CurveOrientation.CounterClockwise : area < 0 ? CurveOrientation.Clockwise : CurveOrientation.Undefined;
-        }
         public Curve DuplicateCurve() => (Curve)Duplicate();
-        public virtual NurbsCurve ToNurbsCurve() => null;
         public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(HullPoints());
     }
 
@@ -322,12 +241,11 @@ namespace Rhino.Geometry
         public override Point3d PointAt(double t) => m_line.PointAt(m_dom.NormalizedParameterAt(t));
         public override Vector3d TangentAt(double t) => m_line.UnitTangent;
         public override double GetLength() => m_line.Length;
+        public override bool IsValid => m_line.IsValid;
         public override bool IsClosed => false;
         public override bool Reverse() { m_line.Flip(); m_dom = new Interval(-m_dom.T1, -m_dom.T0); return true; }
         public override bool Transform(Transform xf) => m_line.Transform(xf);
         protected override IEnumerable<Point3d> HullPoints() => new[] { m_line.From, m_line.To };
-        public override bool TryGetPolyline(out Polyline polyline) { polyline = new Polyline(HullPoints()); return true; }
-        public override NurbsCurve ToNurbsCurve() => m_line.ToNurbsCurve();
         public override GeometryBase Duplicate() => CopyUserData(new LineCurve(this));
     }
 
@@ -340,7 +258,6 @@ namespace Rhino.Geometry
         public PolylineCurve(PolylineCurve other) { m_pts = new List<Point3d>(other.m_pts); m_dom = other.m_dom; }
         public int PointCount => m_pts.Count;
         public Point3d Point(int index) => m_pts[index];
-        public void SetPoint(int index, Point3d p) { m_pts[index] = p; }
         public override Interval Domain { get => m_dom; set => m_dom = value; }
         double Local(double t) => m_dom.NormalizedParameterAt(t) * Math.Max(0, m_pts.Count - 1);
         public override Point3d PointAt(double t) => new Polyline(m_pts).PointAt(Local(t));
@@ -354,13 +271,11 @@ namespace Rhino.Geometry
             return v;
         }
         public override double GetLength() => new Polyline(m_pts).Length;
+        public override bool IsValid => m_pts.Count >= 2 && base.IsValid;
         public override bool IsClosed => new Polyline(m_pts).IsClosed;
         public override bool Reverse() { m_pts.Reverse(); m_dom = new Interval(-m_dom.T1, -m_dom.T0); return true; }
         public override bool Transform(Transform xf) { for (int i = 0; i < m_pts.Count; i++) m_pts[i] = xf * m_pts[i]; return true; }
         protected override IEnumerable<Point3d> HullPoints() => m_pts;
-        public override bool TryGetPolyline(out Polyline polyline) { polyline = new Polyline(m_pts); return true; }
-        public Polyline ToPolyline() => new Polyline(m_pts);
-        public override NurbsCurve ToNurbsCurve() => NurbsCurve.Create(false, 1, m_pts);
         public override GeometryBase Duplicate() => CopyUserData(new PolylineCurve(this));
     }
 
@@ -369,13 +284,9 @@ namespace Rhino.Geometry
     {
         Arc m_arc;
         public ArcCurve(Arc arc) { m_arc = arc; }
-        public ArcCurve(Circle circle) { m_arc = new Arc(circle, 2 * Math.PI); }
+        public ArcCurve(Circle circle) { m_arc = new Arc(circle.Plane, circle.Radius, 2 * Math.PI); }
         public ArcCurve(ArcCurve other) { m_arc = other.m_arc; }
         public Arc Arc => m_arc;
-        public double Radius => m_arc.Radius;
-        public double AngleRadians => m_arc.Angle;
-        public double AngleDegrees => m_arc.AngleDegrees;
-        public bool IsCompleteCircle => m_arc.IsCircle;
         public override Interval Domain { get => m_arc.AngleDomain; set { } }
         public override Point3d PointAt(double t) => m_arc.PointAt(t);
         public override Vector3d TangentAt(double t) => m_arc.TangentAt(t);
@@ -386,7 +297,6 @@ namespace Rhino.Geometry
         protected override IEnumerable<Point3d> HullPoints() => m_arc.ToNurbsCurve()?.Points ?? new List<Point3d>();
         public override BoundingBox GetBoundingBox(bool accurate) => m_arc.BoundingBox();
         public override bool TryGetArc(out Arc arc, double tolerance) { arc = m_arc; return m_arc.IsValid; }
-        public override NurbsCurve ToNurbsCurve() => m_arc.ToNurbsCurve();
         public override GeometryBase Duplicate() => CopyUserData(new ArcCurve(this));
     }
 
@@ -416,10 +326,7 @@ namespace Rhino.Geometry
             return new NurbsCurve(degree, pts, Enumerable.Repeat(1.0, n), knots);
         }
 
-        public int Degree => m_degree;
-        public int Order => m_degree + 1;
-        public List<Point3d> Points => m_pts;
-        public bool IsRational => m_w.Any(w => w != 1.0);
+        internal List<Point3d> Points => m_pts;
         public override Interval Domain
         {
             get => new Interval(m_knots[m_degree], m_knots[m_pts.Count]);
@@ -457,19 +364,11 @@ namespace Rhino.Geometry
         public override bool Reverse()
         {
             m_pts.Reverse(); m_w.Reverse();
-            double a = m_knots[0], b = m_knots[m_knots.Count - 1];
-            m_knots = m_knots.Select(k => a + b - k).Reverse().ToList();
-            var d = Domain; m_knots = m_knots.Select(k => k - a - b).ToList();
+            m_knots = m_knots.Select(k => -k).Reverse().ToList();
             return true;
         }
         public override bool Transform(Transform xf) { for (int i = 0; i < m_pts.Count; i++) m_pts[i] = xf * m_pts[i]; return true; }
         protected override IEnumerable<Point3d> HullPoints() => m_pts;
-        public override bool TryGetPolyline(out Polyline polyline)
-        {
-            polyline = m_degree == 1 ? new Polyline(m_pts) : null;
-            return polyline != null;
-        }
-        public override NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
         public override GeometryBase Duplicate() => new NurbsCurve(this);
     }
 }

@@ -9,9 +9,6 @@ namespace Rhino.Geometry
     {
         public double X, Y;
         public Point2d(double x, double y) { X = x; Y = y; }
-        public static Point2d Origin => new Point2d(0, 0);
-        public static Point2d Unset => new Point2d(Num.UnsetValue, Num.UnsetValue);
-        public bool IsValid => Num.IsValidDouble(X) && Num.IsValidDouble(Y);
         public double DistanceTo(Point2d o) => Math.Sqrt((X - o.X) * (X - o.X) + (Y - o.Y) * (Y - o.Y));
         public static bool operator ==(Point2d a, Point2d b) => a.X == b.X && a.Y == b.Y;
         public static bool operator !=(Point2d a, Point2d b) => !(a == b);
@@ -30,15 +27,9 @@ namespace Rhino.Geometry
         public static Point3d Origin => new Point3d(0, 0, 0);
         public static Point3d Unset => new Point3d(Num.UnsetValue, Num.UnsetValue, Num.UnsetValue);
         public bool IsValid => Num.IsValidDouble(X) && Num.IsValidDouble(Y) && Num.IsValidDouble(Z);
-        public double this[int i]
-        {
-            get => i == 0 ? X : i == 1 ? Y : Z;
-            set { if (i == 0) X = value; else if (i == 1) Y = value; else Z = value; }
-        }
         public double DistanceTo(Point3d o) => (this - o).Length;
-        public double DistanceToSquared(Point3d o) => (this - o).SquareLength;
-        public bool EpsilonEquals(Point3d o, double eps) => Math.Abs(X - o.X) <= eps && Math.Abs(Y - o.Y) <= eps && Math.Abs(Z - o.Z) <= eps;
         public void Transform(Transform xf) { this = xf * this; }
+        public bool EpsilonEquals(Point3d o, double eps) => Math.Abs(X - o.X) <= eps && Math.Abs(Y - o.Y) <= eps && Math.Abs(Z - o.Z) <= eps;
         public static Point3d operator +(Point3d a, Point3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator +(Point3d a, Vector3d b) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Point3d operator +(Vector3d b, Point3d a) => new Point3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
@@ -75,7 +66,6 @@ namespace Rhino.Geometry
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
         public double SquareLength => X * X + Y * Y + Z * Z;
         public bool IsZero => X == 0 && Y == 0 && Z == 0;
-        public bool IsTiny(double tol = 1e-12) => Math.Abs(X) <= tol && Math.Abs(Y) <= tol && Math.Abs(Z) <= tol;
         public bool Unitize()
         {
             double l = Length;
@@ -83,40 +73,8 @@ namespace Rhino.Geometry
             X /= l; Y /= l; Z /= l;
             return true;
         }
-        public bool Reverse() { X = -X; Y = -Y; Z = -Z; return true; }
         public void Transform(Transform xf) { this = xf * this; }
-        public bool PerpendicularTo(Vector3d v)
-        {
-            // Some vector perpendicular to v.
-            Vector3d a = Math.Abs(v.X) <= Math.Abs(v.Y) && Math.Abs(v.X) <= Math.Abs(v.Z) ? XAxis : Math.Abs(v.Y) <= Math.Abs(v.Z) ? YAxis : ZAxis;
-            this = CrossProduct(v, a);
-            return !IsZero;
-        }
-        public int IsParallelTo(Vector3d o, double angleTol = Math.PI / 180.0)
-        {
-            double la = Length, lb = o.Length;
-            if (la <= 0 || lb <= 0) return 0;
-            double c = (this * o) / (la * lb);
-            double ct = Math.Cos(angleTol);
-            return c >= ct ? 1 : c <= -ct ? -1 : 0;
-        }
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
-        public static double Multiply(Vector3d a, Vector3d b) => a * b;
-        public static double VectorAngle(Vector3d a, Vector3d b)
-        {
-            double la = a.Length, lb = b.Length;
-            if (la <= 0 || lb <= 0) return Num.UnsetValue;
-            double c = Math.Max(-1.0, Math.Min(1.0, (a * b) / (la * lb)));
-            return Math.Acos(c);
-        }
-        public static double VectorAngle(Vector3d a, Vector3d b, Plane plane)
-        {
-            // Signed angle in the plane, from a to b, in 0..2pi.
-            double ax = a * plane.XAxis, ay = a * plane.YAxis, bx = b * plane.XAxis, by = b * plane.YAxis;
-            double ang = Math.Atan2(by, bx) - Math.Atan2(ay, ax);
-            while (ang < 0) ang += 2 * Math.PI;
-            return ang;
-        }
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         public static Vector3d operator -(Vector3d a) => new Vector3d(-a.X, -a.Y, -a.Z);
