@@ -66,7 +66,7 @@ namespace Selreto.Tests
             h.Wire(bake.Params.Input[0], TwoBranches());
             h.Wire(bake.Params.Input[2], "B1");
             Param_GenericObject run = h.Wire(bake.Params.Input[3], true);
-            Host.ClickMenu(bake, "Group Objects in Same Branch");
+            Host.ClickMenu(bake, "Group Objects in Same Branch"); // re-solves: the first bake
             List<Guid> first = h.Rhino.Objects.Select(o => o.Id).ToList();
             int added = 0, deleted = 0;
             EventHandler<RhinoObjectEventArgs> onAdd = (s, e) => added++, onDel = (s, e) => deleted++;
@@ -122,18 +122,23 @@ namespace Selreto.Tests
         }
 
         [Fact]
-        public void BakeObjects_AttributesCycleOverItemsAndMismatchedTreeWarns()
+        public void BakeObjects_AttributesCycleOverItemsUpdateLayersAndMismatchedTreeWarns()
         {
             Host h = new Host();
+            int existing = h.Rhino.Layers.Add(new Layer { Name = "A", Color = Color.Red });
+            SelretoAttributes2 a = Att("A", null, null);
+            a.Layer.Value.Color = Color.Blue;
             BakeAtt bake = h.Add(new BakeAtt());
             h.Wire(bake.Params.Input[0], TwoBranches());
             h.Wire(bake.Params.Input[1], new Dictionary<GH_Path, object[]> {
-                { new GH_Path(0), new object[] { Att("A", null, null), null } },
+                { new GH_Path(0), new object[] { a, null } },
                 { new GH_Path(1), new object[] { Att("B", null, null) } },
                 { new GH_Path(2), new object[] { Att("C", null, null) } } });
             h.Solve();
             Host.PressButton(bake);
             Assert.Equal(new[] { "A", "A", "B" }, h.Rhino.Objects.Select(o => h.Rhino.Layers[o.Attributes.LayerIndex].Name).ToArray());
+            Assert.Equal(existing, h.Rhino.Objects.First().Attributes.LayerIndex);
+            Assert.Equal(Color.Blue.ToArgb(), h.Rhino.Layers[existing].Color.ToArgb());
             Assert.Contains("The Attribute Data Tree does not match the Objects Data Tree. Attributes are not assigned as expected", Host.Messages(bake, GH_RuntimeMessageLevel.Warning));
         }
 
