@@ -202,7 +202,7 @@ namespace Selreto.Tests
             geo = Host.Values(decon.Params.Output[2]);
             Assert.Equal("OneLevel", decon.Message);
             Assert.Equal(2, geo.Count);
-            Assert.IsType<InstanceReferenceGeometry>(geo[1]);
+            Near(new Point3d(100, 10, 0), Origin(((InstanceReferenceGeometry)geo[1]).Xform));
         }
 
         [Fact]
@@ -405,11 +405,11 @@ namespace Selreto.Tests
         [Theory]
         [InlineData("Full Name", "Lib:Door")]
         [InlineData("Short Name", "Door")]
-        [InlineData("Full Path", "linked")]
+        [InlineData("Full Path", null)]
         public void DeconstructBlock_NameModes(string item, string expected)
         {
             var host = new Host();
-            var def = Define(host.Rhino, "Lib:Door", Line(0, 1));
+            Define(host.Rhino, "Lib:Door", Line(0, 1));
             string file = Path.Combine(dir, "Door.3dm");
             Assert.True(RhinoApp.RunScript("-Blockmanager E \"Lib:Door\" \"" + file + "\"", false));
             Assert.True(RhinoApp.RunScript("-Blockmanager P \"Lib:Door\" p i \"" + file + "\" Enter", false));
@@ -419,7 +419,7 @@ namespace Selreto.Tests
             decon.Params.Input[0].AddSource(insert.Params.Output[0]);
             host.Solve();
             Host.ClickMenu(decon, item);
-            Assert.Equal(expected == "linked" ? def.SourceArchive : expected, Host.Values(decon.Params.Output[0]).Single());
+            Assert.Equal(expected ?? file, Host.Values(decon.Params.Output[0]).Single());
         }
     }
 }
