@@ -58,7 +58,7 @@ namespace Example
             Wire(doc, reference.Params.Input[0], "example");
 
             doc.NewSolution(false);
-            Console.WriteLine("Bake Objects: {0}", string.Join("; ", bake.Params.Output[0].VolatileData.AllData(true)));
+            Console.WriteLine("RhinoDoc.ActiveDoc holds:");
             RhinoDoc rhino = RhinoDoc.ActiveDoc;
             foreach (RhinoObject obj in rhino.Objects)
             {
