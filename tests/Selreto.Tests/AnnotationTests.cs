@@ -13,27 +13,16 @@ namespace Selreto.Tests
 {
     public class AnnotationTests
     {
-        static void Near(Point3d expected, Point3d actual) => Assert.True(expected.EpsilonEquals(actual, 1e-9), expected + " <> " + actual);
         // An item output the solve left unset holds nulls only.
         static void Nothing(IGH_Param output) => Assert.All(Host.Values(output), Assert.Null);
-        static void Near(Vector3d expected, Vector3d actual) => Assert.True((expected - actual).Length < 1e-9, expected + " <> " + actual);
         static Plane At(double x, double y, double z) => new Plane(new Point3d(x, y, z), Vector3d.XAxis, Vector3d.YAxis);
         static PolylineCurve Square(double x, double y, double size) =>
             new PolylineCurve(new[] { new Point3d(x, y, 0), new Point3d(x + size, y, 0), new Point3d(x + size, y + size, 0), new Point3d(x, y + size, 0), new Point3d(x, y, 0) });
 
-        // A Bake Objects component, input B true, baking whatever the output gives.
-        static BakeAtt Bake(Host host, IGH_Param output)
-        {
-            BakeAtt bake = host.Add(new BakeAtt());
-            bake.Params.Input[0].AddSource(output);
-            host.Wire(bake.Params.Input[3], true);
-            return bake;
-        }
-
         // Defines through the component, bakes its output, and gives the geometry the document then holds.
         static T BakeSingle<T>(Host host, IGH_Component comp) where T : GeometryBase
         {
-            BakeAtt bake = Bake(host, comp.Params.Output[0]);
+            BakeAtt bake = host.Bake(comp.Params.Output[0]);
             host.Solve();
             Assert.Empty(Host.Messages(bake, GH_RuntimeMessageLevel.Warning));
             RhinoObject obj = Assert.Single(host.Rhino.Objects);
@@ -89,7 +78,7 @@ namespace Selreto.Tests
             var text = BakeSingle<TextEntity>(host, Text(host, "Room 1", At(1, 2, 3), "TopRight", 2.5));
 
             Assert.Equal("Room 1", text.PlainText);
-            Near(new Point3d(1, 2, 3), text.Plane.Origin);
+            Host.Near(new Point3d(1, 2, 3), text.Plane.Origin);
             Assert.Equal(2.5, text.TextHeight);
             Assert.Equal("Default", text.DimensionStyle.Name);
             Assert.Equal(TextVerticalAlignment.Top, text.TextVerticalAlignment);
@@ -172,7 +161,7 @@ namespace Selreto.Tests
             var dot = BakeSingle<TextDot>(host, comp);
 
             Assert.Equal("P1", dot.Text);
-            Near(new Point3d(4, 5, 6), dot.Point);
+            Host.Near(new Point3d(4, 5, 6), dot.Point);
             Assert.Equal("Courier", dot.FontFace);
             Assert.Equal(20, dot.FontHeight);
         }
@@ -195,8 +184,8 @@ namespace Selreto.Tests
             var dim = BakeSingle<LinearDimension>(host, LinDim(host, new Point3d(1, 1, 0), new Point3d(1, 9, 0), 2));
 
             Assert.Equal(8, dim.NumericValue, 9);
-            Near(new Point3d(1, 1, 0), dim.Plane.Origin);
-            Near(Vector3d.YAxis, dim.Plane.XAxis);
+            Host.Near(new Point3d(1, 1, 0), dim.Plane.Origin);
+            Host.Near(Vector3d.YAxis, dim.Plane.XAxis);
             Assert.Equal(2, dim.DimensionLinePoint.Y);
             Assert.Equal("8.00", dim.PlainText);
             Assert.Equal("Default", dim.DimensionStyle.Name);
@@ -229,7 +218,7 @@ namespace Selreto.Tests
             var dim = BakeSingle<AngularDimension>(host, comp);
 
             Assert.Equal(degrees, dim.NumericValue, 6);
-            Near(new Point3d(2, 2, 0), dim.Plane.Origin);
+            Host.Near(new Point3d(2, 2, 0), dim.Plane.Origin);
             Assert.Equal("corner", dim.PlainText);
             Assert.Equal("Default", dim.DimensionStyle.Name);
         }
@@ -260,9 +249,9 @@ namespace Selreto.Tests
 
             Assert.Equal(5, dim.NumericValue, 9);
             Assert.Equal("R5", dim.PlainText);
-            Near(new Point3d(1, 1, 0), dim.Plane.Origin);
+            Host.Near(new Point3d(1, 1, 0), dim.Plane.Origin);
             // The dimension point defaults to 90% of the way to the tip.
-            Near(new Point3d(1, 5.5, 0), dim.Plane.PointAt(dim.DimlinePoint.X, dim.DimlinePoint.Y));
+            Host.Near(new Point3d(1, 5.5, 0), dim.Plane.PointAt(dim.DimlinePoint.X, dim.DimlinePoint.Y));
             Assert.Equal("Default", dim.DimensionStyle.Name);
         }
 
@@ -271,7 +260,7 @@ namespace Selreto.Tests
         {
             var host = new Host();
             var comp = HatchOf(host, " Grid ", 90, 2.5, Square(0, 0, 4), Square(10, 0, 2));
-            Bake(host, comp.Params.Output[0]);
+            host.Bake(comp.Params.Output[0]);
             host.Solve();
 
             var hatches = host.Rhino.Objects.Select(o => Assert.IsType<Hatch>(o.Geometry)).ToList();
@@ -279,7 +268,7 @@ namespace Selreto.Tests
             Assert.All(hatches, h => Assert.Equal(host.Rhino.HatchPatterns.FindName("Grid").Index, h.PatternIndex));
             Assert.All(hatches, h => Assert.Equal(Math.PI / 2, h.PatternRotation, 12));
             Assert.All(hatches, h => Assert.Equal(2.5, h.PatternScale));
-            Near(new Point3d(12, 2, 0), hatches[1].GetBoundingBox(true).Max);
+            Host.Near(new Point3d(12, 2, 0), hatches[1].GetBoundingBox(true).Max);
         }
 
         [Fact]
@@ -315,10 +304,10 @@ namespace Selreto.Tests
             var t = decs[0].Params.Output.Select(o => Host.Values(o).Single()).ToArray();
             var d = decs[1].Params.Output.Select(o => Host.Values(o).Single()).ToArray();
             Assert.Equal(new object[] { "Hello", 3.0, TextJustification.MiddleCenter }, new[] { t[0], t[2], t[3] });
-            Near(new Point3d(0, 0, 4), ((Plane)t[1]).Origin);
+            Host.Near(new Point3d(0, 0, 4), ((Plane)t[1]).Origin);
             Assert.Equal(new object[] { "D", 14.0, TextJustification.MiddleCenter }, new[] { d[0], d[2], d[3] });
-            Near(new Point3d(1, 2, 3), ((Plane)d[1]).Origin);
-            Near(Vector3d.ZAxis, ((Plane)d[1]).ZAxis);
+            Host.Near(new Point3d(1, 2, 3), ((Plane)d[1]).Origin);
+            Host.Near(Vector3d.ZAxis, ((Plane)d[1]).ZAxis);
         }
 
         [Fact]
@@ -332,7 +321,7 @@ namespace Selreto.Tests
 
             Assert.Equal(new object[] { 6.0 }, Host.Values(dec.Params.Output[0]));
             Assert.Equal(new object[] { "six" }, Host.Values(dec.Params.Output[1]));
-            Near(Point3d.Origin, ((Plane)Host.Values(dec.Params.Output[2])[0]).Origin);
+            Host.Near(Point3d.Origin, ((Plane)Host.Values(dec.Params.Output[2])[0]).Origin);
             Assert.Equal(new object[] { new Point3d(0, 2, 0), new Point3d(6, 2, 0) }, Host.Values(dec.Params.Output[3]));
             Assert.Equal(new object[] { "Default" }, Host.Values(dec.Params.Output[4]));
         }
@@ -366,7 +355,7 @@ namespace Selreto.Tests
             host.Solve();
 
             var boundary = Assert.IsAssignableFrom<Curve>(Assert.Single(Host.Values(dec.Params.Output[1])));
-            Near(new Point3d(4, 4, 0), boundary.GetBoundingBox(true).Max);
+            Host.Near(new Point3d(4, 4, 0), boundary.GetBoundingBox(true).Max);
             Assert.Equal(new object[] { "Dash" }, Host.Values(dec.Params.Output[2]));
             Assert.Equal(new object[] { 4.0 }, Host.Values(dec.Params.Output[3]));
             Assert.Equal(30, (double)Host.Values(dec.Params.Output[4])[0], 9);
@@ -432,10 +421,10 @@ namespace Selreto.Tests
 
             var objs = host.Rhino.Objects.ToList();
             Assert.Equal(2, objs.Count);
-            Near(new Point3d(0, 0, 5), ((TextEntity)objs[0].Geometry).Plane.Origin);
-            Near(new Point3d(0, 0, 5), ((LinearDimension)objs[1].Geometry).Plane.Origin);
+            Host.Near(new Point3d(0, 0, 5), ((TextEntity)objs[0].Geometry).Plane.Origin);
+            Host.Near(new Point3d(0, 0, 5), ((LinearDimension)objs[1].Geometry).Plane.Origin);
             // The defined goo stays where it was.
-            Near(Point3d.Origin, ((SelretoText)text.Params.Output[0].VolatileData.AllData(false).First()).Value.Plane.Origin);
+            Host.Near(Point3d.Origin, ((SelretoText)text.Params.Output[0].VolatileData.AllData(false).First()).Value.Plane.Origin);
         }
     }
 }

@@ -22,19 +22,9 @@ namespace Selreto.Tests
         public BlockTests() { Directory.CreateDirectory(dir); }
         public void Dispose() { Directory.Delete(dir, true); }
 
-        static void Near(Point3d expected, Point3d actual) => Assert.True(expected.EpsilonEquals(actual, 1e-9), expected + " <> " + actual);
         static Point3d Origin(Transform xf) => xf * Point3d.Origin;
         static Plane At(double x, double y) => new Plane(new Point3d(x, y, 0), Vector3d.XAxis, Vector3d.YAxis);
         static LineCurve Line(double x0, double x1) => new LineCurve(new Point3d(x0, 0, 0), new Point3d(x1, 0, 0));
-
-        // A Bake Objects component, input B true, baking whatever the output gives.
-        static BakeAtt Bake(Host host, IGH_Param output)
-        {
-            BakeAtt bake = host.Add(new BakeAtt());
-            bake.Params.Input[0].AddSource(output);
-            host.Wire(bake.Params.Input[3], true);
-            return bake;
-        }
 
         static List<IGH_Goo> Goos(IGH_Param output) => output.VolatileData.AllData(false).ToList();
 
@@ -62,7 +52,7 @@ namespace Selreto.Tests
         {
             var host = new Host();
             var create = DefineBlock(host, "Door", At(5, 0), Line(5, 15), new Point3d(6, 1, 0));
-            var bake = Bake(host, create.Params.Output[0]);
+            var bake = host.Bake(create.Params.Output[0]);
             host.Solve();
 
             Assert.Empty(Host.Messages(bake, GH_RuntimeMessageLevel.Warning));
@@ -70,12 +60,12 @@ namespace Selreto.Tests
             var parts = def.GetObjects();
             Assert.Equal(2, parts.Length);
             var line = (LineCurve)parts[0].Geometry;
-            Near(new Point3d(0, 0, 0), line.PointAtStart);
-            Near(new Point3d(10, 0, 0), line.PointAtEnd);
-            Near(new Point3d(1, 1, 0), ((Rhino.Geometry.Point)parts[1].Geometry).Location);
+            Host.Near(new Point3d(0, 0, 0), line.PointAtStart);
+            Host.Near(new Point3d(10, 0, 0), line.PointAtEnd);
+            Host.Near(new Point3d(1, 1, 0), ((Rhino.Geometry.Point)parts[1].Geometry).Location);
             var inst = Assert.Single(Instances(host.Rhino));
             Assert.Equal(def.Id, inst.InstanceDefinition.Id);
-            Near(new Point3d(5, 0, 0), Origin(inst.InstanceXform));
+            Host.Near(new Point3d(5, 0, 0), Origin(inst.InstanceXform));
             Assert.Equal(InstanceDefinitionUpdateType.Static, def.UpdateType);
         }
 
@@ -87,7 +77,7 @@ namespace Selreto.Tests
             host.Wire(create.Params.Input[0], Line(0, 4));
             host.Wire(create.Params.Input[2], "Shelf");
             host.Wire(create.Params.Input[4], dir);
-            Bake(host, create.Params.Output[0]);
+            host.Bake(create.Params.Output[0]);
             host.Solve();
 
             string file = Path.Combine(dir, "Shelf.3dm");
@@ -96,7 +86,7 @@ namespace Selreto.Tests
             Assert.Equal(InstanceDefinitionUpdateType.Linked, def.UpdateType);
             Assert.Equal(file, Path.GetFullPath(def.SourceArchive.Replace('\\', '/')));
             var read = Rhino.FileIO.File3dm.Read(file);
-            Near(new Point3d(4, 0, 0), ((Curve)read.Objects.Single().Geometry).PointAtEnd);
+            Host.Near(new Point3d(4, 0, 0), ((Curve)read.Objects.Single().Geometry).PointAtEnd);
             Assert.Single(Instances(host.Rhino));
         }
 
@@ -108,14 +98,14 @@ namespace Selreto.Tests
             var insert = host.Add(new Component_InsertBlock());
             host.Wire(insert.Params.Input[0], "Chair");
             host.Wire(insert.Params.Input[1], At(5, 5));
-            Bake(host, insert.Params.Output[0]);
+            host.Bake(insert.Params.Output[0]);
             host.Solve();
 
             var block = (SelretoBlock)Goos(insert.Params.Output[0]).Single();
             Assert.Equal("Chair", block.DefName);
             var inst = Assert.Single(Instances(host.Rhino));
             Assert.Equal(def.Id, inst.InstanceDefinition.Id);
-            Near(new Point3d(5, 5, 0), Origin(inst.InstanceXform));
+            Host.Near(new Point3d(5, 5, 0), Origin(inst.InstanceXform));
         }
 
         [Fact]
@@ -137,8 +127,8 @@ namespace Selreto.Tests
             var def = host.Rhino.InstanceDefinitions.Find("Part");
             Assert.Equal(InstanceDefinitionUpdateType.Linked, def.UpdateType);
             var line = (Curve)def.GetObjects().Single().Geometry;
-            Near(Point3d.Origin, line.PointAtStart);
-            Near(new Point3d(2, 0, 0), line.PointAtEnd);
+            Host.Near(Point3d.Origin, line.PointAtStart);
+            Host.Near(new Point3d(2, 0, 0), line.PointAtEnd);
             Assert.Empty(Instances(host.Rhino));
         }
 
@@ -160,7 +150,7 @@ namespace Selreto.Tests
             var import = host.Add(new Component_ImportBlock());
             host.Wire(import.Params.Input[0], dir);
             host.Wire(import.Params.Input[2], At(0, 7));
-            Bake(host, import.Params.Output[0]);
+            host.Bake(import.Params.Output[0]);
             host.Solve();
 
             var block = (SelretoBlock)Goos(import.Params.Output[0]).Single();
@@ -168,12 +158,12 @@ namespace Selreto.Tests
             Assert.Equal("Leg", block.efInstanceDef.Goos.OfType<SelretoBlock>().Single().DefName);
             var def = host.Rhino.InstanceDefinitions.Find("Table");
             Assert.Equal(InstanceDefinitionUpdateType.Linked, def.UpdateType);
-            Near(new Point3d(3, 0, 0), def.GetObjects().Select(o => o.Geometry).OfType<Curve>().Single().PointAtEnd);
+            Host.Near(new Point3d(3, 0, 0), def.GetObjects().Select(o => o.Geometry).OfType<Curve>().Single().PointAtEnd);
             var nested = def.GetObjects().OfType<InstanceObject>().Single();
             Assert.Equal("Leg", nested.InstanceDefinition.Name);
-            Near(new Point3d(1, 0, 0), Origin(nested.InstanceXform));
+            Host.Near(new Point3d(1, 0, 0), Origin(nested.InstanceXform));
             var inst = Assert.Single(Instances(host.Rhino));
-            Near(new Point3d(0, 7, 0), Origin(inst.InstanceXform));
+            Host.Near(new Point3d(0, 7, 0), Origin(inst.InstanceXform));
         }
 
         [Fact]
@@ -190,19 +180,19 @@ namespace Selreto.Tests
             host.Solve();
 
             Assert.Equal(new object[] { "Outer" }, Host.Values(decon.Params.Output[0]));
-            Near(new Point3d(100, 0, 0), ((Plane)Host.Values(decon.Params.Output[1]).Single()).Origin);
+            Host.Near(new Point3d(100, 0, 0), ((Plane)Host.Values(decon.Params.Output[1]).Single()).Origin);
             var geo = Host.Values(decon.Params.Output[2]);
             Assert.Equal(2, geo.Count);
             var line = (Curve)geo[0];
-            Near(new Point3d(102, 0, 0), line.PointAtEnd);
+            Host.Near(new Point3d(102, 0, 0), line.PointAtEnd);
             Assert.Equal(host.Rhino.InstanceDefinitions.Find("Outer").GetObjects()[0].Id.ToString(), line.GetUserString("(OBJECT_ID)"));
-            Near(new Point3d(101, 10, 0), (Point3d)geo[1]);
+            Host.Near(new Point3d(101, 10, 0), (Point3d)geo[1]);
 
             Host.ClickMenu(decon, "OneLevel");
             geo = Host.Values(decon.Params.Output[2]);
             Assert.Equal("OneLevel", decon.Message);
             Assert.Equal(2, geo.Count);
-            Near(new Point3d(100, 10, 0), Origin(((InstanceReferenceGeometry)geo[1]).Xform));
+            Host.Near(new Point3d(100, 10, 0), Origin(((InstanceReferenceGeometry)geo[1]).Xform));
         }
 
         [Fact]
@@ -222,12 +212,12 @@ namespace Selreto.Tests
             Assert.Equal(2, blocks.Count);
             Assert.Equal(top, blocks[0].ReferenceID);
             Assert.Equal("Lib:Door", blocks[1].DefName);
-            Near(new Point3d(0, 53, 0), Origin(blocks[1].xform));
+            Host.Near(new Point3d(0, 53, 0), Origin(blocks[1].xform));
 
             Host.ClickMenu(reference, "TopLevel");
             Assert.Equal(top, Goos(reference.Params.Output[0]).Cast<SelretoBlock>().Single().ReferenceID);
             Host.ClickMenu(reference, "All");
-            Near(new Point3d(0, 53, 0), Origin(((SelretoBlock)Goos(reference.Params.Output[0])[1]).xform));
+            Host.Near(new Point3d(0, 53, 0), Origin(((SelretoBlock)Goos(reference.Params.Output[0])[1]).xform));
         }
 
         [Fact]
@@ -264,13 +254,13 @@ namespace Selreto.Tests
             var host = new Host();
             var create = DefineBlock(host, "Step", Plane.WorldXY, Line(0, 1));
             var geometry = (Param_GenericObject)create.Params.Input[0].Sources[0];
-            Bake(host, create.Params.Output[0]);
+            host.Bake(create.Params.Output[0]);
             host.Solve();
             geometry.SetPersistentData(Line(0, 5));
             host.Solve();
 
             var def = Assert.Single(host.Rhino.InstanceDefinitions);
-            Near(new Point3d(5, 0, 0), ((Curve)def.GetObjects().Single().Geometry).PointAtEnd);
+            Host.Near(new Point3d(5, 0, 0), ((Curve)def.GetObjects().Single().Geometry).PointAtEnd);
             Assert.All(Instances(host.Rhino), i => Assert.Equal(def.Id, i.InstanceDefinition.Id));
         }
 
@@ -280,7 +270,7 @@ namespace Selreto.Tests
             var host = new Host();
             var create = DefineBlock(host, "Rail", Plane.WorldXY, Line(0, 1), null, Line(2, 3));
             host.Wire(create.Params.Input[1], new SelretoAttributes2(new ObjectAttributes { Name = "A" }), new SelretoAttributes2(new ObjectAttributes { Name = "B" }));
-            Bake(host, create.Params.Output[0]);
+            host.Bake(create.Params.Output[0]);
             host.Solve();
 
             var parts = host.Rhino.InstanceDefinitions.Find("Rail").GetObjects();
@@ -292,7 +282,7 @@ namespace Selreto.Tests
         {
             var host = new Host();
             var create = DefineBlock(host, null, Plane.WorldXY, Line(0, 1));
-            Bake(host, create.Params.Output[0]);
+            host.Bake(create.Params.Output[0]);
             host.Solve();
 
             Assert.Contains("Please specify a block name for each branch.", Host.Messages(create, GH_RuntimeMessageLevel.Error));
@@ -322,12 +312,12 @@ namespace Selreto.Tests
             var outer = host.Add(new Component_CreateBlock());
             outer.Params.Input[0].AddSource(inner.Params.Output[0]);
             host.Wire(outer.Params.Input[2], "Railing");
-            Bake(host, outer.Params.Output[0]);
+            host.Bake(outer.Params.Output[0]);
             host.Solve();
 
             var nested = (InstanceObject)host.Rhino.InstanceDefinitions.Find("Railing").GetObjects().Single();
             Assert.Equal("Baluster", nested.InstanceDefinition.Name);
-            Near(new Point3d(1, 0, 0), Origin(nested.InstanceXform));
+            Host.Near(new Point3d(1, 0, 0), Origin(nested.InstanceXform));
 
             host.Document.RemoveObject(inner, false);
             Assert.Null(EF_InstanceDefinitionTable.Find("Baluster", host.Document.DocumentID));

@@ -10,6 +10,8 @@ using Grasshopper.Kernel.Data;
 using Grasshopper.Kernel.Parameters;
 using Grasshopper.Kernel.Types;
 using Rhino;
+using Rhino.Geometry;
+using Selreto.Component.Attributes;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -52,6 +54,25 @@ namespace Selreto.Tests
         public Param_GenericObject Wire(IGH_Param input, params object[] items)
         {
             return Wire(input, new Dictionary<GH_Path, object[]> { { new GH_Path(0), items } });
+        }
+
+        /// <summary>A Bake Objects component, its Bake input true, baking the output's data.</summary>
+        public BakeAtt Bake(IGH_Param output)
+        {
+            BakeAtt bake = Add(new BakeAtt());
+            bake.Params.Input[0].AddSource(output);
+            Wire(bake.Params.Input[3], true);
+            return bake;
+        }
+
+        public static void Near(Point3d expected, Point3d actual)
+        {
+            Assert.True(expected.EpsilonEquals(actual, 1e-9), expected + " <> " + actual);
+        }
+
+        public static void Near(Vector3d expected, Vector3d actual)
+        {
+            Assert.True((expected - actual).Length < 1e-9, expected + " <> " + actual);
         }
 
         public void Solve()
