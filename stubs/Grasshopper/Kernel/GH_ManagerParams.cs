@@ -29,59 +29,45 @@ namespace Grasshopper.Kernel.Types
 
 namespace Grasshopper.Kernel.Parameters
 {
-    public class Param_Point : GH_PersistentParam<GH_Point>
+    public class Param_Point : GH_PrimitiveParam<GH_Point>
     {
-        public Param_Point() : base(new GH_InstanceDescription("Point", "Pt", "Contains a collection of three-dimensional points", "Params", "Primitive")) { }
-        protected override GH_GetterResult Prompt_Singular(ref GH_Point value) => GH_GetterResult.cancel;
-        protected override GH_GetterResult Prompt_Plural(ref List<GH_Point> values) => GH_GetterResult.cancel;
+        public Param_Point() : base("Point", "Pt", "Contains a collection of three-dimensional points") { }
         public override Guid ComponentGuid => new Guid("fbac3e32-f100-4292-8692-77240a42fd1a");
     }
 
-    public class Param_Boolean : GH_PersistentParam<GH_Boolean>
+    public class Param_Boolean : GH_PrimitiveParam<GH_Boolean>
     {
-        public Param_Boolean() : base(new GH_InstanceDescription("Boolean", "Bool", "Contains a collection of boolean values", "Params", "Primitive")) { }
-        protected override GH_GetterResult Prompt_Singular(ref GH_Boolean value) => GH_GetterResult.cancel;
-        protected override GH_GetterResult Prompt_Plural(ref List<GH_Boolean> values) => GH_GetterResult.cancel;
+        public Param_Boolean() : base("Boolean", "Bool", "Contains a collection of boolean values") { }
         public override Guid ComponentGuid => new Guid("cb95db89-6165-43b6-9c41-5702bc5bf137");
     }
 
-    public class Param_Plane : GH_PersistentParam<GH_Plane>
+    public class Param_Plane : GH_PrimitiveParam<GH_Plane>
     {
-        public Param_Plane() : base(new GH_InstanceDescription("Plane", "Pln", "Contains a collection of three-dimensional axis-systems", "Params", "Primitive")) { }
-        protected override GH_GetterResult Prompt_Singular(ref GH_Plane value) => GH_GetterResult.cancel;
-        protected override GH_GetterResult Prompt_Plural(ref List<GH_Plane> values) => GH_GetterResult.cancel;
+        public Param_Plane() : base("Plane", "Pln", "Contains a collection of three-dimensional axis-systems") { }
         public override Guid ComponentGuid => new Guid("4f8984c4-7c7a-4d69-b0a2-183cbb330d20");
     }
 
-    public class Param_Curve : GH_PersistentParam<GH_Curve>
+    public class Param_Curve : GH_PrimitiveParam<GH_Curve>
     {
-        public Param_Curve() : base(new GH_InstanceDescription("Curve", "Crv", "Contains a collection of generic curves", "Params", "Primitive")) { }
-        protected override GH_GetterResult Prompt_Singular(ref GH_Curve value) => GH_GetterResult.cancel;
-        protected override GH_GetterResult Prompt_Plural(ref List<GH_Curve> values) => GH_GetterResult.cancel;
+        public Param_Curve() : base("Curve", "Crv", "Contains a collection of generic curves") { }
         public override Guid ComponentGuid => new Guid("d5967b9f-e8ee-436b-a8ad-29fdcecf32d5");
     }
 
-    public class Param_Integer : GH_PersistentParam<GH_Integer>
+    public class Param_Integer : GH_PrimitiveParam<GH_Integer>
     {
-        public Param_Integer() : base(new GH_InstanceDescription("Integer", "Int", "Contains a collection of integer numbers", "Params", "Primitive")) { }
-        protected override GH_GetterResult Prompt_Singular(ref GH_Integer value) => GH_GetterResult.cancel;
-        protected override GH_GetterResult Prompt_Plural(ref List<GH_Integer> values) => GH_GetterResult.cancel;
+        public Param_Integer() : base("Integer", "Int", "Contains a collection of integer numbers") { }
         public override Guid ComponentGuid => new Guid("2e3ab970-8545-46bb-836c-1c11e5610bce");
     }
 
-    public class Param_StructurePath : GH_PersistentParam<GH_StructurePath>
+    public class Param_StructurePath : GH_PrimitiveParam<GH_StructurePath>
     {
-        public Param_StructurePath() : base(new GH_InstanceDescription("Path", "P", "Contains a collection of data-tree paths", "Params", "Primitive")) { }
-        protected override GH_GetterResult Prompt_Singular(ref GH_StructurePath value) => GH_GetterResult.cancel;
-        protected override GH_GetterResult Prompt_Plural(ref List<GH_StructurePath> values) => GH_GetterResult.cancel;
+        public Param_StructurePath() : base("Path", "P", "Contains a collection of data-tree paths") { }
         public override Guid ComponentGuid => new Guid("56c9c942-791f-4eeb-a4f0-82b93f1c0909");
     }
 
-    public class Param_Geometry : GH_PersistentParam<IGH_GeometricGoo>
+    public class Param_Geometry : GH_PrimitiveParam<IGH_GeometricGoo>
     {
-        public Param_Geometry() : base(new GH_InstanceDescription("Geometry", "Geo", "Contains a collection of generic geometry", "Params", "Primitive")) { }
-        protected override GH_GetterResult Prompt_Singular(ref IGH_GeometricGoo value) => GH_GetterResult.cancel;
-        protected override GH_GetterResult Prompt_Plural(ref List<IGH_GeometricGoo> values) => GH_GetterResult.cancel;
+        public Param_Geometry() : base("Geometry", "Geo", "Contains a collection of generic geometry") { }
         public override Guid ComponentGuid => new Guid("ac2bc2cb-70fb-4dd5-9c78-7e1ea97fe278");
         protected override IGH_GeometricGoo PreferredCast(object data) => GH_Convert.ToGeometricGoo(data);
     }
