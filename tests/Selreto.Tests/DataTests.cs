@@ -110,6 +110,32 @@ namespace Selreto.Tests
         }
 
         [Fact]
+        public void GraftParallelKeepsPrimaryAndSecondaryPathsInStepForNullsAndEmptyBranches()
+        {
+            var host = new Host();
+            var graft = host.Add(new Component_GraftParallel());
+            host.Wire(graft.Params.Input[0], Tree("{0}", Items(null, "a", null), "{1}", Items(), "{2}", Items("c", double.NaN, "d")));
+            host.Wire(graft.Params.Input[1], Tree("{0}", Items(1), "{1}", Items(2), "{2}", Items(3)));
+            host.Solve();
+
+            var paths = new[] { "{0;0}", "{0;1}", "{0;2}", "{1;0}", "{2;0}", "{2;1}", "{2;2}" };
+            Assert.Equal(paths, Host.Branches(graft.Params.Output[0]).Select(l => l.Split(':')[0]));
+            Assert.Equal(paths, Host.Branches(graft.Params.Output[1]).Select(l => l.Split(':')[0]));
+        }
+
+        [Fact]
+        public void GraftParallelCleanTreeGivesEveryNullAnEmptySecondaryList()
+        {
+            var host = new Host();
+            var graft = host.Add(new Component_GraftParallel());
+            host.Wire(graft.Params.Input[0], Tree("{0}", Items("a", null, "b", null)));
+            host.Wire(graft.Params.Input[1], Tree("{0}", Items("s0", "s1")));
+            Host.ClickMenu(graft, "Clean Tree");
+
+            Assert.Equal(new[] { "{0;0}: s0, s1", "{0;1}: ", "{0;2}: s0, s1", "{0;3}: " }, Host.Branches(graft.Params.Output[1]));
+        }
+
+        [Fact]
         public void GraftParallelCleanTreeChoiceSurvivesWriteAndRead()
         {
             var first = new Host();

@@ -169,6 +169,7 @@ namespace Selreto.Component.Data
                             // {0;1} with 3 items gives {0;1;0}, {0;1;1} and {0;1;2}.
                             path = tree.Paths[j];
                             path = path.AppendElement(k);
+                            list = new List<IGH_Goo>();
                             IGH_Goo itemData = tree.Branches[j][k];
 
                             if (!boolCleanTree || (object)itemData != null)

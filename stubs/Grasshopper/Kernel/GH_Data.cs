@@ -8,7 +8,7 @@ using Grasshopper.Kernel.Types;
 namespace Grasshopper.Kernel.Data
 {
     public enum GH_SimplificationMode { None, CollapseLeadingOverlaps, CollapseAllOverlaps, CollapseAll }
-    public enum GH_GraftMode { None, GraftAll, Greedy, Flatten }
+    [Flags] public enum GH_GraftMode { None = 0, GraftNullItems = 1, GraftEmptyLists = 2, GraftAll = 3, Greedy = 3, Flatten = 3 }
 
     public class GH_Path : IComparable<GH_Path>, IEquatable<GH_Path>
     {
@@ -151,17 +151,16 @@ namespace Grasshopper.Kernel.Data
             m_data.Clear();
             AppendRange(all, path ?? new GH_Path(0));
         }
-        public void Graft(bool ignoreEmptyBranches) => Graft(ignoreEmptyBranches ? GH_GraftMode.GraftAll : GH_GraftMode.Greedy);
         public void Graft(GH_GraftMode mode)
         {
-            // Every mode but None grafts (src's callers of Flatten expect each item on its own path); only Greedy keeps empty branches.
-            if (mode == GH_GraftMode.None) return;
+            // Every mode grafts each item to its own child path; the flags keep null items and empty lists ({p} -> empty {p;0}).
             var old = m_data.ToList();
             m_data.Clear();
             foreach (var kv in old)
             {
-                if (kv.Value.Count == 0) { if (mode == GH_GraftMode.Greedy) EnsurePath(kv.Key); continue; }
-                for (int i = 0; i < kv.Value.Count; i++) Append(kv.Value[i], kv.Key.AppendElement(i));
+                if (kv.Value.Count == 0 && mode.HasFlag(GH_GraftMode.GraftEmptyLists)) EnsurePath(kv.Key.AppendElement(0));
+                for (int i = 0; i < kv.Value.Count; i++)
+                    if (kv.Value[i] != null || mode.HasFlag(GH_GraftMode.GraftNullItems)) Append(kv.Value[i], kv.Key.AppendElement(i));
             }
         }
 
