@@ -138,6 +138,14 @@ namespace Selreto
             string text = string.Empty;
             DA.GetData(6, ref text);
 
+            // Mirroring places both points on the opposite rays through the origin, so the arc is
+            // drawn on the other side.
+            if (this.mirrorDim)
+            {
+                P1 = OR - (P1 - OR);
+                P2 = OR - (P2 - OR);
+            }
+
             var arc = GetArc(OR, P1, P2, offset, large);
 
             var ad = new AngularDimension(arc, 0);

@@ -254,7 +254,7 @@ namespace Selreto
             else
             {
                 int tempIndex = doc.DimStyles.CurrentIndex;
-                doc.DimStyles.SetCurrent(tempIndex, true);
+                doc.DimStyles.SetCurrent(this.DimStyle.Index, true);
 
                 Point3d tempPt;
                 Point2d[] pts = new Point2d[PolyCrv.PointCount];

@@ -178,6 +178,19 @@ namespace Selreto.Tests
         }
 
         [Fact]
+        public void DefineLeader_BakesInItsOwnStyleAndKeepsTheCurrentOne()
+        {
+            var host = new Host();
+            host.Rhino.DimStyles.Add("Arch");
+            var comp = LeaderOf(host, "Note", new Point3d(0, 0, 0), new Point3d(5, 5, 0));
+            host.Wire(comp.Params.Input[3], "Arch");
+            var leader = BakeSingle<Leader>(host, comp);
+
+            Assert.Equal("Arch", leader.DimensionStyle.Name);
+            Assert.Equal("Default", host.Rhino.DimStyles.Current.Name);
+        }
+
+        [Fact]
         public void DefineLinearDimension_BakesMeasuredLengthAlignedToPoints()
         {
             var host = new Host();
@@ -221,6 +234,23 @@ namespace Selreto.Tests
             Host.Near(new Point3d(2, 2, 0), dim.Plane.Origin);
             Assert.Equal("corner", dim.PlainText);
             Assert.Equal("Default", dim.DimensionStyle.Name);
+        }
+
+        [Fact]
+        public void DefineAngularDimension_MirrorMenuPutsTheArcOnTheOtherSide()
+        {
+            var host = new Host();
+            var comp = host.Add(new AddAngDim());
+            host.Wire(comp.Params.Input[0], new Point3d(0, 0, 0));
+            host.Wire(comp.Params.Input[1], new Point3d(100, 0, 0));
+            host.Wire(comp.Params.Input[2], new Point3d(0, 100, 0));
+            host.Wire(comp.Params.Input[3], 10.0);
+            Host.ClickMenu(comp, "Mirror dimension line");
+            var dim = BakeSingle<AngularDimension>(host, comp);
+
+            Assert.Equal(90, dim.NumericValue, 6);
+            Host.Near(new Point3d(-10, -10, 0), dim.GetBoundingBox(true).Min);
+            Host.Near(new Point3d(0, 0, 0), dim.GetBoundingBox(true).Max);
         }
 
         [Fact]

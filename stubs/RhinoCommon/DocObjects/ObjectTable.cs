@@ -49,7 +49,7 @@ namespace Rhino.DocObjects.Tables
         public Guid AddText(string text, Plane plane, double height, string fontName, bool bold, bool italic, TextJustification justification, ObjectAttributes attributes) =>
             Add(FileIO.File3dmObjectTable.MakeText(text, plane, height, fontName, justification), attributes);
         public Guid AddLeader(string text, Plane plane, IEnumerable<Point2d> points, ObjectAttributes attributes) =>
-            Add(FileIO.File3dmObjectTable.MakeLeader(text, plane, points), attributes);
+            Add(FileIO.File3dmObjectTable.MakeLeader(text, plane, points, doc.DimStyles.Current), attributes);
         public Guid AddLinearDimension(LinearDimension dimension, ObjectAttributes attributes) => Add(dimension, attributes);
         public Guid AddAngularDimension(AngularDimension dimension, ObjectAttributes attributes) => Add(dimension, attributes);
         public Guid AddRadialDimension(RadialDimension dimension, ObjectAttributes attributes) => Add(dimension, attributes);

@@ -151,6 +151,7 @@ namespace Rhino.DocObjects.Tables
             return true;
         }
         public DimensionStyle FindName(string name) => LiveByName(name);
+        public int Add(string name) => Append(new DimensionStyle { Name = name });
     }
 
     public class HatchPatternTable : CommonComponentTable<HatchPattern>

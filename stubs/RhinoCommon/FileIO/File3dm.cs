@@ -177,8 +177,9 @@ namespace Rhino.FileIO
 
         internal static TextEntity MakeText(string text, Plane plane, double height, string fontName, TextJustification justification) =>
             new TextEntity { PlainText = text, Plane = plane, TextHeight = height, Font = new Rhino.DocObjects.Font(fontName), Justification = justification };
-        internal static Leader MakeLeader(string text, Plane plane, IEnumerable<Point2d> points) =>
-            new Leader { PlainText = text, Plane = plane, Points2D = points?.ToArray() };
+        // Rhino's AddLeader takes the current dimension style, which the leader then keeps.
+        internal static Leader MakeLeader(string text, Plane plane, IEnumerable<Point2d> points, DimensionStyle style = null) =>
+            new Leader { PlainText = text, Plane = plane, Points2D = points?.ToArray(), ParentDimensionStyle = style };
 
         public Guid AddPoint(Point3d point, ObjectAttributes attributes) => AddObject(new Rhino.Geometry.Point(point), attributes);
         public Guid AddPointCloud(PointCloud cloud, ObjectAttributes attributes) => AddObject(cloud, attributes);
