@@ -274,6 +274,24 @@ namespace Selreto.Tests
         }
 
         [Fact]
+        public void DeconstructAttributesWithoutLayerOutputsADefaultLayer()
+        {
+            var host = new Host();
+            var att = host.Add(new Component_ObjAtt());
+            host.Wire(att.Params.Input[0], "Room");
+            host.Wire(att.Params.Input[1], "101");
+            host.Wire(att.Params.Input[2], "Slab");
+            var c = host.Add(new Component_DeconstructAtt());
+            Grow(c, GH_ParameterSide.Output, 4);
+            c.Params.Input[0].AddSource(att.Params.Output[0]);
+            host.Solve();
+
+            Assert.Empty(Host.Messages(c, GH_RuntimeMessageLevel.Error));
+            Assert.Equal(new object[] { "Room" }, Host.Values(c.Params.Output[0]));
+            Assert.False(Out<SelretoLayer>(c.Params.Output[3]).IsValid);
+        }
+
+        [Fact]
         public void DeconstructAttributesRejectsOtherInput()
         {
             var host = new Host();

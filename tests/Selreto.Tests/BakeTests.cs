@@ -59,6 +59,24 @@ namespace Selreto.Tests
         }
 
         [Fact]
+        public void BakeObjects_LeavesTheAttributesWiredIntoItUnchanged()
+        {
+            Host h = new Host();
+            var define = h.Add(new Component_ObjAtt());
+            h.Wire(define.Params.Input[0], "Type");
+            h.Wire(define.Params.Input[1], "Wall");
+            BakeAtt bake = h.Add(new BakeAtt());
+            h.Wire(bake.Params.Input[0], new Point3d(1, 0, 0));
+            bake.Params.Input[1].AddSource(define.Params.Output[0]);
+            h.Wire(bake.Params.Input[2], "Run1");
+            Host.PressButton(bake);
+
+            Assert.Equal("{0}(0)", Tag(h.Rhino.Objects.Single(), "Run1"));
+            var defined = (SelretoAttributes2)define.Params.Output[0].VolatileData.AllData(true).Single();
+            Assert.Null(defined.Attributes.GetUserString("BakeName(Run1)"));
+        }
+
+        [Fact]
         public void BakeObjects_RebakeUnderSameNameDeletesEarlierObjectsAndGroupsBranches()
         {
             Host h = new Host();
@@ -319,6 +337,40 @@ namespace Selreto.Tests
             Assert.All(objs, o => Assert.Equal("Out::Pts", file.AllLayers.FindIndex(o.Attributes.LayerIndex).FullPath));
             Assert.Empty(h.Rhino.Objects);
             Assert.Equal(-1, h.Rhino.Layers.FindByFullPath("Out::Pts", -1));
+        }
+    
+        static File3dm BakeToFilePressed(Host h, params object[] atts)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "selreto-bake-" + Guid.NewGuid().ToString("N") + ".3dm");
+            BakeToFile comp = h.Add(new BakeToFile());
+            h.Wire(comp.Params.Input[0], new Point3d(1, 0, 0), new Point3d(2, 0, 0), new Point3d(3, 0, 0));
+            h.Wire(comp.Params.Input[1], atts);
+            h.Wire(comp.Params.Input[2], "F1");
+            h.Wire(comp.Params.Input[3], path);
+            Host.PressButton(comp);
+            File3dm file = File3dm.Read(path);
+            File.Delete(path);
+            return file;
+        }
+
+        [Fact]
+        public void BakeToFile_EachItemStartsFromItsOwnAttributes()
+        {
+            File3dm file = BakeToFilePressed(new Host(), Att("A", "Zone", "North"), Att("B", "Fire", "EI60"));
+            List<File3dmObject> objs = file.Objects.ToList();
+            Assert.Equal(new[] { "North", null, "North" }, objs.Select(o => o.Attributes.GetUserString("Zone")).ToArray());
+            Assert.Equal(new[] { null, "EI60", null }, objs.Select(o => o.Attributes.GetUserString("Fire")).ToArray());
+        }
+
+        [Fact]
+        public void BakeToFile_DeletesOnlyTheLayersItCreated()
+        {
+            Host h = new Host();
+            int keep = h.Rhino.Layers.Add(new Layer { Name = "Keep" });
+            h.Rhino.Layers.Add(new Layer { Name = "Me", ParentLayerId = h.Rhino.Layers[keep].Id });
+            BakeToFilePressed(h, Att("Keep::Me", null, null), Att("Arch::Walls", null, null));
+            Assert.NotEqual(-1, h.Rhino.Layers.FindByFullPath("Keep::Me", -1));
+            Assert.Equal(-1, h.Rhino.Layers.FindByFullPath("Arch::Walls", -1));
         }
     }
 }

@@ -247,7 +247,7 @@ namespace Selreto.Component.Attributes
                                 // entry reuses the attributes of the item before it.
                                 if (attList[j % attList.Count] != null)
                                 {
-                                    defaultAtt = FrontUTFunctions.GetEfAtt2FromTrueGoo(attList[j % attList.Count]);
+                                    defaultAtt = new SelretoAttributes2(FrontUTFunctions.GetEfAtt2FromTrueGoo(attList[j % attList.Count]));
                                     var efLayer = new SelretoLayer();
 
                                     if (defaultAtt.Layer != null)

@@ -185,6 +185,7 @@ namespace Selreto.Component.Attributes
 
                 var BranchList= objsTree.Paths;
                 var listLayerIndex = new List<int>();
+                int layerCount = doc.Layers.Count;
                 var outLayerMap = new Dictionary<int, int>();
 
                 for (int b=0; b<=BranchList.Count-1; b++)
@@ -220,20 +221,21 @@ namespace Selreto.Component.Attributes
                                     // Items wrap the same way, so one attribute in a branch
                                     // applies to every object in it. A null attribute item leaves
                                     // att holding the values copied for the previous object,
-                                    // because att lives outside both loops.
+                                    // because att lives outside both loops; any other starts fresh.
                                     if (attList[o% attList.Count] != null)
                                     {
                                         attList[o % attList.Count].CastTo<SelretoAttributes>(out objAtt);
+                                        att = new SelretoAttributes();
                                         att.CopyFromAttributes(objAtt);
 
                                         SelretoLayer newLayer = new SelretoLayer();
                                         newLayer.CopyFromEfLayer(objAtt.Layer);
-                                        // The layer is created in the active document only to
-                                        // obtain an index. It is deleted again after the file is
-                                        // written; -1 means it was not added and is not tracked.
+                                        // A layer created in the active document only to obtain
+                                        // an index is deleted again after the file is written; a
+                                        // layer that was already there, or -1, is not tracked.
                                         int colorLayerIndex = FrontUTFunctions.addLayer(newLayer, doc, false);
                                         att.LayerIndex = colorLayerIndex;
-                                        if(colorLayerIndex!=-1)
+                                        if(colorLayerIndex>=layerCount)
                                         listLayerIndex.Add(colorLayerIndex);
                                     }//if attList is null
                                 }

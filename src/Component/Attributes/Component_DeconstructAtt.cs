@@ -146,8 +146,8 @@ namespace Selreto.Component.Attributes
 					thislay = efatt2.Layer;
 					SelretoLayer layer = new SelretoLayer();
 
-					// An invalid layer is output as a default-constructed layer.
-					if(thislay.IsValid)
+					// A missing or invalid layer is output as a default-constructed layer.
+					if(thislay != null && thislay.IsValid)
 					{
 						layer.CopyFromEfLayer(thislay);
 
