@@ -85,7 +85,8 @@ namespace Selreto.Tests
             h.Solve();
 
             Assert.Equal("Maintain Structure", c.Message);
-            Assert.Equal(new[] { "{0}: {0, 0, 0}, {1, 0, 0}", "{1}: {2, 0, 0}" }, Host.Branches(c.Params.Output[0]));
+            Assert.Equal(new[] { "{0}: Referenced Point, Referenced Point", "{1}: Referenced Point" }, Host.Branches(c.Params.Output[0]));
+            Assert.Equal(new object[] { new Point3d(0, 0, 0), new Point3d(1, 0, 0), new Point3d(2, 0, 0) }, Host.Values(c.Params.Output[0]));
             Assert.All(c.Params.Output[0].VolatileData.AllData(true), g => Assert.True(((IGH_GeometricGoo)g).IsReferencedGeometry));
         }
 
@@ -208,6 +209,16 @@ namespace Selreto.Tests
             Assert.Equal(new[] { "{0;0;0}: line", "{0;1;0}: dot" }, Tree(c.Params.Output[0]));
         }
 
+        [Fact]
+        public void RefTypeLeavesTheTextItIsGivenUnchanged()
+        {
+            Host h = new Host();
+            Component_RefType c = h.Add(new Component_RefType());
+            var source = h.Wire(c.Params.Input[0], "Line", "13");
+            h.Solve();
+            Assert.Equal(new object[] { "Line", "13" }, Host.Values(source));
+        }
+
         // ---- 02 Filter ----
 
         [Fact]
@@ -306,6 +317,7 @@ namespace Selreto.Tests
         [InlineData("13", "dot dot")]
         [InlineData("*", "point line dot dot")]
         [InlineData("Curve", "line")]
+        [InlineData("Point", "point")]
         public void FilterTypePassesOnlyMatchingItems(string type, string found)
         {
             Host h = new Host();
@@ -377,6 +389,28 @@ namespace Selreto.Tests
             h.Rhino.Objects.Delete(h.Rhino.Objects.First(o => o.Attributes.Name == "first"), true);
             Assert.Equal("quiet", Found(c.Params.Output[0]));
             Host.ClickMenu(c, "Disable auto update referenced objects"); // RhinoDoc's events are static: mute it for later tests
+        }
+
+        [Theory]
+        [InlineData(typeof(Component_RefBake))]
+        [InlineData(typeof(Component_RefLayer))]
+        [InlineData(typeof(Component_RefType))]
+        [InlineData(typeof(Component_FilterLayer))]
+        public void RemovedComponentStopsListeningToTheDocument(Type type)
+        {
+            Host h = new Host();
+            int walls = h.Rhino.Layers.Add(new Layer { Name = "Walls" });
+            Guid id = Obj(h, "wall", a => a.LayerIndex = walls, "BakeName(Walls)", "{0}(0)");
+            var c = h.Add((GH_Component)Activator.CreateInstance(type));
+            int input = c is Component_FilterLayer ? 1 : 0;
+            if (input == 1) ((GH_PersistentParam<IGH_GeometricGoo>)c.Params.Input[0]).SetPersistentData(Goos(id));
+            ((GH_PersistentParam<GH_String>)c.Params.Input[input]).SetPersistentData(c is Component_RefType ? "*" : "Walls");
+            Host.ClickMenu(c, "Disable auto update referenced objects");
+            Assert.Equal("wall", Found(c.Params.Output[0]));
+
+            h.Document.RemoveObject(c, false);
+            h.Rhino.Objects.Delete(h.Rhino.Objects.Find(id), true);
+            Obj(h, "later", a => a.LayerIndex = walls, "BakeName(Walls)", "{0}(1)");
         }
 
         [Fact]

@@ -69,6 +69,7 @@ namespace Selreto.Component.Attributes
         public override void RemovedFromDocument(GH_Document document)
         {
             Params.ParameterSourcesChanged -= AnyParamChanged;
+            base.RemovedFromDocument(document);
 
         }
 

@@ -74,6 +74,7 @@ namespace Selreto.Component.Reference
         public override void RemovedFromDocument(GH_Document document)
         {
             this.Params.ParameterSourcesChanged -= AnyParamChanged;
+            base.RemovedFromDocument(document);
             
         }
 

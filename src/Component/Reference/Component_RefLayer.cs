@@ -51,6 +51,7 @@ namespace Selreto.Component.Reference
         {
             // Detaching stops a removed component from reacting to parameter changes.
             Params.ParameterSourcesChanged -= AnyParamChanged;
+            base.RemovedFromDocument(document);
 
         }
 

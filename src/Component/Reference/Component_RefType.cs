@@ -56,6 +56,7 @@ namespace Selreto.Component.Reference
         public override void RemovedFromDocument(GH_Document document)
         {
             Params.ParameterSourcesChanged -= AnyParamChanged;
+            base.RemovedFromDocument(document);
 
         }
 
@@ -111,6 +112,8 @@ namespace Selreto.Component.Reference
             //get input Value parameters
             GH_Structure<GH_String> typeList = new GH_Structure<GH_String>();
             if (! DA.GetDataTree(0, out typeList)) { return; }
+            // The wildcard form is written into a copy, so the input's own text stays as given.
+            typeList = typeList.Duplicate();
 
             if (typeList.DataCount.Equals(0)) { return; }
 

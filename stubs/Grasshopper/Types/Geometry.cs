@@ -15,7 +15,7 @@ namespace Grasshopper.Kernel.Types
         public override bool IsValid { get { return m_value.IsValid; } }
         public override string TypeName { get { return "Point"; } }
         public override string TypeDescription { get { return "A 3D point"; } }
-        public override string ToString() { return string.Format("{{{0}, {1}, {2}}}", Fmt(m_value.X), Fmt(m_value.Y), Fmt(m_value.Z)); }
+        public override string ToString() { return IsReferencedGeometry ? "Referenced Point" : string.Format("{{{0}, {1}, {2}}}", Fmt(m_value.X), Fmt(m_value.Y), Fmt(m_value.Z)); }
         internal static string Fmt(double d) { return d.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture); }
         public override IGH_GeometricGoo DuplicateGeometry() { return new GH_Point(this); }
         public override BoundingBox Boundingbox { get { return new BoundingBox(m_value, m_value); } }
