@@ -96,7 +96,7 @@ namespace Selreto
             // inner dots are dropped too, so "a.b" becomes ".ab".
             extension = extension.Replace(".", "");
             extension = "." + extension;
-            string fullname = fullpath + filename + extension;
+            string fullname = fullpath + saveFileName + extension;
             if (!string.IsNullOrEmpty(fullpath))
             {
                 if (!Directory.Exists(fullpath))
@@ -110,6 +110,7 @@ namespace Selreto
                         string info = "folder " + fullpath + " could not be created. Try setting a local folder.";
                         Info.Add(info);
                         AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, info);
+                        doc.Objects.Delete(temporaryNewObjects, true);
                         DA.SetDataList(0, Info);
                         return;
                     }

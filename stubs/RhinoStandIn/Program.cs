@@ -2,7 +2,8 @@
 //   RhinoStandIn.exe /runscript="!-_Loadscript ""S.rvb"" -_Runscript (OpenFile""D.gh"",false,""id"")" "W.rws"
 //   RhinoStandIn.exe /runscript="!-_Loadscript ""S.rvb"" -_Runscript (NewWorksession""D.gh"",""W.rws"")" "M.3dm"
 // It opens the file (a worksession names its model as the first "….3dm" path in its text), and when the
-// script file and the definition exist it does what the startup script would: OpenFile(gh, false, id)
+// script file defines the subroutine called (Sub OpenFile / Sub NewWorksession) and the definition exists,
+// it does what that subroutine would: OpenFile(gh, false, id)
 // solves and saves the model (here: the model is rewritten, so its write time changes), OpenFile(gh, true, id)
 // only opens it, NewWorksession(gh, rws) writes a worksession naming the model. Then it stays open, as Rhino
 // does, until it is killed (at most 60 s).
@@ -22,7 +23,8 @@ static class Program
         string model = file.EndsWith(".rws", StringComparison.OrdinalIgnoreCase) && File.Exists(file)
             ? Regex.Match(File.ReadAllText(file), @"[^@\x00-\x1f]+\.3dm").Value : file;
         string[] call = m.Groups[3].Value.Split(',');
-        if (m.Success && call.Length > 1 && File.Exists(m.Groups[1].Value) && File.Exists(call[0]) && File.Exists(model))
+        if (m.Success && call.Length > 1 && File.Exists(m.Groups[1].Value) && File.Exists(call[0]) && File.Exists(model)
+            && Regex.IsMatch(File.ReadAllText(m.Groups[1].Value), @"(?im)^\s*Sub\s+" + m.Groups[2].Value + @"\b"))
         {
             if (m.Groups[2].Value == "OpenFile" && call[1] == "false")
             {

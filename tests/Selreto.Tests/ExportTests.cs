@@ -83,10 +83,34 @@ namespace Selreto.Tests
                 Host.PressButton(ex);
             Assert.Contains(Host.Messages(ex, GH_RuntimeMessageLevel.Warning), m => m.Contains(warning));
             Assert.DoesNotContain(Host.Values(ex.Params.Output[0]), v => v.ToString().StartsWith("File was successfully saved"));
-            // The original stays as it was. (When the folder fails, the code returns before it
-            // deletes its temporary copy, so the copy is left in the document.)
+            // The original stays as it was, and its temporary copy is gone.
             Assert.Equal(new Point3d(1, 2, 0), ((Rhino.Geometry.Point)h.Rhino.Objects.FindId(id).Geometry).Location);
-            if (locked) Assert.Single(h.Rhino.Objects);
+            Assert.Single(h.Rhino.Objects);
+            Clean(folder);
+        }
+
+        [Fact]
+        public void Export_NameTypedWithExtension_IsWrittenOnce()
+        {
+            Host h = new Host();
+            string folder = NewFolder();
+            exportDWG ex = Export(h, folder, "dwg", new[] { Pt(h, 1, 2) });
+            ex.Params.Input[1].RemoveAllSources();
+            h.Wire(ex.Params.Input[1], "parts.dwg");
+            Host.PressButton(ex);
+            Assert.Contains("File was successfully saved to: " + folder + "\\parts.dwg", Host.Values(ex.Params.Output[0]));
+            Clean(folder);
+        }
+
+        [Fact]
+        public void Export_UncreatableFolder_LeavesNoCopies()
+        {
+            Host h = new Host();
+            Guid[] ids = { Pt(h, 1, 2), Pt(h, 3, 4) };
+            string folder = NewFolder();
+            File.WriteAllText(Path.Combine(folder, "blocker"), "");
+            Host.PressButton(Export(h, Path.Combine(folder, "blocker") + "/sub", "dwg", ids));
+            Assert.Equal(ids, h.Rhino.Objects.Select(o => o.Id).ToArray());
             Clean(folder);
         }
     }

@@ -9,6 +9,7 @@ using Grasshopper.GUI.Canvas;
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Special;
 using Microsoft.Win32;
+using Rhino.FileIO;
 using Selreto.Component.Test;
 using Xunit;
 
@@ -16,40 +17,51 @@ namespace Selreto.Tests
 {
     /// <summary>
     /// Rhino 6 is the stand-in program stubs/RhinoStandIn, entered in Mono's registry where the
-    /// component looks for Rhino's path.
+    /// component looks for Rhino's path. The shipped preset files are installed as an install
+    /// would: the Selreto folder beside the plug-in, copied into %APPDATA%\Grasshopper\6\Libraries.
     /// </summary>
     public class WorkflowTests : IDisposable
     {
         const string InstallKey = "SOFTWARE\\McNeel\\Rhinoceros\\6.0\\Install";
         readonly bool hadKey = Registry.LocalMachine.OpenSubKey(InstallKey) != null;
         readonly string folder = Path.Combine(Path.GetTempPath(), "selreto-workflow-" + Guid.NewGuid().ToString("N"));
+        readonly string appData = Environment.GetEnvironmentVariable("APPDATA");
 
-        // CodeBase: the tests may run from a shadow copy, without the stand-in beside them.
+        // CodeBase: the tests may run from a shadow copy, without the stand-in and the presets beside them.
         public WorkflowTests()
         {
-            Directory.CreateDirectory(folder);
+            string bin = Path.GetDirectoryName(new Uri(typeof(WorkflowTests).Assembly.CodeBase).LocalPath);
+            Directory.CreateDirectory(Presets);
+            foreach (string f in Directory.GetFiles(Path.Combine(bin, "Selreto")))
+                File.Copy(f, Path.Combine(Presets, Path.GetFileName(f)));
+            // The preset folder is %APPDATA%\Grasshopper\6\Libraries\Selreto (backslashes: MONO_IOMAP=all).
+            Environment.SetEnvironmentVariable("APPDATA", Path.Combine(folder, "appdata"));
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstallKey))
-                key.SetValue("ExePath", Path.Combine(Path.GetDirectoryName(new Uri(typeof(WorkflowTests).Assembly.CodeBase).LocalPath), "RhinoStandIn.exe"));
+                key.SetValue("ExePath", Path.Combine(bin, "RhinoStandIn.exe"));
         }
 
         public void Dispose()
         {
             if (!hadKey) Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\McNeel", false);
+            Environment.SetEnvironmentVariable("APPDATA", appData);
             Directory.Delete(folder, true);
         }
+
+        string Presets => Path.Combine(folder, "appdata", "Grasshopper", "6", "Libraries", "Selreto");
+        string Script => Path.Combine(Presets, "StartGrasshopperFile.rvb");
 
         string Model => Path.Combine(folder, "stage.3dm");
         string Rws => Path.Combine(folder, "stage.rws");
 
-        /// <summary>A stage saved an hour ago: its model, a worksession naming it, its definition and the startup script.</summary>
+        /// <summary>A stage saved an hour ago from the templates: its model, a worksession naming it, its definition; without rvb the startup script is gone.</summary>
         DateTime MakeStage(bool gh = true, bool rvb = true, bool rws = true, bool rwsNamesModel = true)
         {
-            File.WriteAllText(Model, "model");
+            File.Copy(Path.Combine(Presets, "Template_MM.3dm"), Model);
             DateTime saved = DateTime.Now.AddHours(-1);
             File.SetLastWriteTime(Model, saved);
             if (rws) File.WriteAllText(Rws, "\u0003\u0001@" + (rwsNamesModel ? Model : "none") + "\u0000\u0002");
-            if (gh) File.WriteAllText(Path.Combine(folder, "stage.gh"), "definition");
-            if (rvb) File.WriteAllText(Path.Combine(folder, "start.rvb"), "script");
+            if (gh) File.Copy(Path.Combine(Presets, "Template.gh"), Path.Combine(folder, "stage.gh"));
+            if (!rvb) File.Delete(Script);
             return saved;
         }
 
@@ -63,7 +75,7 @@ namespace Selreto.Tests
                 wf.Params.RegisterInputParam(wf.CreateParameter(GH_ParameterSide.Input, i));
             }
             h.Wire(wf.Params.Input[0], Rws);
-            h.Wire(wf.Params.Input[3], Path.Combine(folder, "start.rvb"));
+            h.Wire(wf.Params.Input[3], Script);
             wf.RetryLocalKeyDown(new GH_MenuTextBox { Text = retry }, new KeyEventArgs(Keys.D1));
             wf.TimeoutLocalKeyDown(new GH_MenuTextBox { Text = timeout }, new KeyEventArgs(Keys.Return));
             return wf;
@@ -179,18 +191,22 @@ namespace Selreto.Tests
         }
 
         [Fact]
+        public void Workflow_BakeAllButtonInDefinition_ItsIdIsPassedToScript()
+        {
+            MakeStage();
+            Guid id = Guid.NewGuid();
+            File.AppendAllText(Path.Combine(folder, "stage.gh"), new Param_BakeButton().ComponentGuid + " " + id + "\n");
+            Host h = new Host();
+            Component_Workflow wf = Workflow(h, "1", "1");
+            h.Solve();
+            ((AutorunAttributes)wf.Attributes).RespondToMouseDoubleClick(null, new GH_CanvasMouseEvent(MouseButtons.Left, PointF.Empty));
+            wf.RhinoProcess.Kill();
+            Assert.Contains(",true,\"\"" + id + "\"\")", wf.RhinoProcess.StartInfo.Arguments);
+        }
+
+        [Fact]
         public void Workflow_CreateNewStage_CopiesTemplatesAndRhinoWritesWorksession()
         {
-            // The preset folder is %APPDATA%\Grasshopper\6\Libraries\Selreto (backslashes: MONO_IOMAP=all).
-            string appData = Path.Combine(folder, "appdata");
-            string presets = Path.Combine(appData, "Grasshopper", "6", "Libraries", "Selreto");
-            Directory.CreateDirectory(presets);
-            File.WriteAllText(Path.Combine(presets, "Template_MM.3dm"), "mm");
-            File.WriteAllText(Path.Combine(presets, "Template_Inch.3dm"), "inch");
-            File.WriteAllText(Path.Combine(presets, "Template.gh"), "gh");
-            File.WriteAllText(Path.Combine(presets, "StartGrasshopperFile.rvb"), "script");
-            string was = Environment.GetEnvironmentVariable("APPDATA");
-            Environment.SetEnvironmentVariable("APPDATA", appData);
             Host h = new Host();
             Component_Workflow wf = h.Add(new Component_Workflow());
             EventHandler fill = (s, e) =>
@@ -213,12 +229,11 @@ namespace Selreto.Tests
             finally
             {
                 Application.Idle -= fill;
-                Environment.SetEnvironmentVariable("APPDATA", was);
                 if (wf.RhinoProcess != null && !wf.RhinoProcess.HasExited) wf.RhinoProcess.Kill();
             }
             string stage = Path.Combine(folder, "Part_7_Base");
-            Assert.Equal("mm", File.ReadAllText(stage + ".3dm"));
-            Assert.Equal("gh", File.ReadAllText(stage + ".gh"));
+            Assert.NotNull(File3dm.Read(stage + ".3dm"));
+            Assert.Equal(File.ReadAllText(Path.Combine(Presets, "Template.gh")), File.ReadAllText(stage + ".gh"));
             Assert.Equal("@" + stage + ".3dm", File.ReadAllText(stage + ".rws"));
             GH_Panel panel = (GH_Panel)wf.Params.Input[0].Sources.Single();
             Assert.Equal("Part_7_Base", panel.UserText);

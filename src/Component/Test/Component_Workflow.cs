@@ -327,7 +327,7 @@ namespace Selreto.Component.Test
             }
             else
             {
-                // The definition is read only to find the "Bake All Selreto" object, whose id is
+                // The definition is read only to find the "Bake All Selreto (R6)" object, whose id is
                 // passed to the startup script. If no such object is found, the id from an earlier
                 // solve, or Guid.Empty, is kept.
                 GH_DocumentIO documentIO = new GH_DocumentIO();
@@ -335,7 +335,7 @@ namespace Selreto.Component.Test
                 {
                     foreach (IGH_DocumentObject obj in documentIO.Document.Objects)
                     {
-                        if (obj.Name == "Bake All Selreto")
+                        if (obj.Name == "Bake All Selreto (R6)")
                         {
                             BakeAllID = obj.InstanceGuid;
                         }

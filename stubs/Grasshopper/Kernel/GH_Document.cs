@@ -156,12 +156,30 @@ namespace Grasshopper.Kernel
         public void ExpireSolution() { foreach (var a in ActiveObjects().ToList()) a.ExpireSolution(false); }
     }
 
-    // Reading .gh files needs Grasshopper's archive format; the stand-in opens nothing.
+    // Opens a definition in the stand-in's own plain text format, not Grasshopper's archive: a first line
+    // "SELRETO-STANDIN-GH", then one object a line, "ComponentGuid InstanceGuid"; each object is made by the
+    // component server and keeps its instance id.
     public class GH_DocumentIO
     {
         public GH_DocumentIO() { Document = new GH_Document(false); }
         public GH_DocumentIO(GH_Document doc) { Document = doc; }
         public GH_Document Document { get; private set; }
-        public bool Open(string path) => false;
+        public bool Open(string path)
+        {
+            try
+            {
+                var lines = System.IO.File.ReadAllLines(path).Where(l => l.Trim() != "").ToList();
+                if (lines.FirstOrDefault() != "SELRETO-STANDIN-GH") return false;
+                foreach (var ids in lines.Skip(1).Select(l => l.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)))
+                {
+                    var obj = Instances.ComponentServer.EmitObject(new Guid(ids[0]));
+                    if (obj == null) return false;
+                    obj.NewInstanceGuid(new Guid(ids[1]));
+                    Document.AddObject(obj, false);
+                }
+                return true;
+            }
+            catch (Exception) { return false; }
+        }
     }
 }
