@@ -103,7 +103,7 @@ namespace Selreto
             DA.GetData(4, ref DimStyle);
             string OverwriteText = string.Empty;
             DA.GetData("Overwrite Text", ref OverwriteText);
-            var dimensionStyle = Rhino.RhinoDoc.ActiveDoc.DimStyles.FindName(DimStyle);
+            var dimensionStyle = Rhino.RhinoDoc.ActiveDoc.DimStyles.FindName(DimStyle) ?? Rhino.RhinoDoc.ActiveDoc.DimStyles.Current;
             var xaxis = new Vector3d(Tip-Center);
             xaxis.Unitize();
             if (DimPoint == Point3d.Unset)

@@ -78,6 +78,7 @@ namespace Selreto
 
             // The style is looked up by name in the active Rhino document.
             DimensionStyle style = Rhino.RhinoDoc.ActiveDoc.DimStyles.FindName(styleName);
+            if (style == null) style = Rhino.RhinoDoc.ActiveDoc.DimStyles.Current;
 
 
             // If Tip equals Center the direction is zero-length, and the text point ends up at the
