@@ -251,9 +251,9 @@ namespace Selreto
                 textEntity.TextVerticalAlignment = vert;
             }
 
-            // The font is set unconditionally, unlike size and justification, which keep the
-            // style's values when unset.
-            textEntity.Font = new Rhino.DocObjects.Font(font);            
+            // Like size and justification, an empty font keeps the style's font.
+            if (!string.IsNullOrEmpty(font))
+                textEntity.Font = new Rhino.DocObjects.Font(font);            
 
             string outputType = GetValue("OutputType", "Text");
             SelretoText selretoText = new SelretoText(textEntity);
