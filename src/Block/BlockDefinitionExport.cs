@@ -232,7 +232,7 @@ namespace Selreto.Block
                 }
             }
             string f = "\"" + savedPath + "\"";
-            string pString = origin.X.ToString() + "," + origin.Y.ToString() + "," + origin.Z.ToString();
+            string pString = origin.X.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + origin.Y.ToString(System.Globalization.CultureInfo.InvariantCulture) + "," + origin.Z.ToString(System.Globalization.CultureInfo.InvariantCulture);
             // Select returns how many objects were selected. Zero means nothing is exported and
             // the message stays empty.
             if (doc.Objects.Select(IDs, true)>0)
