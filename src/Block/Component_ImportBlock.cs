@@ -109,7 +109,7 @@ namespace Selreto.Block
                     string impName = Path.GetFileNameWithoutExtension(importPath);
                 
                     GH_Document doc1 = OnPingDocument();
-                    EF_InstanceDefinition idef = EF_InstanceDefinitionTable.Find(blockName,doc1.DocumentID); //get linked block 
+                    EF_InstanceDefinition idef = EF_InstanceDefinitionTable.Find(impName,doc1.DocumentID); //get linked block 
                     List<IGH_GeometricGoo> objectsGoo = new List<IGH_GeometricGoo>(); //clean Rhin geometry expose
                     List<SelretoAttributes2> newObjectsAttr = new List<SelretoAttributes2>(); //clean rhinoobjectattributes
 
