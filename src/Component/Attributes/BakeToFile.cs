@@ -82,10 +82,6 @@ namespace Selreto.Component.Attributes
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             RhinoDoc doc = RhinoDoc.ActiveDoc;
-            // Layers are added to and deleted from the active document during the bake. Undo
-            // recording is switched off for this and switched back on in the catch block and at
-            // the end.
-            doc.UndoRecordingEnabled = false;
             bool groupObjects = GetValue("groupObject", false);
             List<string> messages = new List<string>();
 
@@ -125,6 +121,10 @@ namespace Selreto.Component.Attributes
             if (Path.GetExtension(modelPath) != ".3dm")
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The output path must be a .3dm file");
 
+            // Layers are added to and deleted from the active document during the bake. Undo
+            // recording is switched off for this and switched back on in the catch block and
+            // whenever the try block is left.
+            doc.UndoRecordingEnabled = false;
             try
             {
                 // Checked before any geometry is collected so nothing is built for a file that
@@ -289,8 +289,10 @@ namespace Selreto.Component.Attributes
                                 // afterwards.
                                 if (!outLayerMap.ContainsKey(att.LayerIndex))
                                     outLayerMap.Add(att.LayerIndex, outLayerMap.Count);
+                                int docLayerIndex = att.LayerIndex;
                                 att.LayerIndex = outLayerMap[att.LayerIndex];
                                 var guid = AddGooObjectToFile(obj_geo, att, file);
+                                att.LayerIndex = docLayerIndex;
                             }
                         }
                     }
@@ -323,6 +325,10 @@ namespace Selreto.Component.Attributes
                 else
                     AddRuntimeMessage(GH_RuntimeMessageLevel.Warning,
                     "Something went wrong. Please double-triple check your data tree structures to see if they all line up");
+            }
+            finally
+            {
+                doc.UndoRecordingEnabled = true;
             }
             doc.UndoRecordingEnabled = true;
             DA.SetDataList(0, messages);
