@@ -429,7 +429,9 @@ namespace Selreto.Component.Reference
                                             if (gHPath.FromString(ghbr)
                                                 && int.TryParse(utItem, out itemInt))
                                             {
-                                                gBake.Insert(EF_GH_Convert.IDToGoo(g.Id), gHPath, itemInt);
+                                                List<IGH_GeometricGoo> branch = gBake.EnsurePath(gHPath);
+                                                while (branch.Count <= itemInt) { branch.Add(null); }
+                                                branch[itemInt] = EF_GH_Convert.IDToGoo(g.Id);
                                             }
                                         }
                                     }
