@@ -549,7 +549,14 @@ namespace Selreto.Component.Test
             {
                 return false;
             }
-            System.IO.File.Copy(temp, path, false);
+            try
+            {
+                System.IO.File.Copy(temp, path, false);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
             return true;
         }
         private bool createBlankGHFile(string path)
@@ -560,7 +567,14 @@ namespace Selreto.Component.Test
             {
                 return false;
             }
-            System.IO.File.Copy(temp, path, false);
+            try
+            {
+                System.IO.File.Copy(temp, path, false);
+            }
+            catch (Exception)
+            {
+                return false;
+            }
             return true;
         }
         public bool CheckPath()
