@@ -547,9 +547,9 @@ namespace Selreto {
                 foreach (IGH_Param p2 in p.Sources) {
                     if (p2 is GH_ValueList) {
                         GH_ValueList valueList = p2 as GH_ValueList;
-                        // CreateAttributes replaces the list's attributes before its bounds are
-                        // read.
-                        valueList.CreateAttributes();
+                        // The list's layout is refreshed before its bounds are read.
+                        valueList.Attributes.ExpireLayout();
+                        valueList.Attributes.PerformLayout();
                         float w = valueList.Attributes.Bounds.Width;
                         valueList.Attributes.Pivot = new PointF(this.Attributes.Bounds.Left - valueList.Attributes.Bounds.Width - offset, (float)valueList.Attributes.Pivot.Y);
                     }
