@@ -302,7 +302,7 @@ namespace Selreto
                 }
                 string value = getValue(goos[i], key);
                 List<GH_Path> tempValPaths = new List<GH_Path>();
-                // An item whose value is null is not placed and adds nothing to pathLists.
+                // An item whose value is null is not placed and adds a single null path to pathLists.
                 if (value != null)
                 {
                     if (!caseSensitive)
@@ -327,7 +327,7 @@ namespace Selreto
                         pathLists.Add(new List<GH_Path> { (GH_Path)null });//no value path found
                     }
                     // Patterns are tested even after an exact match. Each matching pattern adds
-                    // its own list to pathLists, so one item can add several lists.
+                    // its paths to the item's list in pathLists, so each item adds one list.
                     if (pathDictContain.Count > 0)
                     {
                         foreach (KeyValuePair<string, List<GH_Path>> item in pathDictContain)
@@ -342,13 +342,17 @@ namespace Selreto
                                     newTree.Add(goos[i], vPath);
                                     tempPaths.Add(vPath);
                                 }
-                                pathLists.Add(tempPaths);
+                                pathLists[pathLists.Count - 1].AddRange(tempPaths);
 
                             }
 
                         }
 
                     }
+                }
+                else
+                {
+                    pathLists.Add(new List<GH_Path> { (GH_Path)null });
                 }
 
 
