@@ -118,7 +118,7 @@ namespace Selreto
                     // stored geometry.
                     return goo.Geometry.Duplicate();
                 }
-                return GH_Convert.ToGeometryBase(data).Duplicate(); // Never convert to reference geometry
+                return GH_Convert.ToGeometryBase(data)?.Duplicate(); // Never convert to reference geometry
             }
         }
         
@@ -362,7 +362,7 @@ namespace Selreto
                 return null;
             }
 
-            bgoo.Transform(xform);
+            bgoo = bgoo.Transform(xform);
             // Points are rewrapped so the tagged Point geometry stays reachable; a GH_Point alone
             // holds only a coordinate.
             GH_Point castg = bgoo as GH_Point;
