@@ -27,13 +27,13 @@ namespace Selreto
         }
 
         /// <summary>
-        /// Only the reference to m_value is copied, so both instances share one geometry object.
+        /// The geometry in m_value is duplicated, so each instance owns its own geometry object.
         /// Preview data is not copied and is rebuilt on the first draw.
         /// </summary>
         public EF_GeometricGoo(EF_GeometricGoo<T> other) : this()
         {// Set ReferenceID to Guid.Empty by default when declaring a GooObject
             this.ReferenceID = Guid.Empty;
-            this.m_value = other.m_value;
+            this.m_value = other.m_value == null ? null : (T)other.m_value.Duplicate();
         }
 
         public override Guid ReferenceID
