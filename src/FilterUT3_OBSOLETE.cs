@@ -151,7 +151,7 @@ namespace Selreto
         {
             var att = FrontUTFunctions.GetObjAttFromGoo(goo);
             
-            if (key.Contains("*") || key.Contains("?"))
+            if (att != null && (key.Contains("*") || key.Contains("?")))
             {
                 // do it hard way - key wise
                 foreach (string userKey in att.GetUserStrings().AllKeys)
@@ -325,7 +325,7 @@ namespace Selreto
                 // Sets entry i to true, keeping each boolean list aligned index for index with the
                 // geometry list.
                 foreach (GH_Path path in allPafths)
-                    toRet.Insert(true, path, i);
+                    toRet.Branch(path)[i] = true;
             }
 
             return toRet;
