@@ -468,7 +468,7 @@ namespace Selreto
                     result.EmissionColor = displayMaterial.Emission;
                     result.SpecularColor = displayMaterial.Specular;
                     result.Transparency = displayMaterial.Transparency;
-                    result.Shine = displayMaterial.Shine;
+                    result.Shine = displayMaterial.Shine * 100.0;
                 }
             }
             else if (flag2)
@@ -593,7 +593,7 @@ namespace Selreto
                     num = layers.FindByFullPath(strLayer, -1);
                 } else
                 {
-                    num = layers.FindName(strLayer, -2147483647).Index;
+                    num = layers.FindName(strLayer, -2147483647)?.Index ?? -1;
                     if(num != -1)
                     {
                         // Reference layers are skipped by searching again after the current index,
@@ -634,7 +634,7 @@ namespace Selreto
                         }
                         num = doc.Layers.FindByFullPath(text, -1);
 
-                        if (num > 0)
+                        if (num > -1)
                         {
                             layer = layers[num];
                         }
@@ -711,7 +711,7 @@ namespace Selreto
                 }
                 else
                 {
-                    num = layers.FindName(strLayer, -2147483647).Index;
+                    num = layers.FindName(strLayer, -2147483647)?.Index ?? -1;
                     if (num != -1)
                     {
                         while (layers[num].IsReference && num != -1)
@@ -774,7 +774,7 @@ namespace Selreto
                         }
                         num = layers.FindByFullPath(text, -1);
 
-                        if (num > 0)
+                        if (num > -1)
                         {
                             found = layers[num];
                         }
@@ -856,7 +856,7 @@ namespace Selreto
                 }
                 else
                 {
-                    num = layers.FindName(strLayer, -2147483647).Index;
+                    num = layers.FindName(strLayer, -2147483647)?.Index ?? -1;
                     if (num != -1)
                     {
                         while (layers[num].IsReference && num != -1)
@@ -912,7 +912,7 @@ namespace Selreto
                         }
                         num = layers.FindByFullPath(text, -1);
 
-                        if (num > 0)
+                        if (num > -1)
                         {
                             found = layers[num];
                         }
@@ -1608,7 +1608,7 @@ namespace Selreto
             }
             else
             {
-                compositionIndex = layersTable.FindName(layerName, -2147483647).Index;
+                compositionIndex = layersTable.FindName(layerName, -2147483647)?.Index ?? -1;
                 if (compositionIndex != -1)
                 {
                     while (layersTable[compositionIndex].IsReference && compositionIndex != -1)
@@ -1643,7 +1643,7 @@ namespace Selreto
                     }
                     compositionIndex = layersTable.FindByFullPath(text, -1);
 
-                    if (compositionIndex > 0)
+                    if (compositionIndex > -1)
                     {
                         composition = layersTable[compositionIndex];
                     }
