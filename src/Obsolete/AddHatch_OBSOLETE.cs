@@ -256,6 +256,11 @@ namespace Selreto.Obsolete
                         hatchName = pattName;
                         hatchName = hatchName.Trim();
                         HatchPattern pattern = RhinoDoc.ActiveDoc.HatchPatterns.FindName(hatchName);
+                        if (pattern == null)
+                        {
+                            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Hatch pattern not found: " + hatchName);
+                            return;
+                        }
 
                         // One boundary curve can yield several hatches. Each one gets the same
                         // attributes and group.
