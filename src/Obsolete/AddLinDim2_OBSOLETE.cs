@@ -98,6 +98,7 @@ namespace Selreto.Obsolete
                 // dimension line. For P1 (0,0,0) and P2 (10,0,0), the cross product is (0,10,0),
                 // so the plane matches world XY.
                 vec3 = Vector3d.CrossProduct(vec1, vec2);
+                if (vec3.IsZero) { vec3 = Vector3d.CrossProduct(vec1, Vector3d.XAxis); }
                 pl = new Plane(sP, vec1, vec3);
             }
             // The origin is always P1, so P1 remaps to (0,0). In the example above, P2 remaps to
