@@ -355,6 +355,10 @@ namespace Selreto.Obsolete
                             // The style name is looked up in RhinoDoc.ActiveDoc, and an empty name
                             // is looked up as it is.
                             DimensionStyle myDimStyle = Rhino.RhinoDoc.ActiveDoc.DimStyles.FindName(myDimStyleStr);
+                            if (myDimStyle == null)
+                            {
+                                myDimStyle = Rhino.RhinoDoc.ActiveDoc.DimStyles.Current;
+                            }
 
 
                             myRhDim.ParentDimensionStyle = myDimStyle;
