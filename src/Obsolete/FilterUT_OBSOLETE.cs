@@ -60,7 +60,7 @@ namespace Selreto.Obsolete
                 if (obj != null)
                 {
                     objID = FrontUTFunctions.get_id(obj);
-                    string val = FrontUTFunctions.get_objRef(objID).Object().Attributes.GetUserString(key);
+                    string val = FrontUTFunctions.get_objRef(objID)?.Object()?.Attributes.GetUserString(key);
                     // Objects without the key, or with an empty value for it, never match, even
                     // with "*".
                     if (!string.IsNullOrEmpty(val))
