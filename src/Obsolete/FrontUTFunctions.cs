@@ -145,6 +145,7 @@ namespace Selreto.Obsolete
                     }
                 }
                 string val = obj.Attributes.GetUserString(keyToUse);
+                if (val == null) { continue; }
                 List<GH_Path> pathList = new List<GH_Path>();
                 // Exact values win. Patterns are only tried when the value has no exact entry, and
                 // then every matching pattern adds the object to all of its paths.
@@ -194,6 +195,7 @@ namespace Selreto.Obsolete
                     sourcesAsPath.AddRange(resData.Paths);
                 }
             }
+            if (sourcesAsPath.Count == 0) { return new GH_Path(); }
             return sourcesAsPath[iteration % sourcesAsPath.Count];
         }
 
@@ -369,11 +371,12 @@ namespace Selreto.Obsolete
                 GH_Path iPath = headers[i];
 
                 List<IGH_Goo> iGoo = new List<IGH_Goo>();
-                if (!structure2.get_Branch(iPath).Count.Equals(0))
+                if (structure2.get_Branch(iPath) != null && !structure2.get_Branch(iPath).Count.Equals(0))
                 {
                     iGoo = (List<IGH_Goo>)structure2.get_Branch(i % structure2.PathCount);
                 }
 
+                if (iGoo.Count.Equals(0)) { continue; }
                 int ct = structure1.get_Branch(iPath).Count;
                 for (int j = 0; j < ct; j++)
                 {
@@ -382,6 +385,7 @@ namespace Selreto.Obsolete
                 }
                 structure2.GetType();
             }
+            structure2 = structOut;
 
         }
         
@@ -697,7 +701,7 @@ namespace Selreto.Obsolete
                 matOut.EmissionColor = insertMat.Emission;
                 matOut.SpecularColor = insertMat.Specular;
                 matOut.Transparency = insertMat.Transparency;
-                matOut.Shine = insertMat.Shine;
+                matOut.Shine = insertMat.Shine * 100.0;
 
 
             }
