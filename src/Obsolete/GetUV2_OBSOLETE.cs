@@ -114,7 +114,7 @@ namespace Selreto.Obsolete
         // Any key containing "@nickname", in any case, does no lookup. It collects the text inside
         // the parentheses of every key that contains "Cache". For "Cache(Box)" the split gives
         // ["Cache","Box"] and "Box" is added. Keys with nothing after the first part are skipped.
-        if (item_IT.ToLower().Contains("@nickname"))
+        if (item_IT != null && item_IT.ToLower().Contains("@nickname"))
         {
           foreach (string anID in UAKeys)
           {
@@ -129,7 +129,7 @@ namespace Selreto.Obsolete
         }
         else
         {
-          string value = att.GetUserString(item_IT);
+          string value = item_IT == null ? null : att.GetUserString(item_IT);
           // A missing or empty value still adds a null, so each looked-up key keeps its own slot
           // in key order.
           if (String.IsNullOrEmpty(value))
