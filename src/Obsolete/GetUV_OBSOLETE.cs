@@ -126,8 +126,8 @@ namespace Selreto.Obsolete
         }
         else
         {
-          string resultOfKey = att.GetUserString(item_IT).ToString();
-          retval.Add(att.GetUserString(item_IT).ToString());
+          string resultOfKey = att.GetUserString(item_IT);
+          retval.Add(resultOfKey);
         }
       }
       
