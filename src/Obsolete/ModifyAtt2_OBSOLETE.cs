@@ -19,9 +19,10 @@ namespace Selreto.Obsolete
   public class ModifyAtt2_OBSOLETE : GH_Component
   {
     /// <summary>
-    /// This flag persists between solves. It is cleared at the end of a full run and when a
-    /// reference object is found. If a solve returns early while the flag is true, the next solve
-    /// skips reading Modify and stays active.
+    /// This flag persists between solves. It is cleared at the end of a full run, when the
+    /// attributes are missing, when the geometry is not a document object and when a reference
+    /// object is found. If a solve returns early for missing geometry while the flag is true, the
+    /// next solve skips reading Modify and stays active.
     /// </summary>
     private bool activate = false;
     public override GH_Exposure Exposure //hides the component from the UI.
@@ -84,7 +85,10 @@ namespace Selreto.Obsolete
 
       SelretoAttributes F_UA = new SelretoAttributes();
       if (!DA.GetData(1, ref F_UA))
+      {
+        activate = false;
         return;
+      }
 
       if (activate)
       {
@@ -96,6 +100,7 @@ namespace Selreto.Obsolete
         // and nothing is written.
         if (geomid_G.Equals(System.Guid.Empty))
         {
+          activate = false;
           return;
         }
 
