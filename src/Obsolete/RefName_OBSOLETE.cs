@@ -316,7 +316,7 @@ namespace Selreto.Obsolete
 
         {
 
-            if (e.IsEndRecording || e.IsEndRedo)
+            if (e.IsEndRecording || e.IsEndUndo || e.IsEndRedo)
 
             {
 

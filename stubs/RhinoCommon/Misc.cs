@@ -87,6 +87,7 @@ namespace Rhino.Commands
     public class UndoRedoEventArgs : EventArgs
     {
         public bool IsEndRecording { get; internal set; }
+        public bool IsEndUndo { get; internal set; }
         public bool IsEndRedo { get; internal set; }
     }
 
