@@ -332,10 +332,13 @@ namespace Selreto.Obsolete
                                                     {
                                                         var geo = GH_Convert.ToGeometricGoo(rhobject.Geometry);
                                                     }
-                                                    // Insert puts the ID at that exact index, so item
+                                                    // The ID is set at that exact index, so item
                                                     // positions are kept whatever order the objects come
                                                     // back in.
-                                                    cacheDataTree.Insert(rhobject.Id, strPath, intIndex);
+                                                    List<object> cacheBranch = cacheDataTree.EnsurePath(strPath);
+                                                    while (cacheBranch.Count <= intIndex)
+                                                        cacheBranch.Add(null);
+                                                    cacheBranch[intIndex] = rhobject.Id;
                                                 }
                                             }
                                         }

@@ -246,9 +246,12 @@ namespace Selreto.Obsolete
                                                             {
                                                                 var geo = GH_Convert.ToGeometricGoo(rhobject.Geometry);
                                                             }
-                                                            // Inserting at the exact index keeps the original
+                                                            // Setting the exact index keeps the original
                                                             // item positions regardless of object order.
-                                                            cacheDataTree.Insert(rhobject.Id, strPath, intIndex);
+                                                            List<object> cacheBranch = cacheDataTree.EnsurePath(strPath);
+                                                            while (cacheBranch.Count <= intIndex)
+                                                                cacheBranch.Add(null);
+                                                            cacheBranch[intIndex] = rhobject.Id;
                                                         }
                                                     }
                                                 }
