@@ -235,7 +235,8 @@ namespace Selreto.Obsolete
             // ran.
             if (delta > 0) AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "A dimension had to be offset by " + delta.ToString() + " in order to align it correctly");
 
-            var style = RhinoDoc.ActiveDoc.DimStyles.FindName(_DimStyle);
+            var style = string.IsNullOrEmpty(_DimStyle) ? null : RhinoDoc.ActiveDoc.DimStyles.FindName(_DimStyle);
+            if (style == null) style = RhinoDoc.ActiveDoc.DimStyles.Current;
             dim.ParentDimensionStyle = style;
 
             DA.SetData(0, dim);
