@@ -233,9 +233,9 @@ namespace Selreto.Obsolete
                 //innerloop
                 for (int j = 0; j < originPL.Count; j++)
                 {
-                    // Point 1 and Point 2 are indexed by j without wrapping, so their branches
-                    // must hold at least as many items as the origin branch.
-                    if ((originPL[j] != null) && (point1PL[j] != null) && (point2PL[j] != null))
+                    // Point 1 and Point 2 are reused cyclically by item index. Items are skipped
+                    // when either branch is empty.
+                    if ((originPL[j] != null) && (point1PL.Count > 0) && (point2PL.Count > 0) && (point1PL[j % point1PL.Count] != null) && (point2PL[j % point2PL.Count] != null))
                     {
 
                         //ATTRIBUTES INITIALIZATION
@@ -297,8 +297,8 @@ namespace Selreto.Obsolete
                         //VECTOR COMPUTING
 
                         Rhino.Geometry.Point3d O3d = new Rhino.Geometry.Point3d(originPL[j].Value);
-                        Rhino.Geometry.Point3d P13d = new Rhino.Geometry.Point3d(point1PL[j].Value);
-                        Rhino.Geometry.Point3d P23d = new Rhino.Geometry.Point3d(point2PL[j].Value);
+                        Rhino.Geometry.Point3d P13d = new Rhino.Geometry.Point3d(point1PL[j % point1PL.Count].Value);
+                        Rhino.Geometry.Point3d P23d = new Rhino.Geometry.Point3d(point2PL[j % point2PL.Count].Value);
                         Rhino.Geometry.Point3d offPoint3d = new Rhino.Geometry.Point3d();
 
                         Rhino.Geometry.Vector3d v1 = P13d - O3d;
