@@ -97,10 +97,10 @@ namespace Selreto.Obsolete
                 //Extension
                 string extension = ".3dm";
                 if (!DA.GetData("File Extension", ref extension)) return;
-                // Used when no scheme is supplied; the quotes are stripped and re-added below
-                // before it reaches the command line.
+                // Used when no scheme is supplied; it is passed unquoted so it acts as an Enter
+                // keystroke on the command line.
                 string scheme = "enter ";
-                DA.GetData("Export Scheme", ref scheme);
+                bool hasScheme = DA.GetData("Export Scheme", ref scheme);
                 // Rhino Objects
                 List<object> objs = new List<object>();
                 if (!DA.GetDataList("Rhino Objects", objs)) return;
@@ -174,7 +174,7 @@ namespace Selreto.Obsolete
                 doc.Objects.UnselectAll();
                 // Wraps the values in quotes so a path or scheme with spaces stays one
                 // command-line token.
-                scheme = quote + (scheme ?? string.Empty).Replace(quote, string.Empty) + quote;
+                if (hasScheme) scheme = quote + (scheme ?? string.Empty).Replace(quote, string.Empty) + quote;
                 string target = quote + fullname.Replace(quote, string.Empty) + quote;
                 // A count of zero means none of the IDs could be selected, so no export is
                 // attempted.
