@@ -90,10 +90,10 @@ namespace Selreto.Obsolete
                 //File name
                 string fileName = null;
                 if (!DA.GetData("File Name", ref fileName)) return;
-                // Used when no scheme is supplied; it is re-quoted below before it reaches the
-                // command line.
+                // Used when no scheme is supplied; a supplied scheme is quoted below before it
+                // reaches the command line.
                 string scheme = "enter ";
-                DA.GetData("Export Scheme", ref scheme);
+                bool hasScheme = DA.GetData("Export Scheme", ref scheme);
                 // Rhino Objects
                 List<object> objs = new List<object>();
                 if (!DA.GetDataList("Rhino Objects", objs)) return;
@@ -163,7 +163,7 @@ namespace Selreto.Obsolete
                 doc.Objects.UnselectAll();
                 // Quoting keeps paths and schemes that contain spaces as a single command-line
                 // token.
-                scheme = quote + (scheme ?? string.Empty).Replace(quote, string.Empty) + quote;
+                if (hasScheme) scheme = quote + (scheme ?? string.Empty).Replace(quote, string.Empty) + quote;
                 string target = quote + fullname.Replace(quote, string.Empty) + quote;
                 if (doc.Objects.Select(alignedIDS,true)>0)
                 {
