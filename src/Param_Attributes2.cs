@@ -72,7 +72,10 @@ namespace Selreto
                 if (inGeoWrapper.IsReferencedGeometry)
                 {
                     var refObj = Rhino.RhinoDoc.ActiveDoc.Objects.Find(inGeoWrapper.ReferenceID);
-                    return new SelretoAttributes(refObj.Attributes);
+                    if (refObj != null)
+                    {
+                        return new SelretoAttributes(refObj.Attributes);
+                    }
                 }
 
             }
