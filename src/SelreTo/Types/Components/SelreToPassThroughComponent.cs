@@ -683,7 +683,7 @@ namespace SelreTo.Types.Components
                     Params.RegisterOutputParam(OutputParamDict[i], Params.Output.Count);
                     continue;
                 }
-                if (name == Params.Output[i].Name)
+                if (OutputParamDict[i].Name == Params.Output[i].Name)
                 {
                     count++;
                     continue;
