@@ -337,6 +337,7 @@ namespace SelreTo.Types.Components
             else
             {
                 _hasFilePaths = false;
+                modelDictionary = null;
             }
         }
 
