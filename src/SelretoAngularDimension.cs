@@ -318,7 +318,16 @@ namespace Selreto
         {
             // New transforms are composed on the left, so they act after earlier ones.
             this.xform = xform * this.xform;
-            return base.Transform(xform);
+            if (this.arc != Arc.Unset)
+            {
+                this.arc.Transform(xform);
+            }
+            IGH_GeometricGoo goo = base.Transform(xform);
+            if (this.arc != Arc.Unset)
+            {
+                SetPreviewData();
+            }
+            return goo;
         }
 
         public override IGH_GeometricGoo DuplicateGeometry()
