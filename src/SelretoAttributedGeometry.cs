@@ -151,7 +151,7 @@ namespace Selreto
 
         public IGH_GeometricGoo Morph(Rhino.Geometry.SpaceMorph xmorph)
         {
-            m_value.Morph(xmorph);
+            m_value = m_value.Morph(xmorph);
             return this;
         }
 
@@ -163,7 +163,7 @@ namespace Selreto
 
         public IGH_GeometricGoo Transform(Rhino.Geometry.Transform xform)
         {
-            m_value.Transform(xform);
+            m_value = m_value.Transform(xform);
             return this;
         }
 
@@ -188,7 +188,7 @@ namespace Selreto
         /// </summary>
         public override bool CastTo<T>(ref T target)
         {
-            if (typeof(IGH_GeometricGoo).IsAssignableFrom(typeof(T)))
+            if (typeof(IGH_GeometricGoo).IsAssignableFrom(typeof(T)) && (m_value == null || m_value is T))
             {
                 var to = (T)(object)m_value;
                 target = to;
