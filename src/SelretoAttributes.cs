@@ -78,7 +78,7 @@ namespace Selreto
             if (source == null) return false;
             if (source is SelretoAttributes)
             {
-                CreateFromAttributes((SelretoAttributes)source);
+                CopyFromAttributes((SelretoAttributes)source);
                 return true;
             }
             else if (source is ObjectAttributes)
