@@ -103,14 +103,14 @@ namespace Selreto
             if (source == null) return false;
             if (source is SelretoAttributes)
             {
-                CreateFromAttributes(source as SelretoAttributes);
+                CopyFromAttributes(source as SelretoAttributes);
                 return true;
 
             }
             else if (source is SelretoAttributes2)
             {
 
-                CreateFromAttributes(source as SelretoAttributes2);
+                CopyFromAttributes(source as SelretoAttributes2);
                 return true;
 
             }
@@ -151,7 +151,7 @@ namespace Selreto
                 target = (T)(object)att;
                 return true;
             }
-            if (typeof(ObjectAttributes).IsAssignableFrom(typeof(T)))
+            if (typeof(T).IsAssignableFrom(typeof(ObjectAttributes)) || Attributes is T)
             {
                 // Returns the wrapped attributes, not a copy. This is null if Attributes was never
                 // set.
