@@ -156,6 +156,7 @@ namespace Selreto
         atts[i] = SetBakeAttributes(atts[i]);
       }
       doc.InstanceDefinitions.ModifyGeometry(index, gbGoos, atts.ConvertAll(a=>a.Attributes).ToArray());
+      rhInstanceId = doc.InstanceDefinitions[index].Id;
       return (index);
     }
 
@@ -442,7 +443,7 @@ namespace Selreto
       if(ReferenceID == Guid.Empty && m_value != null)
       {
         //write guids
-        writer.SetGuid("DefID", instanceDef.Id);
+        writer.SetGuid("DefID", m_value.ParentIdefId);
         // Row-major order, matching DoubleToTransform.
         double[] array = {xform.M00, xform.M01, xform.M02, xform.M03,
                         xform.M10, xform.M11, xform.M12, xform.M13,
@@ -502,7 +503,7 @@ namespace Selreto
       {
         return;
       }
-      // rhInstanceId is set only when AddRhBlockDef ran. With an empty id the block is left
+      // rhInstanceId is set only when AddRhBlockDef or ModifyRhBlockDef ran. With an empty id the block is left
       // unchanged.
       var id = efInstanceDef.rhInstanceId;
       if (id != Guid.Empty)
@@ -557,7 +558,7 @@ namespace Selreto
         var bb = Rhino.Geometry.BoundingBox.Empty;
         // Building previews is tried first. Only when that yields nothing do the fallbacks below
         // apply.
-        if (!IsPreviewLoaded)
+        if (!IsPreviewLoaded && (IsEfBlock || instanceDef != null))
         {
           SetPreviewData();
         }
