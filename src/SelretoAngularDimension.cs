@@ -79,6 +79,7 @@ namespace Selreto
             if (other.m_value != null)
             {
                 this.m_value = other.m_value.Duplicate() as AngularDimension;
+                SetPreviewData();
             }
         }
 

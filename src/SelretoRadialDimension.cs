@@ -66,6 +66,7 @@ namespace Selreto
                 // The geometry is duplicated so that transforming the copy never moves the source
                 // wrapper's dimension.
                 this.m_value = other.m_value.Duplicate() as RadialDimension;
+                SetPreviewData();
             }
         }
 
