@@ -60,6 +60,7 @@ namespace Selreto
 
             this.ReferenceID = other.ReferenceID;
             this.importedId = other.importedId;
+            this.xform = other.xform;
             this.tip = other.tip;
             if(other.m_value != null)
             {
