@@ -58,7 +58,7 @@ namespace Selreto
             importedId = other.importedId;
             xform = other.xform;
             box = other.box;
-            m_value = other.m_value;
+            m_value = other.m_value == null ? null : other.m_value.Duplicate();
         }
 
 
