@@ -61,7 +61,7 @@ namespace Selreto
             string extension = ".3dm";
             if (!DA.GetData("File Extension", ref extension)) return;
             string exportscheme = "enter ";
-            DA.GetData("Export Scheme", ref exportscheme);
+            bool hasScheme = DA.GetData("Export Scheme", ref exportscheme);
 
             List<Guid> items = new List<Guid>();
             if (!DA.GetDataList("Rhino Objects", items)) return;
@@ -121,7 +121,7 @@ namespace Selreto
             doc.Objects.UnselectAll();
             // Quotes are stripped and re-added so the scheme and path each pass as a single
             // command-line token. A null scheme becomes "".
-            exportscheme = quote + (exportscheme ?? string.Empty).Replace(quote, string.Empty) + quote;
+            if (hasScheme) exportscheme = quote + (exportscheme ?? string.Empty).Replace(quote, string.Empty) + quote;
             string fnameQuote = quote + fullname.Replace(quote, string.Empty) + quote;
             doc.Objects.Select(movedobjects);
             if (movedobjects.Count > 0)
