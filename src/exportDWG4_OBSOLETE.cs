@@ -108,10 +108,10 @@ namespace Selreto
             if (!DA.GetData("File Extension", ref fileExtension)) return;
 
 
-            // When no scheme is supplied, this text is what gets quoted into the script after the
-            // S option.
-            string exportScheme = "enter ";
-            DA.GetData("Export Scheme", ref exportScheme);
+            // When no scheme is supplied, the S option is left out of the script so the last used
+            // scheme applies.
+            string exportScheme = null;
+            bool hasScheme = DA.GetData("Export Scheme", ref exportScheme) && !string.IsNullOrEmpty(exportScheme);
 
             List<Guid> idList = new List<Guid>();
             if (!DA.GetDataList("Rhino Objects", idList)) return;
@@ -212,7 +212,7 @@ namespace Selreto
                 // The underscore keeps the English command name, and the hyphen runs the
                 // command-line form without a dialog.
                 RhinoApp.RunScript(
-                    " _-Export " + quotedFileName + " S " + exportScheme + " Enter ",
+                    " _-Export " + quotedFileName + (hasScheme ? " S " + exportScheme : "") + " Enter ",
                     false);
 
                 while (Rhino.Commands.Command.InScriptRunnerCommand()) { };
@@ -251,6 +251,11 @@ namespace Selreto
             else
             {
                 out_Names.Add("No objects could be found for this export. Make sure they are selectable in Rhino before you export them");
+                foreach (Guid createdID in createdObjIDs)
+                {
+                    RhinoObject createdObj = actDoc.Objects.FindId(createdID);
+                    if (createdObj != null) actDoc.Objects.Delete(createdObj, true, true);
+                }
 
 
             }

@@ -109,6 +109,8 @@ namespace Rhino.DocObjects.Tables
             RhinoDoc.OnDelete(doc, obj);
             return true;
         }
+        // Nothing here is locked or hidden from deletion, so ignoreModes changes nothing.
+        public bool Delete(RhinoObject obj, bool quiet, bool ignoreModes) => Delete(obj, quiet);
         public bool Delete(Guid objectId, bool quiet) => Delete(FindId(objectId), quiet);
         public bool Delete(ObjRef objref, bool quiet) => Delete(objref?.Object(), quiet);
         public int Delete(IEnumerable<Guid> objectIds, bool quiet) => objectIds == null ? 0 : objectIds.ToList().Count(id => Delete(id, quiet));
