@@ -327,6 +327,7 @@ namespace Selreto.Tests
             h.Wire(comp.Params.Input[3], path);
             h.Solve();
             Assert.False(File.Exists(path + ".3dm"));
+            Assert.True(h.Rhino.UndoRecordingEnabled);
             Host.PressButton(comp);
             File3dm file = File3dm.Read(path + ".3dm");
             File.Delete(path + ".3dm");
@@ -360,6 +361,13 @@ namespace Selreto.Tests
             List<File3dmObject> objs = file.Objects.ToList();
             Assert.Equal(new[] { "North", null, "North" }, objs.Select(o => o.Attributes.GetUserString("Zone")).ToArray());
             Assert.Equal(new[] { null, "EI60", null }, objs.Select(o => o.Attributes.GetUserString("Fire")).ToArray());
+        }
+
+        [Fact]
+        public void BakeToFile_ItemWithoutAttributesKeepsThePreviousItemsLayer()
+        {
+            File3dm file = BakeToFilePressed(new Host(), Att("A", null, null), null);
+            Assert.All(file.Objects, o => Assert.Equal("A", file.AllLayers.FindIndex(o.Attributes.LayerIndex).FullPath));
         }
 
         [Fact]

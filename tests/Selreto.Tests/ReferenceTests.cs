@@ -90,6 +90,19 @@ namespace Selreto.Tests
             Assert.All(c.Params.Output[0].VolatileData.AllData(true), g => Assert.True(((IGH_GeometricGoo)g).IsReferencedGeometry));
         }
 
+        [Fact]
+        public void RefBakeMaintainingTheTreePutsEachObjectAtItsStoredIndex()
+        {
+            Host h = new Host();
+            Obj(h, "second", "BakeName(Walls)", "{0}(1)");
+            Obj(h, "first", "BakeName(Walls)", "{0}(0)");
+            Component_RefBake c = h.Add(new Component_RefBake());
+            h.Wire(c.Params.Input[0], "Walls");
+            Host.ClickMenu(c, "Maintain tree structure");
+            h.Solve();
+            Assert.Equal(new[] { "{0}: first second" }, Tree(c.Params.Output[0]));
+        }
+
         [Theory]
         [InlineData("Wal*", false, "wall", "")]
         [InlineData("*", false, "wall roof", "")]
@@ -240,6 +253,25 @@ namespace Selreto.Tests
             Assert.Equal(new[] { "{0;0;0}: door", "{0;0;1}: wall" }, Tree(c.Params.Output[0]));
             Assert.Equal(new[] { "{0;0;0}: Type", "{0;0;1}: Type" }, Host.Branches(c.Params.Output[1]));
             Assert.Equal(new[] { "{0;0;0}: door", "{0;0;1}: Wall" }, Host.Branches(c.Params.Output[2]));
+            Assert.Equal(new[] { "{0;0;0}: d", "{0;0;1}: w" }, Host.Branches(c.Params.Output[3]));
+        }
+
+        [Fact]
+        public void FilterAttKeepsTheSecondaryStreamInStepWithoutAKeyOrWithAPatternMatch()
+        {
+            Host h = new Host();
+            Guid wall = Obj(h, "wall", "Type", "Wall");
+            Guid bare = Obj(h, "bare");
+            Guid door = Obj(h, "door", "Type", "Door");
+            Component_FilterAtt c = h.Add(new Component_FilterAtt());
+            c.Params.RegisterInputParam(c.CreateParameter(GH_ParameterSide.Input, 3), 3);
+            c.VariableParameterMaintenance();
+            h.Wire(c.Params.Input[0], Goos(wall, bare, door));
+            h.Wire(c.Params.Input[1], "Type");
+            h.Wire(c.Params.Input[2], "door", "W*");
+            h.Wire(c.Params.Input[3], "w", "b", "d");
+            h.Solve();
+            Assert.Empty(Host.Messages(c, GH_RuntimeMessageLevel.Warning));
             Assert.Equal(new[] { "{0;0;0}: d", "{0;0;1}: w" }, Host.Branches(c.Params.Output[3]));
         }
 
