@@ -139,9 +139,7 @@ namespace Selreto {
             }
             List<string> nickNames = new List<string>();
             List<string> bakeNames = GetBakeNames(bakeNameInput);
-            // The stored "ignoreCase" flag is inverted, so its default of true gives ignoreCase =
-            // false.
-            bool ignoreCase = !GetValue("ignoreCase", true);
+            bool caseSensitive = !GetValue("ignoreCase", true);
 
             var SelectedObjs = new List<RhinoObject>();
             // A SortedSet drops duplicate keys and keeps the list ordered.
@@ -151,7 +149,7 @@ namespace Selreto {
 
                 // Only the first non-null object found for each bake name contributes keys,
                 // because of the break below.
-                foreach (RhinoObject obj in FrontUTFunctions.FindNickNameObj(bakeName, ignoreCase, filterSettings)) {
+                foreach (RhinoObject obj in FrontUTFunctions.FindNickNameObj(bakeName, caseSensitive, filterSettings)) {
                     if (obj != null) {
                         ObjectAttributes att = new ObjectAttributes();
                         att = obj.Attributes;
@@ -276,7 +274,7 @@ namespace Selreto {
             }
             List<string> nickNames = new List<string>();
             List<string> bakeNames = GetBakeNames(bakeNameInput);
-            bool ignoreCase = !GetValue("ignoreCase", true);
+            bool caseSensitive = !GetValue("ignoreCase", true);
 
             var SelectedObjs = new List<RhinoObject>();
             SortedSet<string> finalValList = new SortedSet<string>();
@@ -285,7 +283,7 @@ namespace Selreto {
             // looked up on each of them. Empty or missing values are skipped.
             foreach (string bakeName in bakeNames) {
 
-                foreach (RhinoObject obj in FrontUTFunctions.FindNickNameObj(bakeName, ignoreCase, filterSettings)) {
+                foreach (RhinoObject obj in FrontUTFunctions.FindNickNameObj(bakeName, caseSensitive, filterSettings)) {
                     if (obj != null) {
                         ObjectAttributes att = new ObjectAttributes();
                         att = obj.Attributes;

@@ -99,9 +99,7 @@ namespace Selreto
         /// to store data in output parameters.</param>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // Holds the inverse of the stored "ignoreCase" setting and is passed to filterGeo as
-            // caseSensitive. With the default setting it is false.
-            Boolean ignoreCase = !this.GetValue("ignoreCase", true);
+            Boolean caseSensitive = !this.GetValue("ignoreCase", true);
 
             var gooList = new List<IGH_GeometricGoo>();
             if (!DA.GetDataList(0, gooList)) return;
@@ -148,7 +146,7 @@ namespace Selreto
                 // branch.
                 var userText = GetUTFromGoo(g);
                 return userText == null ? null : userText.Get(k);
-            }, ignoreCase);
+            }, caseSensitive);
 
 
             DA.SetDataTree(0, outTree);

@@ -69,8 +69,7 @@ namespace Selreto.Component.Reference
         /// <param name="da">The da object is used to retrieve from inputs and store in outputs.</param>
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            bool ignoreCase = !GetValue("ignoreCase", true);
-            StringComparison myStringComparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+            bool caseSensitive = !GetValue("ignoreCase", true);
 
             RhinoDoc myDoc = RhinoDoc.ActiveDoc;
             string myKeyString = string.Empty;
@@ -98,7 +97,7 @@ namespace Selreto.Component.Reference
             RhinoObject[] objraf;
             // Candidates are every object carrying the key with any value. Values are matched
             // later, per branch, in filterGeo.
-            objraf = myDoc.Objects.FindByUserString(myKeyString, "*", ignoreCase, false, true, FilterSettings);
+            objraf = myDoc.Objects.FindByUserString(myKeyString, "*", caseSensitive, false, true, FilterSettings);
 
             // With no candidates, the component returns without setting the output.
             if (objraf.Length.Equals(0)) return;
@@ -119,7 +118,7 @@ namespace Selreto.Component.Reference
                 rootPath: lookupPath,
                 getValue: (g,k) => g.Attributes.GetUserString(k),
                 pathLists: out userSourcePathList,
-                caseSensitive: ignoreCase
+                caseSensitive: caseSensitive
             );
 
             // The output keeps the paths of the filtered tree, so branches line up with the value
