@@ -832,18 +832,18 @@ namespace Selreto
         var goo = clonedGoos[i];
         // Blocks are detected by TypeName. Block goos that are not SelretoBlock contribute
         // nothing.
-        if ((goo as Grasshopper.Kernel.Types.IGH_GeometricGoo).TypeName == "Block")
+        if (goo.TypeName == "Block")
         {
-          SelretoBlock r218Block = goo as SelretoBlock;
-          if (r218Block != null)
+          SelretoBlock nestedBlock = goo as SelretoBlock;
+          if (nestedBlock != null)
           {
-            if (r218Block.IsEfBlock)
+            if (nestedBlock.IsEfBlock)
             {
-              flatList.AddRange(r218Block.ExplodeEfInstanceNested(r218Block.efInstanceDef, r218Block.xform));
+              flatList.AddRange(nestedBlock.ExplodeEfInstanceNested(nestedBlock.efInstanceDef, nestedBlock.xform));
             }
             else
             {
-              flatList.AddRange(r218Block.ExplodeInstanceNested(r218Block.instanceDef, r218Block.xform));
+              flatList.AddRange(nestedBlock.ExplodeInstanceNested(nestedBlock.instanceDef, nestedBlock.xform));
             }
 
 
@@ -891,18 +891,18 @@ namespace Selreto
       flatList.Add(def.Name);
       foreach (var goo in clonedGoos)
       {
-        if ((goo as Grasshopper.Kernel.Types.IGH_GeometricGoo).TypeName == "Block")
+        if (goo.TypeName == "Block")
         {
-          SelretoBlock r218Block = goo as SelretoBlock;
-          if (r218Block != null)
+          SelretoBlock nestedBlock = goo as SelretoBlock;
+          if (nestedBlock != null)
           {
-            if (r218Block.IsEfBlock)
+            if (nestedBlock.IsEfBlock)
             {
-              flatList.AddRange(r218Block.ExplodeEfInstanceNameNested(r218Block.efInstanceDef));
+              flatList.AddRange(nestedBlock.ExplodeEfInstanceNameNested(nestedBlock.efInstanceDef));
             }
             else
             {
-              flatList.AddRange(r218Block.ExplodeInstanceNameNested(r218Block.instanceDef));
+              flatList.AddRange(nestedBlock.ExplodeInstanceNameNested(nestedBlock.instanceDef));
             }
 
 
