@@ -593,7 +593,7 @@ namespace Selreto
                     num = layers.FindByFullPath(strLayer, -1);
                 } else
                 {
-                    num = layers.FindName(strLayer, -2147483647)?.Index ?? -1;
+                    num = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
                     if(num != -1)
                     {
                         // Reference layers are skipped by searching again after the current index,
@@ -711,7 +711,7 @@ namespace Selreto
                 }
                 else
                 {
-                    num = layers.FindName(strLayer, -2147483647)?.Index ?? -1;
+                    num = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
                     if (num != -1)
                     {
                         while (layers[num].IsReference && num != -1)
@@ -856,7 +856,7 @@ namespace Selreto
                 }
                 else
                 {
-                    num = layers.FindName(strLayer, -2147483647)?.Index ?? -1;
+                    num = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
                     if (num != -1)
                     {
                         while (layers[num].IsReference && num != -1)
@@ -1608,7 +1608,7 @@ namespace Selreto
             }
             else
             {
-                compositionIndex = layersTable.FindName(layerName, -2147483647)?.Index ?? -1;
+                compositionIndex = layersTable.FindName(layerName, RhinoMath.UnsetIntIndex)?.Index ?? -1;
                 if (compositionIndex != -1)
                 {
                     while (layersTable[compositionIndex].IsReference && compositionIndex != -1)

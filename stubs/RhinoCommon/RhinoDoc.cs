@@ -74,6 +74,11 @@ namespace Rhino
         public bool Merge { get; internal set; }
         public bool Reference { get; internal set; }
     }
+
+    public static class RhinoMath
+    {
+        public const int UnsetIntIndex = -2147483647;
+    }
 }
 
 namespace Rhino.DocObjects
