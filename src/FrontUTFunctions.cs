@@ -39,96 +39,95 @@ namespace Selreto
         public static string cleanParallel(GH_Structure<IGH_Goo> tree1, GH_Structure<IGH_Goo> tree2, ref GH_Structure<IGH_Goo> tree1Out, ref GH_Structure<IGH_Goo> tree2Out, bool removeBranches)
         {
             string text = string.Empty;
-            bool flag = tree1Out.Branches.Count == 0;
-            bool flag2 = tree2.DataCount.Equals(0);
-            int num = checked(tree1.Branches.Count - 1);
+            bool fillTree1Out = tree1Out.Branches.Count == 0;
+            bool tree2Empty = tree2.DataCount.Equals(0);
+            int lastBranchIndex = checked(tree1.Branches.Count - 1);
             int i = 0;
-            while(i <= num)
+            while(i <= lastBranchIndex)
             {
-                bool flag3 = false;
+                bool allNull = false;
                 GH_Path path = tree1.Paths[i];
-                List<IGH_Goo> list = new List<IGH_Goo>();
                 List<IGH_Goo> branch = tree1.Branches[i];
-                List<IGH_Goo> list2 = new List<IGH_Goo>();
-                if (!flag2)
+                List<IGH_Goo> tree2Branch = new List<IGH_Goo>();
+                if (!tree2Empty)
                 {
                     // tree2 branches are reused cyclically. With 5 branches in tree1 and 2 in
                     // tree2, tree1 branch 3 pairs with tree2 branch 1 (3 % 2).
-                    list2 = tree2.Branches[i % tree2.Branches.Count];
+                    tree2Branch = tree2.Branches[i % tree2.Branches.Count];
                 }
-                List<IGH_Goo> list3 = new List<IGH_Goo>();
-                List<IGH_Goo> list4 = new List<IGH_Goo>();
+                List<IGH_Goo> kept1 = new List<IGH_Goo>();
+                List<IGH_Goo> kept2 = new List<IGH_Goo>();
                 if (branch.Count == 0)
                 {
-                    flag3 = true;
+                    allNull = true;
                 } else if (branch.Count == 0x1)
                 {
                     if(branch[0] != null)
                     {
-                        if(flag)
+                        if(fillTree1Out)
                         {
-                            list3.Add(branch[0]);
+                            kept1.Add(branch[0]);
                         }
                         // A single item in tree1 is paired with the whole tree2 branch, whatever
                         // its length.
-                        list4 = list2;
+                        kept2 = tree2Branch;
                     } else
                     {
-                        flag3 = true;
+                        allNull = true;
                     }
                 }else if (branch.Count > 1)
                 {
-                    // Lengths are checked only when tree2 has data. With an empty tree2, list2
+                    // Lengths are checked only when tree2 has data. With an empty tree2, tree2Branch
                     // stays empty and no index into it is read.
-                    if (branch.Count != list2.Count && !flag2)
+                    if (branch.Count != tree2Branch.Count && !tree2Empty)
                     {
                         return "Lists within branches must have equal lengths";
                     }
                     // Starts as "all null" and is cleared by the first non-null item. With
                     // removeBranches, such a branch is left out of both outputs instead of being
                     // written as an empty path.
-                    flag3 = true;
+                    allNull = true;
                     int num2 = 0;
-                    int num3 = checked(branch.Count - 1);
-                    for(int j = num2; j <= num3; j = checked(j + 1))
+                    int lastItemIndex = checked(branch.Count - 1);
+                    for(int j = num2; j <= lastItemIndex; j = checked(j + 1))
                     {
                         if (branch[j] != null)
                         {
-                            flag3 = false;
-                            if (flag)
+                            allNull = false;
+                            if (fillTree1Out)
                             {
-                                list3.Add(branch[j]);
+                                kept1.Add(branch[j]);
                             }
-                            if (!flag2)
+                            if (!tree2Empty)
                             {
-                                list4.Add(list2[j]);
+                                kept2.Add(tree2Branch[j]);
                             }
                         }
                     }
                 }
-                if(flag)
+                if(fillTree1Out)
                 {
                     if (removeBranches)
                     {
-                        if(!flag3)
+                        if(!allNull)
                         {
-                            tree1Out.AppendRange(list3, path);
+                            tree1Out.AppendRange(kept1, path);
                         }
                     } else
                     {
-                        tree1Out.AppendRange(list3, path);
+                        tree1Out.AppendRange(kept1, path);
                     }
                 }
                 if (removeBranches)
                 {
-                    if (!flag3)
+                    if (!allNull)
                     {
-                        tree2Out.AppendRange(list4, path);
+                        tree2Out.AppendRange(kept2, path);
                     }
                 }
                 else
                 {
-                    tree2Out.AppendRange(list4, path);
+                    tree2Out.AppendRange(kept2, path);
                 }
                 i = checked(i + 1);
             }
@@ -148,12 +147,12 @@ namespace Selreto
 
         public static bool isPatternMatch(string text, string pattern, bool caseSensitive) 
         {
-            string pattern2 = WildcardToRegex(pattern);
+            string regexPattern = WildcardToRegex(pattern);
             if(caseSensitive)
             {
-                return System.Text.RegularExpressions.Regex.Match(text, pattern2).Success;
+                return System.Text.RegularExpressions.Regex.Match(text, regexPattern).Success;
             }
-            return System.Text.RegularExpressions.Regex.Match(text, pattern2, System.Text.RegularExpressions.RegexOptions.IgnoreCase).Success;
+            return System.Text.RegularExpressions.Regex.Match(text, regexPattern, System.Text.RegularExpressions.RegexOptions.IgnoreCase).Success;
         }
 
         /// <summary>
@@ -169,10 +168,10 @@ namespace Selreto
         public static RhinoObject[] FindNickNameObj(string name, bool caseSensitive, ObjectEnumeratorSettings settings)
         {
             RhinoDoc activeDoc = RhinoDoc.ActiveDoc;
-            string text = FrontUtilities.bakeTag(name);
+            string tagKey = FrontUtilities.bakeTag(name);
             // Matches objects carrying a user string whose key is the bake tag, e.g.
             // "BakeName(Walls)". The "*" value matches any value.
-            return activeDoc.Objects.FindByUserString(text, "*", caseSensitive, false, true, settings);
+            return activeDoc.Objects.FindByUserString(tagKey, "*", caseSensitive, false, true, settings);
         }
 
         /// <summary>
@@ -182,8 +181,8 @@ namespace Selreto
         /// </summary>
         public static Guid get_id(object myObject)
         {
-            IGH_GeometricGoo igh_GeometricGoo = null;
-            Guid empty = Guid.Empty;
+            IGH_GeometricGoo igh_GeometricGoo;
+            Guid id = Guid.Empty;
             igh_GeometricGoo = (myObject as IGH_GeometricGoo);
             Guid result;
             if(igh_GeometricGoo == null)
@@ -194,22 +193,22 @@ namespace Selreto
                     result = Guid.Empty;
                 } else
                 {
-                    gh_Guid.CastTo<Guid>(ref empty);
-                    result = empty;
+                    gh_Guid.CastTo<Guid>(ref id);
+                    result = id;
                 }
             }else if(!igh_GeometricGoo.IsReferencedGeometry)
             {
                 result = Guid.Empty;
             }else
             {
-                empty = igh_GeometricGoo.ReferenceID;
-                if(empty == Guid.Empty)
+                id = igh_GeometricGoo.ReferenceID;
+                if(id == Guid.Empty)
                 {
                     result = Guid.Empty;
                 }
                 else
                 {
-                    result = empty;
+                    result = id;
                 }
             }
             return result;
@@ -305,7 +304,6 @@ namespace Selreto
                     objectEnumeratorSettings.LockedObjects = true;
                     objectEnumeratorSettings.VisibleFilter = false;
                     objectEnumeratorSettings.ReferenceObjects = false;
-                    List<RhinoObject> list = new List<RhinoObject>();
                     result = FindNickNameObj(nickName, false, objectEnumeratorSettings).ToList<RhinoObject>();
                     return result;
                 }
@@ -387,12 +385,12 @@ namespace Selreto
             {
                 // Found by name only, ignoring deleted entries. A different material with the same
                 // name reuses the existing entry and is not added.
-                int num = doc.Materials.Find(mat.Name, true);
-                if(num == -1)
+                int index = doc.Materials.Find(mat.Name, true);
+                if(index == -1)
                 {
-                    num = doc.Materials.Add(mat);
+                    index = doc.Materials.Add(mat);
                 }
-                result = num;
+                result = index;
             }
             return result;
         }
@@ -421,17 +419,16 @@ namespace Selreto
             GH_Material result = new GH_Material();
             if (RhinoMat != null)
             {
-                Color gray = Color.Gray;
-                Color specificColor = Color.White;
+                Color specularColor = Color.White;
                 Color emissionColor = Color.Black;
                 double transparency = 0.0;
                 Color diffColor = RhinoMat.DiffuseColor;
-                specificColor = RhinoMat.SpecularColor;
+                specularColor = RhinoMat.SpecularColor;
                 emissionColor = RhinoMat.EmissionColor;
-                double num = RhinoMat.Shine;
+                double shine = RhinoMat.Shine;
                 transparency = RhinoMat.Transparency;
                 // Rhino shine is scaled by 1/100 and clamped to 0..1: 50 gives 0.5, 250 gives 1.0.
-                double rhinoShine = num / 100.0;
+                double rhinoShine = shine / 100.0;
                 if (rhinoShine < 0.0)
                 {
                     rhinoShine = 0.0;
@@ -440,7 +437,7 @@ namespace Selreto
                 {
                     rhinoShine = 1.0;
                 }
-                result = new GH_Material(new DisplayMaterial(diffColor, specificColor, Color.Black, emissionColor, rhinoShine, transparency));
+                result = new GH_Material(new DisplayMaterial(diffColor, specularColor, Color.Black, emissionColor, rhinoShine, transparency));
             }
             return result;
         }
@@ -451,14 +448,14 @@ namespace Selreto
             {
                 return null;
             }
-            bool flag = material is GH_String;
-            bool flag2 = material is GH_Colour;
+            bool isString = material is GH_String;
+            bool isColour = material is GH_Colour;
             // Compared by type name text, so any object whose ToString returns that exact string
             // takes the cast branch.
-            bool flag3 = material.ToString() == "Rhino.DocObjects.Material";
-            bool flag6 = material is GH_Material;
+            bool isRhinoMaterial = material.ToString() == "Rhino.DocObjects.Material";
+            bool isGhMaterial = material is GH_Material;
             Material result = new Material();
-            if ( flag6)
+            if ( isGhMaterial)
             {
                 GH_Material gh_material = material as GH_Material;
                 if(gh_material.IsValid)
@@ -471,7 +468,7 @@ namespace Selreto
                     result.Shine = displayMaterial.Shine * 100.0;
                 }
             }
-            else if (flag2)
+            else if (isColour)
             {
                 GH_Colour gh_Colour = material as GH_Colour;
                 if (gh_Colour == null)
@@ -480,15 +477,15 @@ namespace Selreto
                 }
                 Color value = gh_Colour.Value;
                 result.DiffuseColor = value;
-            }else if (flag)
+            }else if (isString)
             {
                 // An existing document material with this name is returned as the table entry
                 // itself. Otherwise a new material carries the trimmed name and default colours.
-                string value2 = ((GH_String)material).Value;
-                int num = RhinoDoc.ActiveDoc.Materials.Find(value2, false);
-                if(num >= 0)
+                string materialName = ((GH_String)material).Value;
+                int materialIndex = RhinoDoc.ActiveDoc.Materials.Find(materialName, false);
+                if(materialIndex >= 0)
                 {
-                    result = RhinoDoc.ActiveDoc.Materials[num];
+                    result = RhinoDoc.ActiveDoc.Materials[materialIndex];
                 }else
                 {
                     GH_String gH_String= material as GH_String;
@@ -496,15 +493,15 @@ namespace Selreto
                     {
                         return null;
                     }
-                    string value3 = gH_String.Value;
-                    if (value3 != null)
+                    string name = gH_String.Value;
+                    if (name != null)
                     {
-                        value3 = value3.Trim();
-                        result.Name = value3;
+                        name = name.Trim();
+                        result.Name = name;
                     }
                 }
 
-            }else if (flag3)
+            }else if (isRhinoMaterial)
             {
                 (material as IGH_Goo).CastTo<Material>(out result);
             }else
@@ -512,7 +509,7 @@ namespace Selreto
                 // Any other input type gives null, which callers read as "no material".
                 return null;
             }
-            if(!flag && !flag3)
+            if(!isString && !isRhinoMaterial)
             {
                 // Materials from colour or display-material input are named after their
                 // properties. findMaterialIndex matches by name only, so inputs with equal
@@ -555,18 +552,18 @@ namespace Selreto
         public static Material CreateMaterial(string name)
         {
             Material material = new Material();
-            string[] array = name.Split(new char[]
+            string[] parts = name.Split(new char[]
             {
                 '[',
                 ']',
                 ',',
                 '='
             });
-            int r = int.Parse(array[2]);
-            int g = int.Parse(array[4]);
-            int b = int.Parse(array[6]);
-            int a = int.Parse(array[8]);
-            material.DiffuseColor = Color.FromArgb(r, g, b, a);
+            int a = int.Parse(parts[2]);
+            int r = int.Parse(parts[4]);
+            int g = int.Parse(parts[6]);
+            int b = int.Parse(parts[8]);
+            material.DiffuseColor = Color.FromArgb(a, r, g, b);
             material.Name = name;
             return material;
         }
@@ -574,15 +571,15 @@ namespace Selreto
         public static void addLayer_OBSOLETE(ref SelretoAttributes att, RhinoDoc doc)
         {
             LayerTable layers = doc.Layers;
-            int num = layers.CurrentLayerIndex;
+            int layerIndex = layers.CurrentLayerIndex;
             string strLayer = string.Empty;
             if (string.IsNullOrEmpty(att.Layer.Name))
             {
-                att.LayerIndex = num;
+                att.LayerIndex = layerIndex;
                 return;
             }
-            // From here num is the index of the target layer, or -1 until one is found or created.
-            num = -1;
+            // From here layerIndex is the index of the target layer, or -1 until one is found or created.
+            layerIndex = -1;
             strLayer = att.Layer.Name;
             if (!string.IsNullOrEmpty(strLayer) && Layer.IsValidName(strLayer))
             {
@@ -590,61 +587,60 @@ namespace Selreto
                 Layer layer2 = new Layer();
                 if(strLayer.Contains("::"))
                 {
-                    num = layers.FindByFullPath(strLayer, -1);
+                    layerIndex = layers.FindByFullPath(strLayer, -1);
                 } else
                 {
-                    num = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
-                    if(num != -1)
+                    layerIndex = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
+                    if(layerIndex != -1)
                     {
                         // Reference layers are skipped by searching again after the current index,
                         // so geometry lands on a layer of this document.
-                        while(layers[num].IsReference && num != -1)
+                        while(layers[layerIndex].IsReference && layerIndex != -1)
                         {
-                            num = layers.FindName(strLayer, num + 1).Index;
+                            layerIndex = layers.FindName(strLayer, layerIndex + 1).Index;
                         }
                     }
                 }
-                if (num < 0)
+                if (layerIndex < 0)
                 {
                     // Walks the path prefixes "A", "A::B", "A::B::C". Existing document layers are
                     // reused, and each missing level is created under the id of the level before
                     // it. Empty segments from doubled separators are dropped.
                     StringSplitOptions options = StringSplitOptions.RemoveEmptyEntries;
-                    string[] array = strLayer.Split(new string[]
+                    string[] levels = strLayer.Split(new string[]
                    {
                        "::"
                    }, options);
                     Layer layer3 = new Layer();
                     Guid parentLayerId = Guid.Empty;
                     string name = string.Empty;
-                    string text = string.Empty;
-                    text = array[0];
+                    string pathSoFar = levels[0];
 
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < levels.Length; i++)
                     {
-                        name = array[i];
+                        name = levels[i];
                         if (i > 0)
                         {
-                            text = string.Concat(new string[]
+                            pathSoFar = string.Concat(new string[]
                            {
-                               text,
+                               pathSoFar,
                                "::",
-                               array[i]
+                               levels[i]
                            });
                         }
-                        num = doc.Layers.FindByFullPath(text, -1);
+                        layerIndex = doc.Layers.FindByFullPath(pathSoFar, -1);
 
-                        if (num > -1)
+                        if (layerIndex > -1)
                         {
-                            layer = layers[num];
+                            layer = layers[layerIndex];
                         }
                         // A match that is a reference layer or not controlled by the document
                         // counts as missing, so a local layer is created in its place.
                         if (layer.IsReference || !layer.IsDocumentControlled)
                         {
-                            num = -1;
+                            layerIndex = -1;
                         }
-                        if (num == -1)
+                        if (layerIndex == -1)
                         {
                             layer3 = new Layer();
 
@@ -661,19 +657,19 @@ namespace Selreto
                                 layer3.ParentLayerId = parentLayerId;
                             }
 
-                            num = doc.Layers.Add(layer3);
-                            if(num != -1)
+                            layerIndex = doc.Layers.Add(layer3);
+                            if(layerIndex != -1)
                             {
-                                parentLayerId = doc.Layers[num].Id;
+                                parentLayerId = doc.Layers[layerIndex].Id;
                             }
                         }else
                         {
-                            parentLayerId = doc.Layers[num].Id;
+                            parentLayerId = doc.Layers[layerIndex].Id;
                         }
                     }
                 }
                 // Index of the deepest level, or -1 if its Add failed.
-                att.LayerIndex = num;
+                att.LayerIndex = layerIndex;
                 return;
             }
             att.LayerIndex = layers.CurrentLayerIndex;
@@ -687,36 +683,36 @@ namespace Selreto
         {
             int num2 = -1;
             LayerTable layers = doc.Layers;
-            int num = layers.CurrentLayerIndex;
+            int layerIndex = layers.CurrentLayerIndex;
             string strLayer = string.Empty;
             if (att.Layer == null || string.IsNullOrEmpty(att.Layer.Name))
             {
-                att.Attributes.LayerIndex = num;
+                att.Attributes.LayerIndex = layerIndex;
                 return num2;
             }
-            num = -1;
+            layerIndex = -1;
             strLayer = att.Layer.Value.FullPath;
             if (att.Layer != null && !string.IsNullOrEmpty(strLayer) && Layer.IsValidName(strLayer))
             {
                 Layer found = new Layer();
                 if (strLayer.Contains("::"))
                 {
-                    num = layers.FindByFullPath(strLayer, -1);
+                    layerIndex = layers.FindByFullPath(strLayer, -1);
                     // Full-path lookups also skip reference layers, continuing with a name search
                     // from the next index.
-                    while (num != -1 && layers[num].IsReference)
+                    while (layerIndex != -1 && layers[layerIndex].IsReference)
                     {
-                        num = layers.FindName(strLayer, num + 1).Index;
+                        layerIndex = layers.FindName(strLayer, layerIndex + 1).Index;
                     }
                 }
                 else
                 {
-                    num = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
-                    if (num != -1)
+                    layerIndex = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
+                    if (layerIndex != -1)
                     {
-                        while (layers[num].IsReference && num != -1)
+                        while (layers[layerIndex].IsReference && layerIndex != -1)
                         {
-                            num = layers.FindName(strLayer, num + 1).Index;
+                            layerIndex = layers.FindName(strLayer, layerIndex + 1).Index;
                         }
                     }
                 }
@@ -747,42 +743,41 @@ namespace Selreto
                     att.Layer.Value.RenderMaterialIndex = materialIndex;
                 }
 
-                if (num < 0)
+                if (layerIndex < 0)
                 {
                     StringSplitOptions options = StringSplitOptions.RemoveEmptyEntries;
-                    string[] array = strLayer.Split(new string[]
+                    string[] levels = strLayer.Split(new string[]
                    {
                        "::"
                    }, options);
                     Layer layer3 = new Layer();
                     Guid parentLayerId = Guid.Empty;
                     string name = string.Empty;
-                    string text = string.Empty;
-                    text = array[0];
+                    string pathSoFar = levels[0];
 
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < levels.Length; i++)
                     {
-                        name = array[i];
+                        name = levels[i];
                         if (i > 0)
                         {
-                            text = string.Concat(new string[]
+                            pathSoFar = string.Concat(new string[]
                            {
-                               text,
+                               pathSoFar,
                                "::",
-                               array[i]
+                               levels[i]
                            });
                         }
-                        num = layers.FindByFullPath(text, -1);
+                        layerIndex = layers.FindByFullPath(pathSoFar, -1);
 
-                        if (num > -1)
+                        if (layerIndex > -1)
                         {
-                            found = layers[num];
+                            found = layers[layerIndex];
                         }
                         if (found.IsReference || !found.IsDocumentControlled)
                         {
-                            num = -1;
+                            layerIndex = -1;
                         }
-                        if (num == -1)
+                        if (layerIndex == -1)
                         {
                             layer3 = new Layer();
 
@@ -792,38 +787,38 @@ namespace Selreto
                                 layer3.ParentLayerId = parentLayerId;
                             }
 
-                            num = layers.Add(layer3);
+                            layerIndex = layers.Add(layer3);
                             
                             
-                            if (i == array.Length - 1)
+                            if (i == levels.Length - 1)
                             {
-                                Layer source = layers[num];
+                                Layer source = layers[layerIndex];
                             }
                             
                             
-                            num2 = num;
-                            if (num != -1)
+                            num2 = layerIndex;
+                            if (layerIndex != -1)
                             {
-                                parentLayerId = doc.Layers[num].Id;
+                                parentLayerId = doc.Layers[layerIndex].Id;
                             }
                         }
                         else
                         {
-                            parentLayerId = doc.Layers[num].Id;
+                            parentLayerId = doc.Layers[layerIndex].Id;
                         }
                     }
                 }
                 else
                 {
-                    Layer current2 = layers[num];
+                    Layer current2 = layers[layerIndex];
                 }
-                att.Attributes.LayerIndex = num;
+                att.Attributes.LayerIndex = layerIndex;
             }
             else
             {
                 att.Attributes.LayerIndex = layers.CurrentLayerIndex;
             }
-            return num;
+            return layerIndex;
         }
 
         /// <summary>
@@ -834,34 +829,34 @@ namespace Selreto
         {
             int num2 = -1;
             LayerTable layers = doc.Layers;
-            int num = layers.CurrentLayerIndex;
+            int layerIndex = layers.CurrentLayerIndex;
             string strLayer = string.Empty;
             if (att.Layer == null || string.IsNullOrEmpty(att.Layer.Name))
             {
-                att.LayerIndex = num;
+                att.LayerIndex = layerIndex;
                 return num2;
             }
-            num = -1;
+            layerIndex = -1;
             strLayer = att.Layer.Value.FullPath;
             if (att.Layer != null && !string.IsNullOrEmpty(strLayer) && Layer.IsValidName(strLayer))
             {
                 Layer found = new Layer();
                 if (strLayer.Contains("::"))
                 {
-                    num = layers.FindByFullPath(strLayer, -1);
-                    while (num != -1 && layers[num].IsReference)
+                    layerIndex = layers.FindByFullPath(strLayer, -1);
+                    while (layerIndex != -1 && layers[layerIndex].IsReference)
                     {
-                        num = layers.FindName(strLayer, num + 1).Index;
+                        layerIndex = layers.FindName(strLayer, layerIndex + 1).Index;
                     }
                 }
                 else
                 {
-                    num = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
-                    if (num != -1)
+                    layerIndex = layers.FindName(strLayer, RhinoMath.UnsetIntIndex)?.Index ?? -1;
+                    if (layerIndex != -1)
                     {
-                        while (layers[num].IsReference && num != -1)
+                        while (layers[layerIndex].IsReference && layerIndex != -1)
                         {
-                            num = layers.FindName(strLayer, num + 1).Index;
+                            layerIndex = layers.FindName(strLayer, layerIndex + 1).Index;
                         }
                     }
                 }
@@ -885,42 +880,41 @@ namespace Selreto
                     }
                     att.Layer.Value.RenderMaterialIndex = materialIndex;
                 }
-                if (num < 0)
+                if (layerIndex < 0)
                 {
                     StringSplitOptions options = StringSplitOptions.RemoveEmptyEntries;
-                    string[] array = strLayer.Split(new string[]
+                    string[] levels = strLayer.Split(new string[]
                    {
                        "::"
                    }, options);
                     Layer targetLayer = new Layer();
                     Guid parentLayerId = Guid.Empty;
                     string name = string.Empty;
-                    string text = string.Empty;
-                    text = array[0];
+                    string pathSoFar = levels[0];
 
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < levels.Length; i++)
                     {
-                        name = array[i];
+                        name = levels[i];
                         if (i > 0)
                         {
-                            text = string.Concat(new string[]
+                            pathSoFar = string.Concat(new string[]
                            {
-                               text,
+                               pathSoFar,
                                "::",
-                               array[i]
+                               levels[i]
                            });
                         }
-                        num = layers.FindByFullPath(text, -1);
+                        layerIndex = layers.FindByFullPath(pathSoFar, -1);
 
-                        if (num > -1)
+                        if (layerIndex > -1)
                         {
-                            found = layers[num];
+                            found = layers[layerIndex];
                         }
                         if (found.IsReference || !found.IsDocumentControlled)
                         {
-                            num = -1;
+                            layerIndex = -1;
                         }
-                        if (num == -1)
+                        if (layerIndex == -1)
                         {
                             targetLayer = new Layer();
                             targetLayer.Name = name;
@@ -928,34 +922,34 @@ namespace Selreto
                             {
                                 targetLayer.ParentLayerId = parentLayerId;
                             }
-                            num = layers.Add(targetLayer);
-                            if (i == array.Length - 1)
+                            layerIndex = layers.Add(targetLayer);
+                            if (i == levels.Length - 1)
                             {
-                                Layer source = layers[num];
+                                Layer source = layers[layerIndex];
                             }
-                            num2 = num;
-                            if (num != -1)
+                            num2 = layerIndex;
+                            if (layerIndex != -1)
                             {
-                                parentLayerId = layers[num].Id;
+                                parentLayerId = layers[layerIndex].Id;
                             }
                         }
                         else
                         {
-                            parentLayerId = layers[num].Id;
+                            parentLayerId = layers[layerIndex].Id;
                         }
                     }
                 }
                 else
                 {
-                    Layer current2 = layers[num];
+                    Layer current2 = layers[layerIndex];
                 }
-                att.LayerIndex = num;
+                att.LayerIndex = layerIndex;
             }
             else
             {
                 att.LayerIndex = layers.CurrentLayerIndex;
             }
-            return num;
+            return layerIndex;
         }
 
         /// <summary>
@@ -966,72 +960,71 @@ namespace Selreto
         public static int addLayer(SelretoLayer layer, RhinoDoc doc, bool modify = false)
         {
             LayerTable layers = doc.Layers;
-            int num = layers.CurrentLayerIndex;
+            int layerIndex = layers.CurrentLayerIndex;
             if(!layer.IsValid)
             {
-                return num;
+                return layerIndex;
             }
             string strLayer = string.Empty;
             if (layer == null || string.IsNullOrEmpty(layer.Value.Name) || !layer.IsValid)
             {
-                return num;
+                return layerIndex;
             }
-            num = -1;
+            layerIndex = -1;
             strLayer = layer.removeReferenceFileName();
             strLayer = layer.trimSubStrings();
             if (layer.Value != null && !string.IsNullOrEmpty(strLayer) && Layer.IsValidName(strLayer))
             {
                 Layer found = new Layer();
                 // Tries the trimmed path first, then the full name as given.
-                num = layers.FindByFullPath(strLayer, -1);
-                if (num == -1)
+                layerIndex = layers.FindByFullPath(strLayer, -1);
+                if (layerIndex == -1)
                 {
-                    num = layers.FindByFullPath(layer.FullName, -1);
+                    layerIndex = layers.FindByFullPath(layer.FullName, -1);
                 }
-                if (num != -1)
+                if (layerIndex != -1)
                 {
-                    while (layers[num].IsReference && num != -1)
+                    while (layers[layerIndex].IsReference && layerIndex != -1)
                     {
-                        num = layers.FindName(strLayer, num + 1).Index;
+                        layerIndex = layers.FindName(strLayer, layerIndex + 1).Index;
                     }
                 }
                 
-                if (num < 0)
+                if (layerIndex < 0)
                 {
                     StringSplitOptions options = StringSplitOptions.RemoveEmptyEntries;
-                    string[] array = strLayer.Split(new string[]
+                    string[] levels = strLayer.Split(new string[]
                    {
                        "::"
                    }, options);
                     Layer composingLayer = new Layer();
                     Guid parentLayerId = Guid.Empty;
                     string name = string.Empty;
-                    string text = string.Empty;
-                    text = array[0];
+                    string pathSoFar = levels[0];
 
-                    for (int i = 0; i < array.Length; i++)
+                    for (int i = 0; i < levels.Length; i++)
                     {
-                        name = array[i];
+                        name = levels[i];
                         if (i > 0)
                         {
-                            text = string.Concat(new string[]{
-                               text,
+                            pathSoFar = string.Concat(new string[]{
+                               pathSoFar,
                                "::",
-                               array[i]
+                               levels[i]
                            });
 
                         }
-                        num = layers.FindByFullPath(text, -1);
+                        layerIndex = layers.FindByFullPath(pathSoFar, -1);
 
-                        if (num > -1)
+                        if (layerIndex > -1)
                         {
-                            found = layers[num];
+                            found = layers[layerIndex];
                         }
                         if (found.IsReference || !found.IsDocumentControlled)
                         {
-                            num = -1;
+                            layerIndex = -1;
                         }
-                        if (num == -1)
+                        if (layerIndex == -1)
                         {
                             // The same material index is assigned each time a level has to be
                             // created.
@@ -1044,23 +1037,23 @@ namespace Selreto
                                 composingLayer.ParentLayerId = parentLayerId;
                             }
 
-                            num = layers.Add(composingLayer);
-                            if (i == array.Length - 1)
+                            layerIndex = layers.Add(composingLayer);
+                            if (i == levels.Length - 1)
                             {
-                                Layer layer3 = layers[num];
+                                Layer layer3 = layers[layerIndex];
                                 // Overrides are copied only onto the deepest level. Parent levels
                                 // created on the way keep default settings.
                                 DuplicateLayerAtt(layer, layer3);
                                 layer3.CommitChanges();
                             }
-                            if (num != -1)
+                            if (layerIndex != -1)
                             {
-                                parentLayerId = layers[num].Id;
+                                parentLayerId = layers[layerIndex].Id;
                             }
                         }
                         else
                         {
-                            parentLayerId = layers[num].Id;
+                            parentLayerId = layers[layerIndex].Id;
                         }
                     }
                 }
@@ -1070,13 +1063,13 @@ namespace Selreto
                     if (modify)
                     {
                         //Modifying existing layers
-                        Layer layer2 = layers[num];
+                        Layer layer2 = layers[layerIndex];
                         DuplicateLayerAtt(layer, layer2);
                         layer2.CommitChanges();
                     }
                 }
             }
-            return num;
+            return layerIndex;
         }
 
         /// <summary>
@@ -1123,9 +1116,9 @@ namespace Selreto
             // A positive dot product means the plane normal points the same way the camera looks,
             // so the plane is seen from behind. In a top view the camera direction is (0,0,-1),
             // and a world XY plane gives -1, so it reports false. Edge-on (0) also gives false.
-            double num = pln.ZAxis * activeViewport.CameraDirection;
+            double normalDotCamera = pln.ZAxis * activeViewport.CameraDirection;
             bool result;
-            if(num > 0.0)
+            if(normalDotCamera > 0.0)
             {
                 result = true;
             }else
@@ -1138,14 +1131,14 @@ namespace Selreto
         public static bool ScreenFlipY(Plane pln)
         {
             RhinoViewport activeViewport = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
-            Point3d pt = pln.Origin;
-            Point3d pt2 = pt + pln.YAxis;
-            Point2d point2d = activeViewport.WorldToClient(pt);
-            Point2d point2d2 = activeViewport.WorldToClient(pt2);
+            Point3d origin = pln.Origin;
+            Point3d yTip = origin + pln.YAxis;
+            Point2d originOnScreen = activeViewport.WorldToClient(origin);
+            Point2d yTipOnScreen = activeViewport.WorldToClient(yTip);
             bool result;
             // Client coordinates grow downward, so a larger Y for the tip of the Y axis means the
             // axis points down on screen.
-            if(point2d2.Y > point2d.Y)
+            if(yTipOnScreen.Y > originOnScreen.Y)
             {
                 result = true;
             }
@@ -1218,9 +1211,7 @@ namespace Selreto
             selretoAttributes.ObjectColor = att.ObjectColor;
             selretoAttributes.ObjectId = att.ObjectId;
             selretoAttributes.PlotColor = att.PlotColor;
-            string[] allKeys = att.GetUserStrings().AllKeys;
-            NameValueCollection uptAtts = new NameValueCollection();
-            uptAtts = att.GetUserStrings();
+            NameValueCollection uptAtts = att.GetUserStrings();
 
             // Every user string is copied, so keys such as (OBJECT_ID) travel with the attributes.
             foreach (string item in uptAtts)
@@ -1243,7 +1234,6 @@ namespace Selreto
                 return null;
             }
             Type type = goo.GetType();
-            string typeStr = type.Name;
             string baseTypeStr = type.BaseType.Name;
             if (goo.TypeName.Equals("SelretoAttributes"))
             {
@@ -1322,7 +1312,7 @@ namespace Selreto
         public static ObjectAttributes GetObjAttFromTrueGoo(IGH_Goo goo)
         {
             string value = goo.GetType().BaseType.Name;
-            ObjectAttributes result = new ObjectAttributes();
+            ObjectAttributes result;
             if (value.Equals("ObjectAttributes"))
             {
                 result = (goo as ObjectAttributes);
@@ -1458,7 +1448,6 @@ namespace Selreto
                 if (geoBase.GetUserStrings().AllKeys.Contains("(OBJECT_ID)"))
                 {
                     Guid guid = new Guid(geoBase.GetUserStrings()["(OBJECT_ID)"]);
-                    var array = geoBase.GetUserStrings().AllKeys;
                     SelretoAttributes2 defObjAtt = null;
                     if (geoBase.GetUserStrings().AllKeys.Contains("(DEF_NAME)"))
                     {
@@ -1485,11 +1474,10 @@ namespace Selreto
             box.MakeValid();
             Line[] edges = box.GetEdges();
             List<Curve> list = new List<Curve>();
-            Line[] array = edges;
 
-            for (int i = 0; i < array.Length; i++)
+            for (int i = 0; i < edges.Length; i++)
             {
-                Line line = array[i];
+                Line line = edges[i];
                 // Invalid edges are not turned into curves.
                 if (line.IsValid)
                 {
@@ -1627,21 +1615,20 @@ namespace Selreto
                }, options);
                 Guid parentLayerId = Guid.Empty;
                 string name = string.Empty;
-                string text = string.Empty;
-                text = splitName[0];
+                string pathSoFar = splitName[0];
                 for (int i = 0; i < splitName.Length; i++)
                 {
                     name = splitName[i];
                     if (i > 0)
                     {
-                        text = string.Concat(new string[]
+                        pathSoFar = string.Concat(new string[]
                        {
-                           text,
+                           pathSoFar,
                            "::",
                            splitName[i]
                        });
                     }
-                    compositionIndex = layersTable.FindByFullPath(text, -1);
+                    compositionIndex = layersTable.FindByFullPath(pathSoFar, -1);
 
                     if (compositionIndex > -1)
                     {
@@ -1686,7 +1673,7 @@ namespace Selreto
         public static void DuplicateLayerAtt(SelretoLayer from, Rhino.DocObjects.Layer to)
         {
             // Stores original plot color
-            System.Drawing.Color defState = to.PlotColor;
+            System.Drawing.Color originalPlotColor = to.PlotColor;
 
             // Changes layer linetype if from is overridden
             if (from.Value.LinetypeIndex != int.MinValue)
@@ -1715,7 +1702,7 @@ namespace Selreto
             }
             else
             {
-                to.PlotColor = defState;
+                to.PlotColor = originalPlotColor;
             }
         }
 
