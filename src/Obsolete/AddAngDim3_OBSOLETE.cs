@@ -87,21 +87,21 @@ namespace Selreto.Obsolete
 
 
 
-            var Arc = GetArc(OR,P1,P2,offset,flip);
+            var arc = GetArc(OR,P1,P2,offset,flip);
 
             //Check Dimension
             var style = doc.DimStyles.FindName(_DimStyle);
-            var angleDim = new AngularDimension(Arc, 0);
-            var orgAngle = Arc.AngleDegrees;
+            var angleDim = new AngularDimension(arc, 0);
+            var orgAngle = arc.AngleDegrees;
             // The dimension built from the arc can report a different angle than the arc's sweep.
             // Rounded degrees are compared, and the first retry uses the arc in reversed
             // direction.
             if (Math.Round(orgAngle) != Math.Round(angleDim.NumericValue))
             {
-                var nc = Arc.ToNurbsCurve();
+                var nc = arc.ToNurbsCurve();
                 nc.Reverse();
-                nc.TryGetArc(out Arc _arc);
-                angleDim = new AngularDimension(_arc, 0);
+                nc.TryGetArc(out Arc reversedArc);
+                angleDim = new AngularDimension(reversedArc, 0);
             }
             // If reversing did not help, the arc is rebuilt at shifted positions until the angles
             // agree.
@@ -110,7 +110,7 @@ namespace Selreto.Obsolete
 
 
 
-            var dim = new Selreto.SelretoAngularDimension((AngularDimension)angleDim, Arc);
+            var dim = new Selreto.SelretoAngularDimension(angleDim, arc);
             DA.SetData(0, dim);
         }
 

@@ -118,11 +118,11 @@ namespace Selreto.Obsolete
 
             //---nick param---
 
-            GH_String txtCache = new GH_String();
+            GH_String nicknameGoo = new GH_String();
 
-            DA.GetData("Nickname", ref txtCache);
+            DA.GetData("Nickname", ref nicknameGoo);
 
-            string nicknameS = txtCache.Value;
+            string nicknameS = nicknameGoo.Value;
 
 
             bool tagForCache;
@@ -241,8 +241,6 @@ namespace Selreto.Obsolete
                                 bakeAttrib.SetUserString(cacheTag, cacheValue);
                             }
                         }
-
-                        HatchPatternTable patternTable = doc.HatchPatterns;
 
                         // Layer setup runs for every hatch here, including those without
                         // attributes.

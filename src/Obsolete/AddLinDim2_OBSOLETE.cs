@@ -13,7 +13,6 @@ namespace Selreto.Obsolete
     {
         List<Polyline> prevPolyLines = new List<Polyline>();
         BoundingBox prevBoundingBox = new BoundingBox();
-        RhinoDoc doc = RhinoDoc.ActiveDoc;
 
         public override GH_Exposure Exposure
         {

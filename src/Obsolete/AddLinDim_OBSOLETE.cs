@@ -40,7 +40,6 @@ namespace Selreto.Obsolete
             base.ClearData();
         }
 
-        private GH_Line previewLine = null;
         private Line myRhinoLine = new Line();
         private BoundingBox prevBoundingBox;
 
@@ -71,7 +70,7 @@ namespace Selreto.Obsolete
 
             // Only the last pair handled in the latest solution is drawn. When Bake is false, the
             // line stays at its reset value.
-            args.Display.DrawLine((Line)myRhinoLine, wireCol);
+            args.Display.DrawLine(myRhinoLine, wireCol);
         }
 
         public AddLinDim_OBSOLETE()
@@ -290,11 +289,11 @@ namespace Selreto.Obsolete
                                 string tag = FrontUTFunctions.nickTag(nickname);
                                 // The tag value is the branch path plus the item index. For
                                 // example, item 2 of branch {0;1} gives "{0;1}(2)".
-                                string userStrings = p + "(" + j + ")";
+                                string tagValue = p + "(" + j + ")";
 
-                                if (!string.IsNullOrEmpty(tag) & !string.IsNullOrEmpty(userStrings))
+                                if (!string.IsNullOrEmpty(tag) & !string.IsNullOrEmpty(tagValue))
                                 {
-                                    finalAtt.SetUserString(tag, userStrings);
+                                    finalAtt.SetUserString(tag, tagValue);
                                 }
                             }
 
@@ -347,7 +346,6 @@ namespace Selreto.Obsolete
                             // world y=3.
                             LinearDimension myRhDim = new LinearDimension(myPlane, new Point2d(remap1.X, remap1.Y), new Point2d(remap2.X, remap2.Y), new Point2d(500, myOffset));
                             myRhinoLine = new Line(myPt1, myPt2);
-                            previewLine = new GH_Line(myRhinoLine);
 
                             BoundingBox myBb = new BoundingBox(myPt1, myPt2);
                             prevBoundingBox.Union(myBb);

@@ -52,9 +52,6 @@ namespace Selreto.Obsolete
         private List<Text3d> myPreviewTexts = new List<Text3d>();
         private TextJustification just_mode = TextJustification.BottomLeft;
 
-        //need to get current active doc
-        private RhinoDoc doc = RhinoDoc.ActiveDoc;
-
         private BoundingBox prevBoundingBox;
 
         public override bool IsPreviewCapable

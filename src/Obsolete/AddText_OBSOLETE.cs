@@ -164,7 +164,7 @@ namespace Selreto.Obsolete
                     {
                         // A null or non-string item throws here and is skipped, so nothing is
                         // added for it.
-                        txt = ((GH_String)(data_here[(i % data_here.Count)])).Value;
+                        txt = data_here[(i % data_here.Count)].Value;
                     }
                     catch (Exception)
                     {
@@ -177,7 +177,7 @@ namespace Selreto.Obsolete
                     {
                         // Planes cycle by item index, e.g. 2 planes and 5 texts use planes 0, 1,
                         // 0, 1, 0. An empty list makes i % 0 throw, which falls back to WorldXY.
-                        plane = ((GH_Plane)(planes_data[(i % planes_data.Count)])).Value;
+                        plane = planes_data[(i % planes_data.Count)].Value;
                     }
                     catch (Exception)
                     {
@@ -185,10 +185,10 @@ namespace Selreto.Obsolete
                     }
 
                     //size
-                    double size = ((GH_Number)(sizes_data[(i % sizes_data.Count)])).Value;
+                    double size = sizes_data[(i % sizes_data.Count)].Value;
 
                     //font
-                    string font = ((GH_String)(fonts_data[(i % fonts_data.Count)])).Value;
+                    string font = fonts_data[(i % fonts_data.Count)].Value;
 
                     //attributes
                     SelretoAttributes att = new SelretoAttributes();
@@ -225,26 +225,25 @@ namespace Selreto.Obsolete
                         font = "Arial";
                     }
 
-                    Guid text;
+                    Guid addedId;
                     // A dot uses only the plane origin. Size, font, plane orientation and
                     // justification are ignored.
                     if (addTextDot)
                     {
-                        text = actDoc.Objects.AddTextDot(txt, plane.Origin, att);
+                        addedId = actDoc.Objects.AddTextDot(txt, plane.Origin, att);
                     }
                     else
                     {
-                        TextJustification just = new TextJustification();
-                        just = just_mode;
-                        text = actDoc.Objects.AddText(txt, plane, size, font, false, false, just, att);
+                        TextJustification just = just_mode;
+                        addedId = actDoc.Objects.AddText(txt, plane, size, font, false, false, just, att);
                     }
 
                     if (!groupIDX.Equals(-1))
                     {
-                        actDoc.Groups.AddToGroup(groupIDX, text);
+                        actDoc.Groups.AddToGroup(groupIDX, addedId);
                     }
 
-                    FrontUTFunctions.dealWithGB(text, att, actDoc, false);
+                    FrontUTFunctions.dealWithGB(addedId, att, actDoc, false);
 
                 }
             }
@@ -363,7 +362,6 @@ namespace Selreto.Obsolete
         }
         TextJustification just_mode = TextJustification.MiddleCenter;
         private bool addTextDot;
-        private RhinoDoc doc = RhinoDoc.ActiveDoc;
 
         protected override Bitmap Icon
         {

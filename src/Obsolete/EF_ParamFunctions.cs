@@ -14,18 +14,17 @@ namespace Selreto.Obsolete
             int count = currParam.SourceCount;
             if ( count > 0)
             {
-                IGH_Param prmt = currParam.Sources[count - 1];
+                IGH_Param lastSource = currParam.Sources[count - 1];
                 //when we change names, these components ALWAYS output EF_Data
-                if ( prmt.TypeName == "EF_Data" ||  prmt.TypeName == "EF_Geometry")
+                if ( lastSource.TypeName == "EF_Data" ||  lastSource.TypeName == "EF_Geometry")
                 {
-                    currParam.NickName = prmt.NickName;
+                    currParam.NickName = lastSource.NickName;
                 }
             }
             renameAllRecipients(currParam);
         }
         public static void renameAllRecipients(IGH_Param currParam)
         {
-            string oldNm = currParam.NickName;
             foreach (IGH_Param recip in currParam.Recipients)
             {                
                 // Only input params are renamed, and each one passes the name on to its own

@@ -26,7 +26,7 @@ namespace Selreto.Obsolete
         /// Minus one is the value of GH_Exposure.hidden. Components using it stay off the ribbon,
         /// while files that already contain them still load.
         /// </summary>
-        public const GH_Exposure obsoleteExposure = (GH_Exposure)(-1);
+        public const GH_Exposure obsoleteExposure = GH_Exposure.hidden;
         #endregion
 
         #region Tag
@@ -89,20 +89,20 @@ namespace Selreto.Obsolete
             var listOfUserStrings = valTreeGrafted.FlattenData();
             if (listOfUserStrings.Count.Equals(1) && listOfUserStrings[0].ToString().Trim().Equals("*")) { userStr = "*"; }
 
-            foreach (var head1 in headers)
+            foreach (var path in headers)
             {
-                var branch = valTreeGrafted.get_Branch(head1);
+                var branch = valTreeGrafted.get_Branch(path);
 
-                for (int ixb = 0; ixb <= branch.Count - 1; ixb++) 
+                for (int i = 0; i <= branch.Count - 1; i++) 
                 {
-                    GH_String iVal = (GH_String)branch[ixb];
+                    GH_String valueGoo = branch[i];
 
-                    if (iVal.IsValid)
+                    if (valueGoo.IsValid)
                     {
-                        userStr = iVal.ToString();
+                        userStr = valueGoo.ToString();
                         userStr = userStr.Trim();
                         List<int> indicesList = new List<int>(rootPath.Indices);
-                        indicesList.AddRange(head1.Indices);
+                        indicesList.AddRange(path.Indices);
                         GH_Path newPath = new GH_Path();
                         newPath.Indices = indicesList.ToArray();
                         if (newPath.Valid)
@@ -138,10 +138,10 @@ namespace Selreto.Obsolete
                 // matches, the pattern itself is looked up as a literal key.
                 if (key.Contains("*") || key.Contains("?"))
                 {
-                    foreach (string j in obj.Attributes.GetUserStrings().AllKeys)
+                    foreach (string userKey in obj.Attributes.GetUserStrings().AllKeys)
                     {
-                        if (isPatternMatch(j, key))
-                            keyToUse = j;
+                        if (isPatternMatch(userKey, key))
+                            keyToUse = userKey;
                     }
                 }
                 string val = obj.Attributes.GetUserString(keyToUse);
@@ -182,7 +182,6 @@ namespace Selreto.Obsolete
         public static GH_Path getBranchPathByIteration(GH_Component thisComponent, int iteration)
         {
             IGH_Param inputParam = thisComponent.Params.Input[0];
-            GH_Structure<IGH_Goo> sourcesAsStructure = new GH_Structure<IGH_Goo>();
             List<GH_Path> sourcesAsPath = new List<GH_Path>();
             //flatten the lacing sources out
             for (int i = 0; i <= inputParam.SourceCount - 1; i++)
@@ -422,7 +421,6 @@ namespace Selreto.Obsolete
                     settings.ActiveObjects = true; settings.HiddenObjects = true; settings.LockedObjects = true;
                     settings.VisibleFilter = false; settings.ReferenceObjects = false;
 
-                    List<RhinoObject> objs_Cache = new List<RhinoObject>();
                     string cacheTag = null;
 
                     cacheTag = nickTag(nickName);
@@ -517,8 +515,6 @@ namespace Selreto.Obsolete
                     settings.ActiveObjects = true; settings.HiddenObjects = true; settings.LockedObjects = true;
                     settings.VisibleFilter = false; settings.ReferenceObjects = false;
 
-                    List<RhinoObject> objs_Cache = new List<RhinoObject>();
-
                     return FindNickNameObj(nickName, false, settings).ToList();
                 }
                 else
@@ -546,7 +542,6 @@ namespace Selreto.Obsolete
                     settings.ActiveObjects = true; settings.HiddenObjects = true; settings.LockedObjects = true;
                     settings.VisibleFilter = false; settings.ReferenceObjects = false;
 
-                    List<RhinoObject> objs_Cache = new List<RhinoObject>();
                     string cacheTag = null;
 
                     cacheTag = nickTag(nickName);
@@ -573,7 +568,7 @@ namespace Selreto.Obsolete
 
             bool val = false;
             string pattern = "*"; char[] seperator = pattern.ToCharArray();
-            int userName_parts = userName.Split(seperator, StringSplitOptions.RemoveEmptyEntries).Length; int last = userName.Length - 1;
+            int last = userName.Length - 1;
 
             if (userName.IndexOf("*").Equals(0) & userName.LastIndexOf("*").Equals(last))
             {
@@ -685,15 +680,15 @@ namespace Selreto.Obsolete
         public static void defineMaterial(object material, ref SelretoAttributes att)
         {
             if (string.IsNullOrEmpty(material.ToString())) { return; }
-            bool GH_StrVal = material is GH_String; bool GH_ColVal = material is GH_Colour;
-            bool GH_MatVal = false;
+            bool isString = material is GH_String; bool isColour = material is GH_Colour;
+            bool isDisplayMaterial = false;
 
             GH_Goo<DisplayMaterial> disMatGoo = material as GH_Goo<DisplayMaterial>;
-            if (disMatGoo != null) { GH_MatVal = true; }
+            if (disMatGoo != null) { isDisplayMaterial = true; }
 
             Rhino.DocObjects.Material matOut = new Rhino.DocObjects.Material();
 
-            if (GH_MatVal)
+            if (isDisplayMaterial)
             {
                 DisplayMaterial insertMat = disMatGoo.Value;
 
@@ -705,22 +700,22 @@ namespace Selreto.Obsolete
 
 
             }
-            else if (GH_ColVal)
+            else if (isColour)
             {
                 GH_Colour colorVal = material as GH_Colour;
                 if (colorVal == null) { return; }
                 var insertColor = colorVal.Value;
                 matOut.DiffuseColor = insertColor;
             }
-            else if (GH_StrVal)
+            else if (isString)
             {
-                GH_String nickVal = material as GH_String;
-                if (nickVal == null) { return; }
-                string nickStr = nickVal.Value;
-                if (nickStr != null)
+                GH_String nameGoo = material as GH_String;
+                if (nameGoo == null) { return; }
+                string materialName = nameGoo.Value;
+                if (materialName != null)
                 {
-                    nickStr = nickStr.Trim();
-                    matOut.Name = nickStr;
+                    materialName = materialName.Trim();
+                    matOut.Name = materialName;
                 }
             }
             else
@@ -728,7 +723,7 @@ namespace Selreto.Obsolete
                 return;
             }
 
-            if (!GH_StrVal)
+            if (!isString)
             {
                 // Non-string inputs get a name built from their settings, so identical settings
                 // map to the same document material in addMaterial. The first S: field is specular
@@ -827,12 +822,12 @@ namespace Selreto.Obsolete
         public static void addLayer(ref SelretoAttributes att, RhinoDoc doc)
         {
             LayerTable layerTable = doc.Layers;
-            int rhino_layer = layerTable.CurrentLayerIndex;
+            int layerIndex = layerTable.CurrentLayerIndex;
             string layer = string.Empty;
 
-            if (string.IsNullOrEmpty(att.LayerName)) { att.LayerIndex = rhino_layer; return; }
+            if (string.IsNullOrEmpty(att.LayerName)) { att.LayerIndex = layerIndex; return; }
 
-            rhino_layer = -1;
+            layerIndex = -1;
             layer = att.LayerName; //This should be the printed full path.
 
             if (!string.IsNullOrEmpty(layer) && Rhino.DocObjects.Layer.IsValidName(layer))
@@ -843,70 +838,70 @@ namespace Selreto.Obsolete
                 // "::" marks a full path, and other names are looked up by short name.
                 if (layer.Contains("::"))
                 {
-                    rhino_layer = layerTable.FindByFullPath(layer, -1);
+                    layerIndex = layerTable.FindByFullPath(layer, -1);
                 }
                 else
                 {
                     Rhino.DocObjects.Layer foundLayer = layerTable.FindName(layer);
-                    rhino_layer = foundLayer == null ? -1 : foundLayer.Index;
+                    layerIndex = foundLayer == null ? -1 : foundLayer.Index;
                 }
 
                 // A non-reference layer that is found is used as is. A reference layer is
                 // remembered, and the path is rebuilt as document layers that copy its colour,
                 // plot colour, plot weight and render material.
-                if (rhino_layer > -1)
+                if (layerIndex > -1)
                 {
-                    existingLayer = layerTable[rhino_layer];
+                    existingLayer = layerTable[layerIndex];
                     if (!(existingLayer).IsReference)
                     {
                         if (existingLayer.IsDocumentControlled)
                         {
-                            rhino_layer = existingLayer.Index;
+                            layerIndex = existingLayer.Index;
                         }
                     }
                     else
                     {
                         refBaseLayer = existingLayer;
-                        rhino_layer = -1;
+                        layerIndex = -1;
                     }
                 }
-                if (rhino_layer < 0)
+                if (layerIndex < 0)
                 {
 
-                    var strComponent = StringSplitOptions.RemoveEmptyEntries;
-                    string[] splitFP_Parts = layer.Split(new string[] { "::" }, strComponent);
+                    var splitOptions = StringSplitOptions.RemoveEmptyEntries;
+                    string[] pathParts = layer.Split(new string[] { "::" }, splitOptions);
 
                     Rhino.DocObjects.Layer pLayer = new Rhino.DocObjects.Layer();
 
                     Guid parentLayerID = Guid.Empty;
 
                     string partsString = string.Empty;
-                    string epString = string.Empty;
+                    string partialPath = string.Empty;
 
-                    epString = splitFP_Parts[0];
+                    partialPath = pathParts[0];
 
                     // Walks the path one level at a time, e.g. "A::B::C" checks "A", then "A::B",
                     // then "A::B::C", adding each missing level under the previous level's id.
-                    for (int ixft = 0; ixft < splitFP_Parts.Length; ixft++)
+                    for (int level = 0; level < pathParts.Length; level++)
                     {
-                        partsString = splitFP_Parts[ixft];
+                        partsString = pathParts[level];
 
-                        if (ixft > 0)
+                        if (level > 0)
                         {
-                            epString = epString + "::" + splitFP_Parts[ixft];
+                            partialPath = partialPath + "::" + pathParts[level];
                         }
 
-                        rhino_layer = doc.Layers.FindByFullPath(epString, -1);
+                        layerIndex = doc.Layers.FindByFullPath(partialPath, -1);
 
-                        if (rhino_layer > -1)
+                        if (layerIndex > -1)
                         {
-                            existingLayer = layerTable[rhino_layer];
+                            existingLayer = layerTable[layerIndex];
                         }
                         if (existingLayer.IsReference || !existingLayer.IsDocumentControlled)
                         {
-                            rhino_layer = -1;
+                            layerIndex = -1;
                         }
-                        if (rhino_layer == -1) //We didn't find it and we need to create it.
+                        if (layerIndex == -1) //We didn't find it and we need to create it.
                         {
                             pLayer = new Rhino.DocObjects.Layer();
 
@@ -924,18 +919,18 @@ namespace Selreto.Obsolete
                             {
                                 pLayer.ParentLayerId = parentLayerID;
                             }
-                            rhino_layer = doc.Layers.Add(pLayer);
+                            layerIndex = doc.Layers.Add(pLayer);
                             // A failed add leaves parentLayerID on the last good level, so the
                             // next level is placed under that one.
-                            if (!rhino_layer.Equals(-1)) { parentLayerID = doc.Layers[rhino_layer].Id; }
+                            if (!layerIndex.Equals(-1)) { parentLayerID = doc.Layers[layerIndex].Id; }
                         }
                         else
                         {
-                            parentLayerID = doc.Layers[rhino_layer].Id;
+                            parentLayerID = doc.Layers[layerIndex].Id;
                         }
                     }
                 }
-                att.LayerIndex = rhino_layer;
+                att.LayerIndex = layerIndex;
                 return;
             }
             att.LayerIndex = layerTable.CurrentLayerIndex;
@@ -946,10 +941,10 @@ namespace Selreto.Obsolete
         /// </summary>
         public static ObjRef get_objRef(Guid id)
         {
-            ObjRef geo = new ObjRef(id);
-            if (geo.Object() == null) { return null; }
-            if (geo.Object().Document == null) { return null; }
-            return geo;
+            ObjRef objRef = new ObjRef(id);
+            if (objRef.Object() == null) { return null; }
+            if (objRef.Object().Document == null) { return null; }
+            return objRef;
         }
     }
 }

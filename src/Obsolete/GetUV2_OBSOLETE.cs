@@ -62,8 +62,8 @@ namespace Selreto.Obsolete
       if (!DA.GetData(0, ref geom))
         work = false;
 
-      List<string> iT = new List<string>();
-      if (!DA.GetDataList(1, iT))
+      List<string> keys = new List<string>();
+      if (!DA.GetDataList(1, keys))
         work = false;
 
       Rhino.DocObjects.ObjectAttributes att = new Rhino.DocObjects.ObjectAttributes();
@@ -94,7 +94,7 @@ namespace Selreto.Obsolete
       {
         // With exactly one key the output is a single null item; with any other key count it is an
         // empty list.
-        if (iT.Count.Equals(1))
+        if (keys.Count.Equals(1))
           DA.SetData(0, null);
         else
           DA.SetDataList(0, retval);
@@ -104,24 +104,24 @@ namespace Selreto.Obsolete
       UAKeys = new List<string>(att.GetUserStrings().AllKeys);
 
       //call function to return all the values available for the input list of keys.
-      for (int i=0; i<=iT.Count-1; i++)
+      for (int i=0; i<=keys.Count-1; i++)
       {
-        string item_IT = iT[i];
+        string key = keys[i];
         // Surrounding whitespace is removed from the key before both the nickname test and the
         // lookup.
-        if (!string.IsNullOrEmpty(item_IT))
-          item_IT = item_IT.Trim();
+        if (!string.IsNullOrEmpty(key))
+          key = key.Trim();
         // Any key containing "@nickname", in any case, does no lookup. It collects the text inside
         // the parentheses of every key that contains "Cache". For "Cache(Box)" the split gives
         // ["Cache","Box"] and "Box" is added. Keys with nothing after the first part are skipped.
-        if (item_IT != null && item_IT.ToLower().Contains("@nickname"))
+        if (key != null && key.ToLower().Contains("@nickname"))
         {
-          foreach (string anID in UAKeys)
+          foreach (string userKey in UAKeys)
           {
-            if (anID.Contains("Cache"))
+            if (userKey.Contains("Cache"))
             {
               char[] characters = ("()").ToCharArray();
-              string[] split = anID.Split(characters, StringSplitOptions.RemoveEmptyEntries);
+              string[] split = userKey.Split(characters, StringSplitOptions.RemoveEmptyEntries);
               if (split.Length <= 1) continue;
               retval.Add(split[1]);
             }
@@ -129,7 +129,7 @@ namespace Selreto.Obsolete
         }
         else
         {
-          string value = item_IT == null ? null : att.GetUserString(item_IT);
+          string value = key == null ? null : att.GetUserString(key);
           // A missing or empty value still adds a null, so each looked-up key keeps its own slot
           // in key order.
           if (String.IsNullOrEmpty(value))
@@ -143,7 +143,7 @@ namespace Selreto.Obsolete
       
       // The output shape follows the number of keys: more than one key gives a list, and one key
       // gives its first value or null.
-      if (iT.Count > 1)
+      if (keys.Count > 1)
       {
         DA.SetDataList(0, retval);
           return;

@@ -62,8 +62,8 @@ namespace Selreto.Obsolete
       if (!DA.GetData(0, ref geom))
         work = false;
 
-      List<string> iT = new List<string>();
-      if (!DA.GetDataList(1, iT))
+      List<string> keys = new List<string>();
+      if (!DA.GetDataList(1, keys))
         work = false;
 
       Rhino.DocObjects.ObjectAttributes att = new Rhino.DocObjects.ObjectAttributes();
@@ -93,7 +93,7 @@ namespace Selreto.Obsolete
       if (!work)
       {
         // A single key gives one null item; otherwise the output is an empty list.
-        if (iT.Count.Equals(1))
+        if (keys.Count.Equals(1))
           DA.SetData(0, null);
         else
           DA.SetDataList(0, retval);
@@ -103,21 +103,21 @@ namespace Selreto.Obsolete
       UAKeys = new List<string>(att.GetUserStrings().AllKeys);
 
       //call function to return all the values available for the input list of keys.
-      for (int i=0; i<=iT.Count-1; i++)
+      for (int i=0; i<=keys.Count-1; i++)
       {
-        string item_IT = iT[i];
+        string key = keys[i];
         // The key is used untrimmed. The nickname test ignores case, and the lookup below uses the
         // key as given.
-        if (item_IT.ToLower().Contains("@nickname"))
+        if (key.ToLower().Contains("@nickname"))
         {                  
           // The nickname key gathers the text between the parentheses of each key containing
           // "Cache", for example "Box" from "Cache(Box)".
-          foreach (string anID in UAKeys)
+          foreach (string userKey in UAKeys)
           {
-            if (anID.Contains("Cache"))
+            if (userKey.Contains("Cache"))
             {
               char[] characters = ("()").ToCharArray();
-              string[] split = anID.Split(characters, StringSplitOptions.RemoveEmptyEntries);
+              string[] split = userKey.Split(characters, StringSplitOptions.RemoveEmptyEntries);
               if (split.Length <= 1) continue;
               retval.Add(split[1]);
             }
@@ -126,7 +126,7 @@ namespace Selreto.Obsolete
         }
         else
         {
-          string resultOfKey = att.GetUserString(item_IT);
+          string resultOfKey = att.GetUserString(key);
           retval.Add(resultOfKey);
         }
       }

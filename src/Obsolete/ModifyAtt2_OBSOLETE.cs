@@ -118,10 +118,6 @@ namespace Selreto.Obsolete
         Rhino.DocObjects.ObjectAttributes attributes = returnedObject.Attributes;
 
 
-        NameValueCollection dictionary = new NameValueCollection();
-        var storage = F_UA.GetUserStrings();
-
-
         string layerName = F_UA.LayerName;
         // The layer is applied only for a non-empty valid name. The call beforehand fills in the
         // layer index that is copied.
@@ -160,20 +156,20 @@ namespace Selreto.Obsolete
           }
         }
 
-        NameValueCollection UKs;
+        NameValueCollection userStrings;
         //deal with geometry base data such as wire density, curve start & end and dimension, without exposing them to the user attributes.
         FrontUTFunctions.dealWithGB(geomid_G, F_UA, doc, true);
-        UKs = F_UA.GetUserStrings();
+        userStrings = F_UA.GetUserStrings();
 
-        if (UKs.Count > 0)
+        if (userStrings.Count > 0)
         {
-          for (int k = 0; k <= UKs.Count - 1; k++)
+          for (int k = 0; k <= userStrings.Count - 1; k++)
           {
-            string retkey = UKs.GetKey(k).ToString();
+            string key = userStrings.GetKey(k).ToString();
             // Only the first value of each key is written, even when the collection holds several
             // values for that key.
-            string retval2 = UKs.GetValues(retkey)[0];
-            attributes.SetUserString(retkey, retval2);
+            string value = userStrings.GetValues(key)[0];
+            attributes.SetUserString(key, value);
           }
         }
 

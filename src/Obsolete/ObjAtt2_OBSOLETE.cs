@@ -56,8 +56,6 @@ namespace Selreto.Obsolete
 
     protected override void SolveInstance(IGH_DataAccess DA)
     {
-      Rhino.RhinoDoc someDoc = Rhino.RhinoDoc.ActiveDoc;
-
       string objName = null;
       // Every input is optional, so the result of GetData is ignored and missing inputs keep their
       // defaults.

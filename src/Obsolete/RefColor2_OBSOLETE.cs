@@ -189,7 +189,6 @@ namespace Selreto.Obsolete
       {
         return true;
       }
-      var doc = obj.Document;
       if (obj.Attributes.ObjectColor.ToArgb().Equals(myColor.ToArgb()))
       {
         return true;

@@ -73,7 +73,6 @@ namespace Selreto.Obsolete
                     {
                         ObjectAttributes att = obj.Attributes;
                         System.Drawing.Color c = att.ObjectColor;
-                        string name = obj.Name;
 
                         // Color.Equals also compares alpha and named-colour state. For example,
                         // Color.Red does not equal Color.FromArgb(255, 0, 0).

@@ -117,7 +117,6 @@ namespace Selreto.Obsolete
 
                 foreach (RhinoObject obj in objs)
                 {
-                    ObjectAttributes att = obj.Attributes;
                     string name = obj.Name;
 
                     // The pattern is passed first and the object name second.

@@ -86,7 +86,6 @@ namespace Selreto.Obsolete
 
                     foreach (RhinoObject obj in objs)
                     {
-                        ObjectAttributes att = obj.Attributes;
                         string name = obj.Name;
 
                         if (FrontUTFunctions.StringMatch(objName, name))
@@ -279,8 +278,6 @@ namespace Selreto.Obsolete
         private void OnBeginOpenDocument(object sender, DocumentOpenEventArgs e)
 
         {
-
-            bool referenced = e.Reference;
 
         }
 

@@ -243,8 +243,8 @@ namespace Selreto.Obsolete
                 rhObjects = _doc.Objects.FindByUserString(nick_UTkey, "*", false, false, true, enumSettings);
 
             // No candidate objects leaves the output empty.
-            int nblackRhObject = rhObjects.Length;
-            if (nblackRhObject.Equals(0))
+            int candidateCount = rhObjects.Length;
+            if (candidateCount.Equals(0))
                 return;
 
             List<RhinoObject> valObjLists = new List<RhinoObject>(rhObjects);
@@ -317,11 +317,11 @@ namespace Selreto.Obsolete
                                                 // parentheses.
                                                 string strTree = rhstring.Substring(lb, rb - lb + 1);
                                                 string strIndex = rhstring.Substring(lp + 1, rp - lp - 1);
-                                                GH_Path strPath = new GH_Path();
+                                                GH_Path path = new GH_Path();
                                                 int intIndex = 0;
                                                 // Entries whose path or index fails to parse are
                                                 // skipped rather than placed at a default position.
-                                                if (strPath.FromString(strTree)
+                                                if (path.FromString(strTree)
                                                     && int.TryParse(strIndex, out intIndex))
                                                 {
                                                     if (reference)
@@ -335,7 +335,7 @@ namespace Selreto.Obsolete
                                                     // The ID is set at that exact index, so item
                                                     // positions are kept whatever order the objects come
                                                     // back in.
-                                                    List<object> cacheBranch = cacheDataTree.EnsurePath(strPath);
+                                                    List<object> cacheBranch = cacheDataTree.EnsurePath(path);
                                                     while (cacheBranch.Count <= intIndex)
                                                         cacheBranch.Add(null);
                                                     cacheBranch[intIndex] = rhobject.Id;

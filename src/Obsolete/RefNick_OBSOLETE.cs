@@ -231,11 +231,11 @@ namespace Selreto.Obsolete
                                                         // the digits go to int.TryParse.
                                                         string strTree = rhstring.Substring(lb, rb - lb + 1);
                                                         string strIndex = rhstring.Substring(lp + 1, rp - lp - 1);
-                                                        GH_Path strPath = new GH_Path();
+                                                        GH_Path path = new GH_Path();
                                                         int intIndex = 0;
                                                         // Both parts must parse, or the object is left out
                                                         // of the tree.
-                                                        if (strPath.FromString(strTree)
+                                                        if (path.FromString(strTree)
                                                             && int.TryParse(strIndex, out intIndex))
                                                         {
                                                             if (reference)
@@ -248,7 +248,7 @@ namespace Selreto.Obsolete
                                                             }
                                                             // Setting the exact index keeps the original
                                                             // item positions regardless of object order.
-                                                            List<object> cacheBranch = cacheDataTree.EnsurePath(strPath);
+                                                            List<object> cacheBranch = cacheDataTree.EnsurePath(path);
                                                             while (cacheBranch.Count <= intIndex)
                                                                 cacheBranch.Add(null);
                                                             cacheBranch[intIndex] = rhobject.Id;

@@ -22,8 +22,6 @@ namespace Selreto.Obsolete
   /// </summary>
   public class RefUA2_OBSOLETE : GH_Component
   {
-    private List<Guid> objIDList;
-
     public override GH_Exposure Exposure //hides the component from the UI.
     {
       get { return GH_Exposure.hidden; }
@@ -99,8 +97,6 @@ namespace Selreto.Obsolete
       : base("Reference by User Atributes", "RefUA", "Reference objects from Rhino based on Key-Value attributes",
           "Selreto", "Z_Obsolete")
     {
-      this.objIDList = new List<Guid>();
-
     }
 
     /// <summary>
@@ -130,8 +126,6 @@ namespace Selreto.Obsolete
     {
       Rhino.RhinoDoc doc = Rhino.RhinoDoc.ActiveDoc;
 
-      objIDList = new List<Guid>();
-
       //Get input defined by key
       string szKey = string.Empty;
 
@@ -158,16 +152,16 @@ namespace Selreto.Obsolete
 
       //setup the enumerator settings to find 
       RhinoObject[] objs = new RhinoObject[] { };
-      ObjectEnumeratorSettings enumerator = new ObjectEnumeratorSettings();
+      ObjectEnumeratorSettings settings = new ObjectEnumeratorSettings();
       // Turning on OnlyReferenced switches off normal objects, which leaves only worksession
       // reference objects. Reference objects are always allowed. Turning on OnlyVisible enables
       // the visibility filter and excludes hidden objects.
-      enumerator.ActiveObjects = !this.GetValue("OnlyReferenced", false);
-      enumerator.VisibleFilter = this.GetValue("OnlyVisible", false);
-      enumerator.HiddenObjects = !this.GetValue("OnlyVisible", false);
-      enumerator.ReferenceObjects = true;
+      settings.ActiveObjects = !this.GetValue("OnlyReferenced", false);
+      settings.VisibleFilter = this.GetValue("OnlyVisible", false);
+      settings.HiddenObjects = !this.GetValue("OnlyVisible", false);
+      settings.ReferenceObjects = true;
       //use the version with enumerator settings to filter against visible, hidden, and workessioned things
-      objs = doc.Objects.FindByUserString(szKey, "*", false, false, true, enumerator);
+      objs = doc.Objects.FindByUserString(szKey, "*", false, false, true, settings);
       // When no object has the key, the output is left unset.
       if (objs.Length.Equals(0))
       {

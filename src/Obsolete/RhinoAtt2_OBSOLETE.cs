@@ -119,13 +119,13 @@ namespace Selreto.Obsolete
         {
             // DATA COLLECTION
             //1. INPUT GOO
-            object myID = null; if (!DA.GetData(0, ref myID)) return;
+            object input = null; if (!DA.GetData(0, ref input)) return;
 
             //GOO TO VALUE
             Guid myObjID = Guid.Empty;
             // An empty Guid means no object id could be got from the input, so the component stops
             // without setting any output.
-            myObjID = FrontUTFunctions.get_id(myID);
+            myObjID = FrontUTFunctions.get_id(input);
             if (myObjID.Equals(Guid.Empty)) return;
             ObjRef myObjRef = FrontUTFunctions.get_objRef(myObjID);
 

@@ -25,8 +25,8 @@ namespace Selreto.Obsolete
         {
             // Rounds NumericValue to two decimals for the label, e.g. 90 gives "90.00", because
             // decimal keeps the trailing zeros.
-            string num = System.Convert.ToDecimal(string.Format("{0:0.00}", System.Convert.ToDecimal(this.NumericValue.ToString()))).ToString();
-            return string.Format("SelretoAngularDimension: ({0})", num);
+            string roundedValue = System.Convert.ToDecimal(string.Format("{0:0.00}", System.Convert.ToDecimal(this.NumericValue.ToString()))).ToString();
+            return string.Format("SelretoAngularDimension: ({0})", roundedValue);
         }
     }
 }

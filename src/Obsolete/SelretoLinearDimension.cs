@@ -22,8 +22,8 @@ namespace Selreto.Obsolete
         {
             // Rounds to two decimals for the label, e.g. 12.345 gives "12.35" and 12.3 gives
             // "12.30", because decimal keeps the trailing zero.
-            string num = Convert.ToDecimal(string.Format("{0:0.00}", Convert.ToDecimal(this.DistanceBetweenArrowTips.ToString()))).ToString();
-            return string.Format("SelretoLinearDimension: ({0})", num);
+            string roundedValue = Convert.ToDecimal(string.Format("{0:0.00}", Convert.ToDecimal(this.DistanceBetweenArrowTips.ToString()))).ToString();
+            return string.Format("SelretoLinearDimension: ({0})", roundedValue);
         }
     }
 }

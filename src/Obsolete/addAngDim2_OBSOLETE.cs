@@ -133,7 +133,6 @@ namespace Selreto.Obsolete
         {
             pManager.Register_GenericParam("Angular Dimension", "G", "Angular dimension to be fed into the Selreto Bake component", GH_ParamAccess.item);
         }
-        private RhinoDoc doc = RhinoDoc.ActiveDoc;
         /// <summary>
         /// This is the method that actually does the work.
         /// </summary>

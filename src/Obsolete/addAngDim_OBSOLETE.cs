@@ -333,43 +333,43 @@ namespace Selreto.Obsolete
 
                         
                         Rhino.Geometry.AngularDimension adim = angDim3Pt(P13d, offPoint3d, P23d, 0);
-                        double num = adim.NumericValue;
+                        double angle = adim.NumericValue;
 
-                        double offset = 0;
+                        double nudgeFactor = 0;
 
                         // Without Flip the arc must measure at most 180 degrees; with Flip it must
                         // measure at least 180. The first fallback moves the bisector point to the
                         // opposite side of the origin.
-                        if ((flipL ? num < 180 : num > 180))
+                        if ((flipL ? angle < 180 : angle > 180))
                         {
                             offPoint3d = O3d - midOff;
                             adim = angDim3Pt(P13d, offPoint3d, P23d, 0);
-                            num = adim.NumericValue;
+                            angle = adim.NumericValue;
 
                             // The second fallback restores the bisector point and reverses the
                             // order of the end points.
-                            if  ((flipL ? num < 180 : num > 180))
+                            if  ((flipL ? angle < 180 : angle > 180))
                             {
                                 offPoint3d = O3d + midOff;
                                 adim = angDim3Pt(P23d, offPoint3d, P13d, 0);
-                                num = adim.NumericValue;
+                                angle = adim.NumericValue;
 
                                 // The last fallback shifts the points along their directions and
                                 // retries. It stops after 100 attempts and bakes whatever arc it
                                 // has at that point.
                                 int attemptCount = 1;
 
-                                while ((flipL ? num < 180 : num > 180))
+                                while ((flipL ? angle < 180 : angle > 180))
                                 {
-                                    offset = attemptCount * 0.01;
-                                    v1 = v1 * offset;
-                                    v2 = v2 * offset;
-                                    midOff = midOff * offset;
+                                    nudgeFactor = attemptCount * 0.01;
+                                    v1 = v1 * nudgeFactor;
+                                    v2 = v2 * nudgeFactor;
+                                    midOff = midOff * nudgeFactor;
                                     P13d = P13d + v1;
                                     P23d = P23d + v2;
                                     offPoint3d = offPoint3d + midOff;
                                     adim = angDim3Pt(P23d, offPoint3d, P13d, 0);
-                                    num = adim.NumericValue;
+                                    angle = adim.NumericValue;
 
                                     attemptCount++;
                                     if (attemptCount > 100)
@@ -379,11 +379,11 @@ namespace Selreto.Obsolete
                                 }
                             }
                         }
-                        // offset is only above zero when the last retry loop ran. The message
+                        // nudgeFactor is only above zero when the last retry loop ran. The message
                         // reports the final step factor used.
-                        if (offset > 0)
+                        if (nudgeFactor > 0)
                         {
-                            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "A dimension had to be offset by " + offset.ToString() + " in order to align it correctly");
+                            this.AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "A dimension had to be offset by " + nudgeFactor.ToString() + " in order to align it correctly");
                         }
 
                         Guid dimID = doc.Objects.AddAngularDimension(adim, bakeAttrib );

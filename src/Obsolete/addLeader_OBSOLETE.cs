@@ -87,9 +87,9 @@ namespace Selreto.Obsolete
             }
             attTree.Simplify(GH_SimplificationMode.CollapseAllOverlaps);
 
-            GH_String nickName = new GH_String();
-            DA.GetData<GH_String>("Nickname", ref nickName);
-            string nickname = nickName.Value;
+            GH_String nicknameGoo = new GH_String();
+            DA.GetData<GH_String>("Nickname", ref nicknameGoo);
+            string nickname = nicknameGoo.Value;
             bool delete = false;
             if (string.IsNullOrEmpty(nickname)) { delete = false; }
             else { delete = true; }
@@ -130,24 +130,24 @@ namespace Selreto.Obsolete
 
 
                     //additional lists and styling for "other" input params customized by user
-                    var atches = new List<IGH_Goo>();
-                    if (!(attTree.DataCount.Equals(0))) { atches = attTree.get_DataList(i % attTree.PathCount); }
+                    var attributeGoos = new List<IGH_Goo>();
+                    if (!(attTree.DataCount.Equals(0))) { attributeGoos = attTree.get_DataList(i % attTree.PathCount); }
 
                     int index = 0;
-                    SelretoAttributes atch = new SelretoAttributes();
-                    if (!atches.Count.Equals(0))
+                    SelretoAttributes attributes = new SelretoAttributes();
+                    if (!attributeGoos.Count.Equals(0))
                     {
                         // Exactly one attribute per branch is accepted. Any other non-zero count
                         // skips the leader.
-                        if (!(atches.Count).Equals(1)) { continue; }
-                        if (atches[index % atches.Count] != null)
+                        if (!(attributeGoos.Count).Equals(1)) { continue; }
+                        if (attributeGoos[index % attributeGoos.Count] != null)
                         {
-                            atches[index % atches.Count].Duplicate().CastTo(out atch);
+                            attributeGoos[index % attributeGoos.Count].Duplicate().CastTo(out attributes);
                             //create the layer if it doesn't exist and add it to the attribute
-                            FrontUTFunctions.addLayer(ref atch, doc);
+                            FrontUTFunctions.addLayer(ref attributes, doc);
 
                             //do the same for material and color
-                            FrontUTFunctions.addMaterial(ref atch, doc);
+                            FrontUTFunctions.addMaterial(ref attributes, doc);
                         }
                     }
                     //STORE THE NICKANME
@@ -162,7 +162,7 @@ namespace Selreto.Obsolete
                         {
                             // Per the Nickname input, this tag is what lets a later run with the
                             // same nickname find and remove this object.
-                            atch.SetUserString(userStrKey, userStrValue);
+                            attributes.SetUserString(userStrKey, userStrValue);
                         }
                     }
 
@@ -191,7 +191,7 @@ namespace Selreto.Obsolete
                                     ptProjected.X = pt.X; ptProjected.Y = pt.Y;
                                     projectedPoints2d.Add(ptProjected);
                                 }
-                                FrontUTFunctions.dealWithGB(doc.Objects.AddLeader(leaderText, listPlane_i, projectedPoints2d, atch), atch, doc, false);
+                                FrontUTFunctions.dealWithGB(doc.Objects.AddLeader(leaderText, listPlane_i, projectedPoints2d, attributes), attributes, doc, false);
                             }
                         }
                     }

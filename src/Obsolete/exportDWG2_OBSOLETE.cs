@@ -216,8 +216,7 @@ namespace Selreto.Obsolete
         /// </summary>
         private Guid orientToWorldXY(Guid objID, Plane orPln, ref RhinoDoc doc)
         {
-            Plane newOrigin = new Plane(new Point3d(0, 0, 0), new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
-            Transform xformPlaneToPlane = Transform.PlaneToPlane(orPln, newOrigin);
+            Transform xformPlaneToPlane = Transform.PlaneToPlane(orPln, Plane.WorldXY);
             Guid g=doc.Objects.Transform(objID, xformPlaneToPlane, false);
             return g;
         }
