@@ -86,12 +86,12 @@ namespace Selreto.Block
                 increment.Clear();
             }
 
-            bool aa = false;
-            if (!DA.GetData(4, ref aa))
+            bool activate = false;
+            if (!DA.GetData(4, ref activate))
                 return;
             // Nothing is exported until Activate is true. Every solution that runs while it is
             // true exports again.
-            if (!aa) return;
+            if (!activate) return;
 
             List<Guid> IDs = new List<Guid>();
             if (!DA.GetDataList(0, IDs)) return;
@@ -112,20 +112,20 @@ namespace Selreto.Block
 
             // The first use of a name keeps it unchanged, and later uses get a three-digit
             // counter. Three branches named "Door" write "Door", "Door 001" and "Door 002".
-            int numF = 0;
+            int nameUseCount = 0;
             if(increment.ContainsKey(fName))
             {
                 increment[fName] += 1;
-                numF = increment[fName];
+                nameUseCount = increment[fName];
             }
             else
             {
                 increment.Add(fName, 0);
             }
 
-            if (numF != 0)
+            if (nameUseCount != 0)
             {
-                fName += " " + string.Format("{0:" + new string('0', 3) + "}", numF);
+                fName += " " + string.Format("{0:" + new string('0', 3) + "}", nameUseCount);
             }
             
             // A trailing backslash is added so the file name can be appended directly.

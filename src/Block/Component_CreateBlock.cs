@@ -72,8 +72,6 @@ namespace Selreto.Block
                 EF_InstanceDefinitionTable.EnableOverwriteAll();
             }
 
-            List<string> messages = new List<string>();
-
             RhinoDoc doc = RhinoDoc.ActiveDoc;
 
             List<IGH_GeometricGoo> allGeometries = new List<IGH_GeometricGoo>();
@@ -146,10 +144,10 @@ namespace Selreto.Block
 
             try
             {
-                GH_Document doc2 = OnPingDocument();
+                GH_Document ghDocument = OnPingDocument();
                 // The definition is keyed to this component's InstanceGuid and the Grasshopper
                 // document ID, and gets an empty folder path.
-                var def = EF_InstanceDefinitionTable.AddInstanceDefinition(aList, eAList, name, bp, InstanceGuid, doc2.DocumentID, "");
+                var def = EF_InstanceDefinitionTable.AddInstanceDefinition(aList, eAList, name, bp, InstanceGuid, ghDocument.DocumentID, "");
                 // The placement transform is built from the base plane and world XY.
                 SelretoBlock block = new SelretoBlock(def, Transform.ChangeBasis(bp, Plane.WorldXY));
 

@@ -74,8 +74,6 @@ namespace Selreto.Block
             }
 
 
-            List<string> messages = new List<string>();
-
             RhinoDoc doc = RhinoDoc.ActiveDoc;
 
             List<IGH_GeometricGoo> allGeometries = new List<IGH_GeometricGoo>();
@@ -160,10 +158,10 @@ namespace Selreto.Block
 
             try
             {
-                GH_Document doc2 = OnPingDocument();
+                GH_Document ghDocument = OnPingDocument();
                 // Unlike Define Block, the folder path is passed with the definition, which is
                 // keyed to this component and the Grasshopper document.
-                var def = EF_InstanceDefinitionTable.AddInstanceDefinition(aList, eAList, name, bp, InstanceGuid, doc2.DocumentID, f);
+                var def = EF_InstanceDefinitionTable.AddInstanceDefinition(aList, eAList, name, bp, InstanceGuid, ghDocument.DocumentID, f);
                 SelretoBlock block = new SelretoBlock(def, Transform.ChangeBasis(bp, Plane.WorldXY));
 
                 if (block.IsEfBlock)

@@ -235,7 +235,7 @@ namespace Selreto.Block
             //DefName
             string blockName = block.DefName;
 
-            int mode = (int) GetValue("nameType", (int)nameMode.fullName);
+            int mode = GetValue("nameType", (int)nameMode.fullName);
 
             if (mode == (int)nameMode.shortName)
             {

@@ -54,8 +54,6 @@ namespace Selreto.Block
         //Solver Code
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // get reference to Rhino document
-            var doc = Rhino.RhinoDoc.ActiveDoc;
             // set input variables
             string folderPath = "";
             // A missing input ends the solve before any output is set.
@@ -101,15 +99,14 @@ namespace Selreto.Block
             if (DA.Iteration == 0) EF_InstanceDefinitionTable.EnableOverwriteAll();
             foreach (var importPath in filesInFolder)
             {
-                var extMatch = Path.GetExtension(importPath);
                 // A "*.3dm" search pattern can also return files whose extension only starts with
                 // .3dm, such as .3dmbak, so only an exact, case-sensitive ".3dm" extension is
                 // imported.
                 if (Path.GetExtension(importPath) == ".3dm"){
                     string impName = Path.GetFileNameWithoutExtension(importPath);
                 
-                    GH_Document doc1 = OnPingDocument();
-                    EF_InstanceDefinition idef = EF_InstanceDefinitionTable.Find(impName,doc1.DocumentID); //get linked block 
+                    GH_Document ghDocument = OnPingDocument();
+                    EF_InstanceDefinition idef = EF_InstanceDefinitionTable.Find(impName,ghDocument.DocumentID); //get linked block 
                     List<IGH_GeometricGoo> objectsGoo = new List<IGH_GeometricGoo>(); //clean Rhin geometry expose
                     List<SelretoAttributes2> newObjectsAttr = new List<SelretoAttributes2>(); //clean rhinoobjectattributes
 
@@ -155,7 +152,7 @@ namespace Selreto.Block
                                     // The nested definition sits on WorldXY while its instance
                                     // keeps the file's transform, so its placement inside the
                                     // parent block is kept.
-                                    idef =  EF_InstanceDefinitionTable.AddInstanceDefinition(goos,attrs,insDef.Name, Plane.WorldXY, InstanceGuid, doc1.DocumentID,folderPath + @"\");
+                                    idef =  EF_InstanceDefinitionTable.AddInstanceDefinition(goos,attrs,insDef.Name, Plane.WorldXY, InstanceGuid, ghDocument.DocumentID,folderPath + @"\");
 
                                     SelretoBlock b2 = new SelretoBlock(idef, ins.Xform, ins); 
                                     objectsGoo.Add(b2);
@@ -173,7 +170,7 @@ namespace Selreto.Block
                     }
                     try
                     {
-                        idef = EF_InstanceDefinitionTable.AddInstanceDefinition(objectsGoo, newObjectsAttr, Path.GetFileNameWithoutExtension(importPath), Plane.WorldXY, InstanceGuid, doc1.DocumentID, folderPath + @"\");
+                        idef = EF_InstanceDefinitionTable.AddInstanceDefinition(objectsGoo, newObjectsAttr, Path.GetFileNameWithoutExtension(importPath), Plane.WorldXY, InstanceGuid, ghDocument.DocumentID, folderPath + @"\");
                         idef.imported = true;
                         // The block is oriented from WorldXY to the source plane; with the default
                         // plane this is the identity transform.

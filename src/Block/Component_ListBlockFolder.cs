@@ -59,8 +59,6 @@ namespace Selreto.Block
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            RhinoDoc doc = RhinoDoc.ActiveDoc;
-
             string path = "";
             if (!DA.GetData(0, ref path))
                 return;

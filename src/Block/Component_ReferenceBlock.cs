@@ -170,7 +170,7 @@ namespace Selreto.Block
         private Dictionary<string, List<string>> NameDict()
         {
             var names = new List<string>();
-            var prefixs = new List<string>();
+            var shortNames = new List<string>();
             foreach (var b in RhinoDoc.ActiveDoc.InstanceDefinitions)
             {
                 if (!b.IsDeleted)
@@ -180,16 +180,16 @@ namespace Selreto.Block
             foreach (var n in names)
             {
                 var split = n.Split(':');
-                prefixs.Add(split[split.Length - 1].Trim());
+                shortNames.Add(split[split.Length - 1].Trim());
             }
 
             var dict = new Dictionary<string, List<string>>();
             for (int i = 0; i < names.Count; i++)
             {
-                if (!dict.ContainsKey(prefixs[i]))
-                    dict.Add(prefixs[i], new List<string> { names[i] });
+                if (!dict.ContainsKey(shortNames[i]))
+                    dict.Add(shortNames[i], new List<string> { names[i] });
                 else
-                    dict[prefixs[i]].Add(names[i]);
+                    dict[shortNames[i]].Add(names[i]);
             }
 
             return dict;

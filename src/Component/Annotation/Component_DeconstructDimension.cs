@@ -122,13 +122,13 @@ namespace Selreto.Component.Annotation
                 Plane pln = aDim.Value.Plane;
                 planes.Add(pln); //dimension plane
 
-                Arc brep = aDim.arc;
+                Arc arc = aDim.arc;
 
                 // An invalid arc adds no points, so Points stays empty for that input.
-                if (brep.IsValid)
+                if (arc.IsValid)
                 {
-                    ctrlPts.Add(brep.StartPoint);
-                    ctrlPts.Add(brep.EndPoint);
+                    ctrlPts.Add(arc.StartPoint);
+                    ctrlPts.Add(arc.EndPoint);
                 }
 
                 DimensionStyle dimStyle = new DimensionStyle();
@@ -151,9 +151,9 @@ namespace Selreto.Component.Annotation
 
                 // Every leader point is passed through, so the number of control points follows
                 // the leader.
-                Point3d[] brep = ldrIn.pts;
+                Point3d[] leaderPoints = ldrIn.pts;
 
-                ctrlPts.AddRange(brep);
+                ctrlPts.AddRange(leaderPoints);
 
                 DimensionStyle dimStyle = new DimensionStyle();
                 dimStyle = ldrIn.DimStyle;                

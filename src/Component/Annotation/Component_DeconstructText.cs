@@ -95,7 +95,7 @@ namespace Selreto.Component.Annotation
                 str = dotEnt.Value.Text;
                 // A dot has only a location, so its plane is built at that point with world Z as
                 // the normal. The Plane constructor picks the X axis.
-                pln = new Plane(dotEnt.Value.Point, new Vector3d(0,0,1));
+                pln = new Plane(dotEnt.Value.Point, Vector3d.ZAxis);
                 height = dotEnt.Value.FontHeight;
                 // Dots carry no justification of their own, so MiddleCenter is always reported for
                 // them.

@@ -104,7 +104,6 @@ namespace Selreto.Component.Attributes
                 EF_InstanceDefinitionTable.EnableOverwriteAllRh();
             }
 
-            List<string> activeKeys = new List<string>();
             // The file is built in memory and written in one step, replacing any existing file at
             // the path.
             File3dm file = new File3dm();
@@ -117,7 +116,6 @@ namespace Selreto.Component.Attributes
             // comparison below is case-sensitive, so ".3DM" is reported as an error.
             if (string.IsNullOrEmpty(Path.GetExtension(modelPath)))
                 modelPath += ".3dm";
-            var extension = Path.GetExtension(modelPath);
             if (Path.GetExtension(modelPath) != ".3dm")
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The output path must be a .3dm file");
 
@@ -173,7 +171,6 @@ namespace Selreto.Component.Attributes
                     FlagDelete = true;
                     UT_BakeName = UT_BakeName.Trim();
                 }
-                var deletedObjects = new List<RhinoObject>();
                 FrontUTFunctions.getObjectsToBeDeleted(UT_BakeName, ref FlagDelete);
 
                 // Both trees are simplified the same way so their branch indices line up for the
@@ -190,8 +187,6 @@ namespace Selreto.Component.Attributes
 
                 for (int b=0; b<=BranchList.Count-1; b++)
                 {
-                    List<Guid> branchHashs = new List<Guid>();
-
                     GH_Path BranchPath = BranchList[b];
                     if (!objsTree.DataCount.Equals(0))
                     {
@@ -205,7 +200,6 @@ namespace Selreto.Component.Attributes
                             // uses attribute branch 0.
                             attList= AttTree.get_DataList(b% AttTree.PathCount);
                         }
-                        GH_Path ErrorPath = new GH_Path();
 
                         for (int o = 0; o <= objsList.Count - 1; o++)
                         {
@@ -291,17 +285,13 @@ namespace Selreto.Component.Attributes
                                     outLayerMap.Add(att.LayerIndex, outLayerMap.Count);
                                 int docLayerIndex = att.LayerIndex;
                                 att.LayerIndex = outLayerMap[att.LayerIndex];
-                                var guid = AddGooObjectToFile(obj_geo, att, file);
+                                AddGooObjectToFile(obj_geo, att, file);
                                 att.LayerIndex = docLayerIndex;
                             }
                         }
                     }
                 }
 
-                foreach (var c in file.Objects)
-                {
-                    var atts=c.Attributes.GetUserStrings();
-                }
                 AddLayersToFile3dm(file, outLayerMap.Keys.ToArray());
 
                 string exportMessage = string.Empty;
@@ -313,7 +303,6 @@ namespace Selreto.Component.Attributes
                     // Removes the temporary layers from the active document after export.
                     doc.Layers.Delete(index, true);
                 }
-                var usedLayers = doc.Layers;
             }
             catch (Exception ex)
             {
@@ -344,7 +333,6 @@ namespace Selreto.Component.Attributes
                 int mappedLayer = map[originalLayerIndex];
                 var att = c.Attributes;
                 att.LayerIndex = mappedLayer;
-                var lt=att.LayerIndex;
             }
         }
         /// <summary>
@@ -362,7 +350,7 @@ namespace Selreto.Component.Attributes
                     FileAccess.ReadWrite, FileShare.None);
                 fs.Close();
             }
-            catch (Exception exx)
+            catch (Exception)
             {
                 Locked = true;
             }
@@ -467,7 +455,6 @@ namespace Selreto.Component.Attributes
         private Guid AddTextEntity(GeometryBase geo, ObjectAttributes att, File3dm file)
         {
             TextEntity txt= geo as TextEntity;
-            RhinoDoc doc = RhinoDoc.ActiveDoc;
             // The text is rebuilt from plain text, plane, height and face name, with bold and
             // italic off.
             var guid=file.Objects.AddText(txt.PlainText, txt.Plane, txt.TextHeight, txt.Font.FaceName,false,false, txt.Justification,att);

@@ -134,10 +134,10 @@ namespace Selreto.Component.Attributes
 				case 2: //name
 
 					string AttName = efatt2.Attributes.Name;
-					List<string> BakeList = new List<string>();
-					BakeList.Add(AttName);
+					List<string> NameList = new List<string>();
+					NameList.Add(AttName);
 					
-					DA.SetDataList(i, BakeList);
+					DA.SetDataList(i, NameList);
 						break;
 
 
@@ -170,35 +170,35 @@ namespace Selreto.Component.Attributes
 
 				case	4: //color
 
-					SelretoColor pastelcolor = new SelretoColor(efatt2.Attributes.ObjectColor);
-					pastelcolor.source = efatt2.Attributes.ColorSource;
+					SelretoColor color = new SelretoColor(efatt2.Attributes.ObjectColor);
+					color.source = efatt2.Attributes.ColorSource;
 
 					// For layer- and material-sourced colors, the value is replaced by the layer
 					// color or the material's diffuse color, while the source is kept.
-					if(pastelcolor.source == ObjectColorSource.ColorFromLayer)
+					if(color.source == ObjectColorSource.ColorFromLayer)
 					{
-					 pastelcolor.Value = RhinoDoc.ActiveDoc.Layers[efatt2.Attributes.LayerIndex].Color;
+					 color.Value = RhinoDoc.ActiveDoc.Layers[efatt2.Attributes.LayerIndex].Color;
 					}
-					else if(pastelcolor.source == ObjectColorSource.ColorFromParent)
+					else if(color.source == ObjectColorSource.ColorFromParent)
 					{
 						throw new System.NotImplementedException("color from parent is not implemented");
 					}
-					else if(pastelcolor.source == ObjectColorSource.ColorFromMaterial)
+					else if(color.source == ObjectColorSource.ColorFromMaterial)
 			    	{
-						pastelcolor.Value = RhinoDoc.ActiveDoc.Materials[efatt2.Attributes.MaterialIndex].DiffuseColor;
+						color.Value = RhinoDoc.ActiveDoc.Materials[efatt2.Attributes.MaterialIndex].DiffuseColor;
 			    	}
 
 			    	if(GetValue("colorSource", false))
 			    	{
-			    		pastelcolor.mode = SelretoColor.ColorMode.BySource;
+			    		color.mode = SelretoColor.ColorMode.BySource;
 			    	}
 			    	else
 			    	{
-			    		pastelcolor.mode = SelretoColor.ColorMode.ByColor;
+			    		color.mode = SelretoColor.ColorMode.ByColor;
 			    	}
 
 					List<SelretoColor> ColorList = new List<SelretoColor>();
-					ColorList.Add(pastelcolor);
+					ColorList.Add(color);
 					DA.SetDataList(i, ColorList);
 						break; 			
 

@@ -68,7 +68,6 @@ namespace Selreto.Component.Attributes
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            var doc = RhinoDoc.ActiveDoc;
             System.Drawing.Color inColor = System.Drawing.Color.Black;
             // A missing color is marked with the unset sentinel, so the warning below fires only
             // for an explicitly given color.

@@ -85,15 +85,15 @@ namespace Selreto.Component.Attributes
 		}
 		protected void FillMatList(int listInput)
 		{
-			List<GH_ValueListItem> lt_list = new List<GH_ValueListItem>();
-			foreach (Material lt in RhinoDoc.ActiveDoc.Materials)
+			List<GH_ValueListItem> mat_list = new List<GH_ValueListItem>();
+			foreach (Material mat in RhinoDoc.ActiveDoc.Materials)
 			{
-				string name = lt.Name;
+				string name = mat.Name;
 				string name_string = "\"" + name + "\"";
-				GH_ValueListItem lt_item = new GH_ValueListItem(name, name_string);
-				lt_list.Add(lt_item);
+				GH_ValueListItem mat_item = new GH_ValueListItem(name, name_string);
+				mat_list.Add(mat_item);
 			}
-			UpdateValList(listInput, lt_list);
+			UpdateValList(listInput, mat_list);
 		}
 
 		public override void RemovedFromDocument(GH_Document document)
@@ -120,7 +120,7 @@ namespace Selreto.Component.Attributes
 			string typename = "";
 			double thickness = 0.0;
 			Color plotcolor = FrontUTFunctions.ColorUnset;
-			object lt = null;
+			object materialInput = null;
 
 
 			// Inputs are read by position, and only those present are visited. Absent optional
@@ -149,8 +149,8 @@ namespace Selreto.Component.Attributes
 						plotcolor = FrontUTFunctions.ColorUnset;
 					break;
 					case 5: //mat
-					if(!DA.GetData<object>(i, ref lt))
-						lt = null;
+					if(!DA.GetData<object>(i, ref materialInput))
+						materialInput = null;
 					break;
 				}
 			}
@@ -170,32 +170,32 @@ namespace Selreto.Component.Attributes
 
 				//material_handling
 
-				Material matall = FrontUTFunctions.defineMaterial(lt);
+				Material material = FrontUTFunctions.defineMaterial(materialInput);
 
-				if(!(matall == null))
+				if(!(material == null))
 				{
 
 				// An index below -1 cannot address the material table, so a basic render material
 				// is built from the definition. Otherwise the existing index is referenced.
-				if(matall.MaterialIndex < -1)
+				if(material.MaterialIndex < -1)
 				{
-			    the_layer.RenderMaterial = RenderMaterial.CreateBasicMaterial(matall);
+			    the_layer.RenderMaterial = RenderMaterial.CreateBasicMaterial(material);
 				}
 			    	else
 			    {
-			    the_layer.RenderMaterialIndex = matall.MaterialIndex;
+			    the_layer.RenderMaterialIndex = material.MaterialIndex;
 			    }
 
 			    // The material name is also kept on the layer as the user string "material".
-			    the_layer.SetUserString("material", matall.Name);
+			    the_layer.SetUserString("material", material.Name);
 
 			}
 
 				// Without a material, -1 leaves the layer with no render material index.
-				if(matall == null){the_layer.RenderMaterialIndex = -1;}
+				if(material == null){the_layer.RenderMaterialIndex = -1;}
 
 				SelretoLayer frontlayer = new SelretoLayer(the_layer);
-				frontlayer.Material = matall;
+				frontlayer.Material = material;
 				DA.SetData(0, frontlayer);
 			}
 

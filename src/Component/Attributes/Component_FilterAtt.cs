@@ -120,12 +120,12 @@ namespace Selreto.Component.Attributes
 		protected void ProcessValList()
 		{
 			// Index 1 is the Key input. Only its first source is checked for a value list.
-			Grasshopper.Kernel.Parameters.Param_String valueInput = Params.Input[1] as Grasshopper.Kernel.Parameters.Param_String;
+			Grasshopper.Kernel.Parameters.Param_String keyInput = Params.Input[1] as Grasshopper.Kernel.Parameters.Param_String;
 			
-			if (valueInput.VolatileDataCount.Equals(0) || valueInput.SourceCount.Equals(0)) 
+			if (keyInput.VolatileDataCount.Equals(0) || keyInput.SourceCount.Equals(0)) 
 				return;
 
-			IGH_Param keySource = valueInput.Sources[0] as IGH_Param;
+			IGH_Param keySource = keyInput.Sources[0];
 
 			if (keySource is GH_ValueList)
 			{
@@ -154,8 +154,8 @@ namespace Selreto.Component.Attributes
 
         protected override void SolveInstance(IGH_DataAccess DA)
 		{
-			// casey is true for case-sensitive matching, i.e. when Ignore Case is off.
-			bool casey = !GetValue("ignoreCase", true); 
+			// caseSensitive is true for case-sensitive matching, i.e. when Ignore Case is off.
+			bool caseSensitive = !GetValue("ignoreCase", true); 
 
 			List<IGH_Goo> myObjects = new List<IGH_Goo>();
 
@@ -224,7 +224,7 @@ namespace Selreto.Component.Attributes
                 }
 
                 DataTree<IGH_GeometricGoo> filtered =
-                    EF_FilterFunctions.filterGeo<IGH_GeometricGoo>(myObjects_Trues, key, structure, AccessPathOnThisComp, (g, k) => EF_FilterFunctions.GetUTFromGoo(g).Get(k), out compMathParams, casey);
+                    EF_FilterFunctions.filterGeo<IGH_GeometricGoo>(myObjects_Trues, key, structure, AccessPathOnThisComp, (g, k) => EF_FilterFunctions.GetUTFromGoo(g).Get(k), out compMathParams, caseSensitive);
 
                 cleanedPaths = filtered.Paths;
                 dataBranchCounts = BranchCounts(filtered);
@@ -249,7 +249,7 @@ namespace Selreto.Component.Attributes
                 }
 
                 DataTree<SelretoAttributes2> filtered =
-                EF_FilterFunctions.filterGeo<SelretoAttributes2>(myObjects_Trues, key, structure, AccessPathOnThisComp, (g, k) => EF_FilterFunctions.GetUTFromEfAtt(g).Get(k), out compMathParams, casey);
+                EF_FilterFunctions.filterGeo<SelretoAttributes2>(myObjects_Trues, key, structure, AccessPathOnThisComp, (g, k) => EF_FilterFunctions.GetUTFromEfAtt(g).Get(k), out compMathParams, caseSensitive);
 
                 cleanedPaths = filtered.Paths;
                 dataBranchCounts = BranchCounts(filtered);
@@ -277,8 +277,8 @@ namespace Selreto.Component.Attributes
 			valuesOut = MatchTree(items, new List<Grasshopper.Kernel.Data.GH_Path>(cleanedPaths), dataBranchCounts);
 			DA.SetDataTree(2, valuesOut);
 			//The secondary inputs
-			int curSecondaries = Params.Input.Count - 1;
-			for (int i = 3; i <= curSecondaries; i++)
+			int lastInputIndex = Params.Input.Count - 1;
+			for (int i = 3; i <= lastInputIndex; i++)
 			{
 				List<IGH_Goo> datas = new List<IGH_Goo>();
 				if (DA.GetDataList(i, datas))
@@ -337,18 +337,18 @@ namespace Selreto.Component.Attributes
 			{
 				GH_Path targetPath = pathList[i];
 
-				int path_count = branchCounts[i];
+				int itemCount = branchCounts[i];
 
 				if (targetPath != null)
 				{
-					if (path_count.Equals(0))
+					if (itemCount.Equals(0))
 					{
 						// Empty branches are kept so that all outputs share the same paths.
 						output.EnsurePath(targetPath);
 					}
 					else
 					{
-						for (int j = 0; j < path_count; j++)
+						for (int j = 0; j < itemCount; j++)
 						{
 							output.Add(dataList[i % dataList.Count], targetPath); //mod(take the remainder) the length to achieve consecutively matching of the lists taking mod into account
 						}

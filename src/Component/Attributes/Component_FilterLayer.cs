@@ -168,13 +168,13 @@ namespace Selreto.Component.Attributes
 
 
             ObjectAttributes att = EleAtt.Attributes;
-            Rhino.DocObjects.Layer Lay = null;
+            Rhino.DocObjects.Layer layer = null;
 
             // Attributes that carry their own layer use it directly. All others resolve LayerIndex
             // in the active document.
             if (EleAtt.Layer != null)
             {
-                EleAtt.Layer.CastTo(ref Lay);
+                EleAtt.Layer.CastTo(ref layer);
             }
             else
 
@@ -182,25 +182,25 @@ namespace Selreto.Component.Attributes
                 if (att == null)
                     return false;
 
-                Lay = myDoc.Layers[att.LayerIndex];
+                layer = myDoc.Layers[att.LayerIndex];
             }
 
             //GET THE VISIBILITY SETTINGS 
-            Boolean hiddenObejct = FilterSettings.HiddenObjects;
+            Boolean hiddenObjects = FilterSettings.HiddenObjects;
             Boolean activeObject = FilterSettings.ActiveObjects;
 
 
             // With HiddenObjects off, an object that is hidden itself or sits on a hidden layer is
             // rejected.
-            if (!hiddenObejct && !att.Visible)
+            if (!hiddenObjects && !att.Visible)
                 //delete it
                 return false;
 
-            if (!hiddenObejct && !Lay.IsVisible)
+            if (!hiddenObjects && !layer.IsVisible)
                 return false;
 
             // With ActiveObjects off, only objects on reference layers get past this check.
-            if (!activeObject && !Lay.IsReference)
+            if (!activeObject && !layer.IsReference)
                 //delete it
                 return false;
 
@@ -219,7 +219,7 @@ namespace Selreto.Component.Attributes
 
             if (myDoc != null)
             {
-                if (LikeOperator.LikeString(Lay.Name, this.layerName, CompareMethod.Binary) == true)
+                if (LikeOperator.LikeString(layer.Name, this.layerName, CompareMethod.Binary) == true)
                     return true;
             }
 

@@ -104,11 +104,11 @@ namespace Selreto.Component.Attributes
             // relies on the copy above having filled outAtt.Layer in that case.
             if (outAtt.Attributes.LayerIndex != -1)
             {
-                bool r = GetValue("readFullPath", false);
-                outAtt.Layer.isFullName = r;
+                bool useFullPath = GetValue("readFullPath", false);
+                outAtt.Layer.isFullName = useFullPath;
                 // With full path on, TrimmedName is the full layer path, for example
                 // "Parent::Child". Otherwise it is just "Child".
-                if (r == true)
+                if (useFullPath == true)
                 {
                     outAtt.Layer.TrimmedName = outAtt.Layer.Value.FullPath;
                     outAtt.Layer.isFullName = true;

@@ -20,8 +20,6 @@ namespace Selreto.Component.Attributes
     public class Component_ModifyAtt : EF_ButtonComponent
     {
 
-        bool activate = false;
-
         public override GH_Exposure Exposure
         {
             get { return GH_Exposure.tertiary; }
@@ -96,15 +94,11 @@ namespace Selreto.Component.Attributes
             // written to them.
             if (rhObject.IsReference)
             {
-                this.activate = false;
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, "Object is in a worksessioned file and cannot be modified");
                 return;
             }
 
             ObjectAttributes att = rhObject.Attributes;
-
-            NameValueCollection nameCollection = new NameValueCollection();
-            nameCollection = attIn.Attributes.GetUserStrings();
 
 
             // The layer is only changed when the input carries a layer with a valid full path.

@@ -224,12 +224,12 @@ namespace Selreto.Component.Attributes
 
             //Debugging Performance
 
-            string performanceIssues = EF_FilterFunctions.ModifyEfAttributes(keys, values, name, layer, color, material, ref eleAtt);
+            string errorMessage = EF_FilterFunctions.ModifyEfAttributes(keys, values, name, layer, color, material, ref eleAtt);
 
             // A non-empty message is shown as an error, but the attributes are still set on the
             // output.
-            if (performanceIssues != String.Empty)
-                this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, performanceIssues);
+            if (errorMessage != String.Empty)
+                this.AddRuntimeMessage(GH_RuntimeMessageLevel.Error, errorMessage);
 
 
             //Finally, Set the data at the component output

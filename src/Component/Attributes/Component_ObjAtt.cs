@@ -80,10 +80,10 @@ namespace Selreto.Component.Attributes
             // Reads the materials of the active document only.
             foreach (var mat in RhinoDoc.ActiveDoc.Materials)
             {
-                string matIndex = mat.Name;
+                string matName = mat.Name;
                 // The expression is quoted so the value list yields the material name as text.
                 string matString = "\"" + mat.Name + "\"";
-                GH_ValueListItem itemMat = new GH_ValueListItem(matIndex, matString);
+                GH_ValueListItem itemMat = new GH_ValueListItem(matName, matString);
 				matList.Add(itemMat);
 			}
 			

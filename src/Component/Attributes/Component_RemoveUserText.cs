@@ -79,15 +79,15 @@ namespace Selreto.Component.Attributes
             // The count before and after gives the number reported, for example 5 before and 0
             // after gives "Removed 5 user attributes". The count only drops if setting a key to an
             // empty string removes it.
-            int count1 = rhObject.Attributes.UserStringCount;
+            int countBefore = rhObject.Attributes.UserStringCount;
 
             removeUserText(ref rhObject);
 
             rhObject.CommitChanges();
 
-            int count2 = rhObject.Attributes.UserStringCount;
+            int countAfter = rhObject.Attributes.UserStringCount;
 
-            dataOut.Add("Removed " + (count1 - count2).ToString() + " user attributes from object");
+            dataOut.Add("Removed " + (countBefore - countAfter).ToString() + " user attributes from object");
 
             DA.SetDataList(0, dataOut);
         }

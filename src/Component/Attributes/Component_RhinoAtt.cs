@@ -58,9 +58,9 @@ namespace Selreto.Component.Attributes
         /// </summary>
         protected override void ValuesChanged()
         {
-            bool b = GetValue("readFullPath", false);
+            bool useFullPath = GetValue("readFullPath", false);
 
-            if (b == true)
+            if (useFullPath == true)
             {
                 Message = "Full Path";
             }
@@ -155,10 +155,10 @@ namespace Selreto.Component.Attributes
                 // material index in the active document.
                 col.Value = Rhino.RhinoDoc.ActiveDoc.Materials[att.MaterialIndex].DiffuseColor;
             }
-            bool c = GetValue("colorSource", false);
+            bool showColorSource = GetValue("colorSource", false);
             // The mode decides whether the output carries the colour source or only the resolved
             // colour.
-            if (c == true)
+            if (showColorSource == true)
             {
                 col.mode = SelretoColor.ColorMode.BySource;
             }

@@ -57,14 +57,14 @@ namespace Selreto.Component.Data
         }
         #endregion
 
-        bool boolCleanTree;
+        bool removeEmpty;
         protected override void BeforeSolveInstance()
         {
             // Set Label
             SetLabel();
 
             // Set remove boolean state
-            boolCleanTree = GetValue("removeEmpty", false);
+            removeEmpty = GetValue("removeEmpty", false);
 
             // Set Output Param name
             SetOutPutName();
@@ -151,7 +151,7 @@ namespace Selreto.Component.Data
 
                 // ///// Input Zone    
                 // //Run the Function
-                errStatus = FrontUTFunctions.cleanParallel(iTree1, iTree2, ref oTree1, ref oTree2, boolCleanTree);
+                errStatus = FrontUTFunctions.cleanParallel(iTree1, iTree2, ref oTree1, ref oTree2, removeEmpty);
 
                 // Any non-empty status is reported with this fixed text.
                 if (errStatus != string.Empty)
@@ -252,18 +252,18 @@ namespace Selreto.Component.Data
         /// </summary>
         private void UpdateNickname()
         {
-            int x = this.Params.Input.Count;
-            if (x <= 2)
+            int inputCount = this.Params.Input.Count;
+            if (inputCount <= 2)
             {
                 NickName = "Clean";
                 return;
             }
-            if (x == 3)
+            if (inputCount == 3)
             {
                 NickName = "Clean Par";
                 return;
             }
-            if (x > 3)
+            if (inputCount > 3)
             {
                 NickName = "Clean Parallel";
                 return;

@@ -81,7 +81,7 @@ namespace Selreto.Component.Data
 			{
 				if ( item.TypeName == "EF_Data" )
 				{
-					Params.Output[0].Name = ( ( IGH_InstanceDescription ) item ).NickName;
+					Params.Output[0].Name = item.NickName;
 					break;
 				}
 			}
@@ -92,7 +92,7 @@ namespace Selreto.Component.Data
 				{
 					if ( item.TypeName == "EF_Data" )
 					{
-						Params.Output[i].Name = ( ( IGH_InstanceDescription ) item ).NickName;
+						Params.Output[i].Name = item.NickName;
 						break;
 					}
 				}

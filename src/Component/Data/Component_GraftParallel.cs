@@ -124,7 +124,7 @@ namespace Selreto.Component.Data
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             GH_Structure<IGH_Goo> tree = new GH_Structure<IGH_Goo>();  // Primary tree. 
-            GH_Structure<IGH_Goo> mainTree1 = new GH_Structure<IGH_Goo>();     // Grafted primary tree.
+            GH_Structure<IGH_Goo> graftedTree = new GH_Structure<IGH_Goo>();     // Grafted primary tree.
 
             /// Get primary tree
             if (!DA.GetDataTree(0, out tree))
@@ -172,7 +172,7 @@ namespace Selreto.Component.Data
                             list = new List<IGH_Goo>();
                             IGH_Goo itemData = tree.Branches[j][k];
 
-                            if (!boolCleanTree || (object)itemData != null)
+                            if (!boolCleanTree || itemData != null)
                             {
                                 /// Assignment rule
                                 if (iTree.DataCount.Equals(1))
@@ -201,19 +201,19 @@ namespace Selreto.Component.Data
 
 
             // The copy is grafted so the tree read from input 0 keeps its shape.
-            mainTree1 = tree.ShallowDuplicate();
-            mainTree1.Graft(GH_GraftMode.Flatten);
+            graftedTree = tree.ShallowDuplicate();
+            graftedTree.Graft(GH_GraftMode.Flatten);
 
             GH_Structure<IGH_Goo> cleanTree = new GH_Structure<IGH_Goo>();
             if (boolCleanTree)
             {
                 // Only the primary output is cleaned, because the secondary outputs were already
                 // set above.
-                cleanTree = CleanTree(mainTree1);
+                cleanTree = CleanTree(graftedTree);
             }
             else
             {
-                cleanTree = mainTree1;
+                cleanTree = graftedTree;
             }
             DA.SetDataTree(0, cleanTree);
         }
@@ -236,23 +236,23 @@ namespace Selreto.Component.Data
 
             for (int i = 0; i <= myTree.Branches.Count - 1; i++)
             {
-                List<IGH_Goo> List = myTree.Branches[i];
+                List<IGH_Goo> branch = myTree.Branches[i];
                 GH_Path path = myTree.Paths[i];
                 // The loop runs backwards so that RemoveAt doesn't shift items that are still
                 // unvisited.
-                for (int j = List.Count - 1; j >= 0; j--)
+                for (int j = branch.Count - 1; j >= 0; j--)
                 {
                     // Null is tested before IsValid, which can't be called on null.
-                    if ((object)List[j] == null)
+                    if (branch[j] == null)
                     {
-                        List.RemoveAt(j);
+                        branch.RemoveAt(j);
                     }
-                    else if (!List[j].IsValid)
+                    else if (!branch[j].IsValid)
                     {
-                        List.RemoveAt(j);
+                        branch.RemoveAt(j);
                     }
                 }
-                cleanTree.AppendRange(List, path);
+                cleanTree.AppendRange(branch, path);
             }
 
             return cleanTree;
@@ -341,16 +341,16 @@ namespace Selreto.Component.Data
         /// </summary>
         private void UpdateNickname()
         {
-            int a = Params.Input.Count;
-            if (a <= 2)
+            int inputCount = Params.Input.Count;
+            if (inputCount <= 2)
             {
                 NickName = "Graft";
             }
-            else if (a == 3)
+            else if (inputCount == 3)
             {
                 NickName = "Graft Par";
             }
-            else if (a > 3)
+            else if (inputCount > 3)
             {
                 NickName = "Graft Parallel";
             }

@@ -99,9 +99,9 @@ namespace Selreto.Component.Data
 
             // Loop through paths
             int minIndex = 0;
-            for (int thisPath = tree1.PathCount - 1, _pj = minIndex; _pj <= thisPath; _pj++)
+            for (int lastIndex = tree1.PathCount - 1, pathIndex = minIndex; pathIndex <= lastIndex; pathIndex++)
             {
-                oTree.AppendRange(tree1.Branches[_pj], tree2.get_Path(_pj));
+                oTree.AppendRange(tree1.Branches[pathIndex], tree2.get_Path(pathIndex));
             }
 
             return oTree;
@@ -155,10 +155,10 @@ namespace Selreto.Component.Data
 
             // Loop through paths
             int minIndex = 0;
-            for (int thisPath = tree1.PathCount - 1, _pj = minIndex; _pj <= thisPath; _pj++)
+            for (int lastIndex = tree1.PathCount - 1, pathIndex = minIndex; pathIndex <= lastIndex; pathIndex++)
             {
-                GH_Path path = tree1.Paths[_pj];
-                List<IGH_Goo> branch = tree1.Branches[_pj];
+                GH_Path path = tree1.Paths[pathIndex];
+                List<IGH_Goo> branch = tree1.Branches[pathIndex];
 
                 // Check if shift
                 if (offset == 0)
@@ -192,7 +192,7 @@ namespace Selreto.Component.Data
                     // fewer paths for MatchTree.
                     if (path.Length == 0)
                     {
-                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, string.Format("Path {0} was shifted out of existence", tree1.get_Path(_pj)));
+                        AddRuntimeMessage(GH_RuntimeMessageLevel.Error, string.Format("Path {0} was shifted out of existence", tree1.get_Path(pathIndex)));
                         continue;
                     }
 

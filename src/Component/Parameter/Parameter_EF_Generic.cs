@@ -95,10 +95,9 @@ namespace Selreto.Component.Parameter
             float inY = 0;
             float offsetX = 150;
             float offsetY = 125;
-            float shiftX = 0;
-            // The moveView call below passes its arguments swapped, so this 150 becomes the
-            // horizontal pan, matching the 150 offset to the right.
-            float shiftY = offsetX;
+            float panY = 0;
+            // This 150 is the horizontal pan, matching the 150 offset to the right.
+            float panX = offsetX;
             IList<IGH_Param> recipients = Recipients;
             if (recipients.Count > 0)
             {
@@ -129,8 +128,8 @@ namespace Selreto.Component.Parameter
                     inY = maxY + offsetY;
                     inX = commonX;
                     // A zero shift keeps the view still when stacking below existing copies.
-                    shiftX = 0;
-                    shiftY = 0;
+                    panY = 0;
+                    panX = 0;
                 }
             }
             else
@@ -142,7 +141,7 @@ namespace Selreto.Component.Parameter
             IGH_Param childParam = AddParam(new PointF(inX, inY), canvas, ghdoc);
             childParam.AddSource(this);
             childParam.ExpireSolution(true);
-            moveView(canvas, shiftY, shiftX);
+            moveView(canvas, panX, panY);
         }
 
         /// <summary>
@@ -307,7 +306,6 @@ namespace Selreto.Component.Parameter
         /// </summary>
         private void renameAllRecipients(IGH_Param currParam)
         {
-            string currNick = currParam.NickName;
             IList<IGH_Param> recipients = currParam.Recipients;
             foreach (IGH_Param childParam in recipients)
             {

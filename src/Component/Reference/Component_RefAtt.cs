@@ -86,22 +86,20 @@ namespace Selreto.Component.Reference
             else { return; }
 
 
-            string myValueString = string.Empty;
-
             List<GH_String> myTreeValueList = valueTree.FlattenData();
             if (myTreeValueList.Count.Equals(1))
             {
                 if (myTreeValueList[0].ToString().Trim().Equals("*")) { }
             }
 
-            RhinoObject[] objraf;
+            RhinoObject[] candidates;
             // Candidates are every object carrying the key with any value. Values are matched
             // later, per branch, in filterGeo.
-            objraf = myDoc.Objects.FindByUserString(myKeyString, "*", caseSensitive, false, true, FilterSettings);
+            candidates = myDoc.Objects.FindByUserString(myKeyString, "*", caseSensitive, false, true, FilterSettings);
 
             // With no candidates, the component returns without setting the output.
-            if (objraf.Length.Equals(0)) return;
-            List<RhinoObject> objList = new List<RhinoObject>(objraf);
+            if (candidates.Length.Equals(0)) return;
+            List<RhinoObject> objList = new List<RhinoObject>(candidates);
 
             int iteration = DA.Iteration;
 
@@ -137,7 +135,7 @@ namespace Selreto.Component.Reference
             foreach (GH_Path path in objTree.Paths)
             {
                 // Each object becomes goo through its Id. Branch paths are copied unchanged.
-                idTree.AddRange(objTree.Branch(path).ConvertAll(g => (IGH_GeometricGoo)EF_GH_Convert.IDToGoo(g.Id)), path);
+                idTree.AddRange(objTree.Branch(path).ConvertAll(g => EF_GH_Convert.IDToGoo(g.Id)), path);
             }
             return idTree;
         }

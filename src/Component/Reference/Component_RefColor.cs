@@ -88,21 +88,21 @@ namespace Selreto.Component.Reference
         /// </summary>
         protected override bool IsRelevantObject(ObjectAttributes att) 
         {
-            foreach(IGH_Goo myGH_Color in Params.Input[0].VolatileData.AllData(true))
+            foreach(IGH_Goo colorGoo in Params.Input[0].VolatileData.AllData(true))
             {
-                int myGHColorInt = 0;
-                Color myGHColor;
-                myGH_Color.CastTo(out myGHColor);
+                int objColorArgb = 0;
+                Color inputColor;
+                colorGoo.CastTo(out inputColor);
 
                 if (att.ColorSource == ObjectColorSource.ColorFromLayer)
                 {
-                    myGHColorInt = RhinoDoc.ActiveDoc.Layers[att.LayerIndex].Color.ToArgb();
+                    objColorArgb = RhinoDoc.ActiveDoc.Layers[att.LayerIndex].Color.ToArgb();
                 }
                 else
                 {
-                    myGHColorInt = att.ObjectColor.ToArgb();
+                    objColorArgb = att.ObjectColor.ToArgb();
                 }
-                if (myGHColorInt.Equals(myGHColor.ToArgb())) return true;
+                if (objColorArgb.Equals(inputColor.ToArgb())) return true;
             }
             return false; 
         }

@@ -142,7 +142,6 @@ namespace Selreto.Component.Reference
         protected override void SolveInstance(IGH_DataAccess DA)
         {
             //Get Doc
-            StringComparison myStringCompare = GetValue("ignoreCase", true) ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
             caseSensitive = !GetValue("ignoreCase", true);
             
             string layerName = "*";//in case no input is given;
@@ -160,7 +159,6 @@ namespace Selreto.Component.Reference
             if (myDoc == null) return;
             IEnumerable<RhinoObject> filterObjs = myDoc.Objects.GetObjectList(FilterSettings);
             
-            List<RhinoObject> relevantObjects = new List<RhinoObject>();
             foreach (RhinoObject obj in filterObjs)
             {
                 // Null entries are skipped rather than dereferenced.

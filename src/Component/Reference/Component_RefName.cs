@@ -117,11 +117,10 @@ namespace Selreto.Component.Reference
             if (userName == null || userName.Equals(string.Empty)) return false;
             if (systemName == null || systemName.Equals(string.Empty)) return false;
 
-            bool myBool = false;
+            bool isMatch = false;
             if (userName.Contains("*"))
             {
                 char[] mySplit = "*".ToCharArray();
-                int userTest = userName.Split(mySplit, StringSplitOptions.RemoveEmptyEntries).Length;
                 int userLastIndex = userName.Length - 1;
                 // A * at both ends tests whether the text between them appears anywhere in the
                 // name, after removing every *. A lone "*" leaves an empty string, so it matches
@@ -131,7 +130,7 @@ namespace Selreto.Component.Reference
                     //StringMatch what is between
                     if (systemName.Contains(userName.Replace("*", "")))
                     {
-                        myBool = true;
+                        isMatch = true;
                     }
                 }
                 else if (userName.IndexOf("*").Equals(0) & !userName.LastIndexOf("*").Equals(userLastIndex))
@@ -139,7 +138,7 @@ namespace Selreto.Component.Reference
                     //Last
                     if (systemName.EndsWith(userName.Replace("*", "")))
                     {
-                        myBool = true;
+                        isMatch = true;
                     }
                 }
                 else if (userName.LastIndexOf("*").Equals(userLastIndex) & !userName.IndexOf("*").Equals(0))
@@ -147,7 +146,7 @@ namespace Selreto.Component.Reference
                     //Start
                     if (systemName.StartsWith(userName.Replace("*", "")))
                     {
-                        myBool = true;
+                        isMatch = true;
                     }
                 }
                 else if ((!userName.IndexOf("*").Equals(0)) & (!userName.LastIndexOf("*").Equals(userLastIndex)))
@@ -155,14 +154,14 @@ namespace Selreto.Component.Reference
                     if (systemName.StartsWith(userName.Split(mySplit, StringSplitOptions.RemoveEmptyEntries)[0])
                         & systemName.EndsWith(userName.Split(mySplit, StringSplitOptions.RemoveEmptyEntries)[userName.Split(mySplit, StringSplitOptions.RemoveEmptyEntries).Length - 1]))
                     {//starts with first and ends with last int split array
-                        myBool = true;
+                        isMatch = true;
                     }
                 }
             }
-            else myBool = userName.Equals(systemName);
+            else isMatch = userName.Equals(systemName);
 
 
-            return myBool;
+            return isMatch;
         }
 
         #endregion

@@ -239,10 +239,10 @@ namespace Selreto.Component.Test
                 // Panel size follows the name length. For a 12-character name the panel is
                 // 12*10+20 = 140 wide, and its pivot sits 12*10+70 = 190 left of and 28 above the
                 // component.
-                int index = name.Length;
+                int nameLength = name.Length;
                 this.OnPingDocument().AddObject(p, false, Grasshopper.Instances.ActiveCanvas.Document.ObjectCount + 1);
-                p.Attributes.Pivot = this.Attributes.Pivot + new System.Drawing.SizeF(-(index * 10 + 70), -28);
-                p.Attributes.Bounds = new System.Drawing.RectangleF(this.Attributes.Pivot, new System.Drawing.SizeF(index * 10 + 20, 15));
+                p.Attributes.Pivot = this.Attributes.Pivot + new System.Drawing.SizeF(-(nameLength * 10 + 70), -28);
+                p.Attributes.Bounds = new System.Drawing.RectangleF(this.Attributes.Pivot, new System.Drawing.SizeF(nameLength * 10 + 20, 15));
                 Params.Input[0].AddSource(p);
             }
             else
@@ -264,8 +264,6 @@ namespace Selreto.Component.Test
         }
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            RhinoDoc rhinoDoc = RhinoDoc.ActiveDoc;
-            
             scriptPath = GetValue("scriptPath", System.Environment.ExpandEnvironmentVariables(Properties.Settings.Default.PresetFolder) + "\\StartGrasshopperFile.rvb");
             folderPath = GetValue("folderPath", "");
             bool ghInput = false;
@@ -469,7 +467,6 @@ namespace Selreto.Component.Test
             }
             string rwsFullText = new string(newChar.ToArray());
             var words = rwsFullText.Split(new string[] { "@", "�", ".\\" }, StringSplitOptions.RemoveEmptyEntries);
-            List<string> pathList = new List<string>();
             string out3dm = "";
             foreach (var w in words)
             {
@@ -535,14 +532,14 @@ namespace Selreto.Component.Test
         private bool createBlankRhinoFile(string path, String unit)
         {
             string folder = System.Environment.ExpandEnvironmentVariables(Properties.Settings.Default.PresetFolder);
-            string temp = "";
+            string templatePath = "";
             if (unit == "inch")
             {
-                temp = folder + "\\Template_Inch.3dm";
+                templatePath = folder + "\\Template_Inch.3dm";
             }
             else if (unit == "mm")
             {
-                temp = folder + "\\Template_MM.3dm";
+                templatePath = folder + "\\Template_MM.3dm";
             }
 
             if (System.IO.File.Exists(path))
@@ -551,7 +548,7 @@ namespace Selreto.Component.Test
             }
             try
             {
-                System.IO.File.Copy(temp, path, false);
+                System.IO.File.Copy(templatePath, path, false);
             }
             catch (Exception)
             {
@@ -561,7 +558,7 @@ namespace Selreto.Component.Test
         }
         private bool createBlankGHFile(string path)
         {
-            string temp = System.Environment.ExpandEnvironmentVariables(Properties.Settings.Default.PresetFolder) + "\\Template.gh";
+            string templatePath = System.Environment.ExpandEnvironmentVariables(Properties.Settings.Default.PresetFolder) + "\\Template.gh";
 
             if (System.IO.File.Exists(path))
             {
@@ -569,7 +566,7 @@ namespace Selreto.Component.Test
             }
             try
             {
-                System.IO.File.Copy(temp, path, false);
+                System.IO.File.Copy(templatePath, path, false);
             }
             catch (Exception)
             {

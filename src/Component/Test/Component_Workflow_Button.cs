@@ -57,14 +57,14 @@ namespace Selreto.Component.Test
                 List<Component_Workflow> wfList = OnPingDocument().Objects.OfType<Component_Workflow>().ToList();
                 // This is true until any unlocked workflow's SetPermissionWarning returns true.
                 // Locked ones are never checked.
-                bool anyNotWrite = true;
+                bool allWritable = true;
 
                 foreach (var wf in wfList)
                 {
                     if (wf.Locked) continue;
-                    if (wf.SetPermissionWarning()) anyNotWrite = false;
+                    if (wf.SetPermissionWarning()) allWritable = false;
                 }
-                if (!anyNotWrite)
+                if (!allWritable)
                 {
                     // This flag stops Document_SolutionEnd from starting another solution.
                     compReadOnly = true;
