@@ -114,12 +114,8 @@ namespace Selreto
             double scale = 1;
             DA.GetData(3, ref scale);
 
-            var mgr = Rhino.RhinoDoc.ActiveDoc.HatchPatterns;
-
-            String checkPattern = string.Empty;
-
             // Trimmed so names typed with surrounding spaces still match a document pattern.
-            checkPattern = pattern.Trim();
+            String checkPattern = pattern.Trim();
             HatchPattern hp = Rhino.RhinoDoc.ActiveDoc.HatchPatterns.FindName(checkPattern);           
             if (hp == null)
             {

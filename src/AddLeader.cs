@@ -103,7 +103,6 @@ namespace Selreto
 
             // declare variables
             List<Point3d> leaderPts = new List<Point3d>();
-            leaderPts = new List<Point3d>();
 
             string leaderText = string.Empty;
             // get leader text

@@ -141,8 +141,6 @@ namespace Selreto
             // translate points to plane space
             Point3d pt1FS;
             Point3d pt2FS;
-            pt1FS = new Point3d();
-            pt2FS = new Point3d();
             // Converts both points to plane coordinates. Only X and Y go into the dimension, so
             // points off the plane are in effect projected along its normal.
             dimplane.RemapToPlaneSpace(dimpt1, out pt1FS);

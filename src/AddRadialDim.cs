@@ -93,7 +93,7 @@ namespace Selreto
             if (!DA.GetData(1, ref Tip)) return;
             // Default placement sits at 90% of the center-to-tip distance. Center (0,0,0) and tip
             // (10,0,0) give 9, so the dimension point becomes (9,0,0), just inside the tip.
-            double radius = new Vector3d(Tip-Center).Length*0.9;
+            double defaultDimPointDistance = new Vector3d(Tip-Center).Length*0.9;
             DA.GetData(2, ref DimPoint);
             Plane DimPlane = new Plane();
             DA.GetData(3, ref DimPlane);
@@ -108,7 +108,7 @@ namespace Selreto
             xaxis.Unitize();
             if (DimPoint == Point3d.Unset)
             {
-                DimPoint = Center + xaxis * radius;
+                DimPoint = Center + xaxis * defaultDimPointDistance;
             }
             var DimObj = RadialDimension.Create(dimensionStyle, AnnotationType.Radius, DimPlane, Center, Tip, DimPoint);
             // An empty override leaves the measured value as the text.

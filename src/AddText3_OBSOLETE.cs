@@ -94,8 +94,7 @@ namespace Selreto
             DA.GetData(2, ref size);
             string Font = string.Empty;
             DA.GetData(3, ref Font); // Font is optional
-            TextJustification justification = new TextJustification();
-            justification = just_mode; 
+            TextJustification justification = just_mode;
 
             //2. Main algorithm
             TextEntity textEntity01 = new TextEntity()
@@ -127,7 +126,7 @@ namespace Selreto
 
             // When the key is absent, m keeps 1 and that raw value is cast to the justification.
             int m = 1;
-            bool flag = reader.TryGetInt32("JustificationMode", ref m);
+            reader.TryGetInt32("JustificationMode", ref m);
             just_mode = (TextJustification)m;
 
             return base.Read(reader);

@@ -106,8 +106,7 @@ namespace Selreto
             // The Font input defaults to "Arial", so this normally overwrites the empty string.
             DA.GetData("Font", ref font);
 
-            var justificationMode = TextJustification.None;
-            justificationMode = just_mode;
+            var justificationMode = just_mode;
 
             var textEntity = new TextEntity
             {

@@ -206,7 +206,7 @@ namespace Selreto
                             }
                             else
                             {
-                                int currentLayer = (int)doc.Layers.CurrentLayerIndex;
+                                int currentLayer = doc.Layers.CurrentLayerIndex;
                                 finAtt.LayerIndex = currentLayer;
                             }
 

@@ -180,8 +180,8 @@ namespace Selreto
                                 }
                                 else
                                 {
-                                    int indexCurrute = doc.Layers.CurrentLayerIndex;
-                                    att.LayerIndex = indexCurrute;
+                                    int currentLayerIndex = doc.Layers.CurrentLayerIndex;
+                                    att.LayerIndex = currentLayerIndex;
                                 }
 
                                 // Cache and BakeName keys coming from the source attributes are

@@ -137,11 +137,9 @@ namespace Selreto {
             if (!ContainsVolatileValList(listInput)) {
                 return;
             }
-            List<string> nickNames = new List<string>();
             List<string> bakeNames = GetBakeNames(bakeNameInput);
             bool caseSensitive = !GetValue("ignoreCase", true);
 
-            var SelectedObjs = new List<RhinoObject>();
             // A SortedSet drops duplicate keys and keeps the list ordered.
             SortedSet<string> finalValList = new SortedSet<string>();
 
@@ -151,12 +149,10 @@ namespace Selreto {
                 // because of the break below.
                 foreach (RhinoObject obj in FrontUTFunctions.FindNickNameObj(bakeName, caseSensitive, filterSettings)) {
                     if (obj != null) {
-                        ObjectAttributes att = new ObjectAttributes();
-                        att = obj.Attributes;
+                        ObjectAttributes att = obj.Attributes;
                         // A null attribute set leaves the whole method without touching the value
                         // list.
                         if (att == null) { return; }
-                        var keyNames = att.GetUserStrings().AllKeys;
                         foreach (string key in att.GetUserStrings().AllKeys) {
                             // Keys containing "Cache(" or "BakeName(" are left out of the list.
                             if (!key.Contains("Cache(") && !key.Contains("BakeName(")) {
@@ -173,9 +169,9 @@ namespace Selreto {
             if (finalValList.Count == 0) {
                 finalValList.Add("No valid keys found");
             }
-            foreach (string layerPath in finalValList) {
-                string valString = "\"" + layerPath + "\"";
-                var layerListItem = new GH_ValueListItem(layerPath, valString);
+            foreach (string key in finalValList) {
+                string valString = "\"" + key + "\"";
+                var layerListItem = new GH_ValueListItem(key, valString);
                 valListItems.Add(layerListItem);
             }
             UpdateValList(listInput, valListItems);
@@ -218,8 +214,7 @@ namespace Selreto {
                     }
                     foreach (IGH_Goo goo in objTree.get_Branch(path)) {
                         if (goo != null) {
-                            ObjectAttributes att = new ObjectAttributes();
-                            att = FrontUTFunctions.GetObjAttFromTrueGoo(goo);
+                            ObjectAttributes att = FrontUTFunctions.GetObjAttFromTrueGoo(goo);
                             // A null attribute set returns without updating the value list.
                             if (att == null) { return; }
                             foreach (string key in att.GetUserStrings().AllKeys) {
@@ -272,11 +267,9 @@ namespace Selreto {
             if (!ContainsVolatileValList(listInput)) {
                 return;
             }
-            List<string> nickNames = new List<string>();
             List<string> bakeNames = GetBakeNames(bakeNameInput);
             bool caseSensitive = !GetValue("ignoreCase", true);
 
-            var SelectedObjs = new List<RhinoObject>();
             SortedSet<string> finalValList = new SortedSet<string>();
 
             // Unlike the key overload, every matching object is read, and each key in valTree is
@@ -285,8 +278,7 @@ namespace Selreto {
 
                 foreach (RhinoObject obj in FrontUTFunctions.FindNickNameObj(bakeName, caseSensitive, filterSettings)) {
                     if (obj != null) {
-                        ObjectAttributes att = new ObjectAttributes();
-                        att = obj.Attributes;
+                        ObjectAttributes att = obj.Attributes;
                         // One object with null attributes abandons the update entirely.
                         if (att == null) { return; }
                         foreach(GH_String val in valTree) {
@@ -306,9 +298,9 @@ namespace Selreto {
             if (finalValList.Count == 0) {
                 finalValList.Add("No valid values found");
             }
-            foreach (string layerPath in finalValList) {
-                string valString = "\"" + layerPath + "\"";
-                var layerListItem = new GH_ValueListItem(layerPath, valString);
+            foreach (string value in finalValList) {
+                string valString = "\"" + value + "\"";
+                var layerListItem = new GH_ValueListItem(value, valString);
                 valListItems.Add(layerListItem);
             }
             UpdateValList(listInput, valListItems);
@@ -355,8 +347,7 @@ namespace Selreto {
                         }
                         foreach (IGH_Goo goo in objTree.get_Branch(path)) {
                             if (goo != null) {
-                                ObjectAttributes att = new ObjectAttributes();
-                                att = FrontUTFunctions.GetObjAttFromTrueGoo(goo);
+                                ObjectAttributes att = FrontUTFunctions.GetObjAttFromTrueGoo(goo);
                                 // A null attribute set on any item abandons the whole update.
                                 if (att == null) { return; }
                                 if (!cleanKey.Contains("Cache(") && !cleanKey.Contains("BakeName(")) {
@@ -430,7 +421,6 @@ namespace Selreto {
                     }
                     
                 }
-                var sortedList = source.ListItems.OrderBy(o => o.Name).ToList();
                 // Earlier selections are matched by Name against the new items. Names that no
                 // longer exist are dropped.
                 for (int i = 0; i < prevSelected.Count; i++) {
@@ -465,12 +455,10 @@ namespace Selreto {
         /// Fills the list with the distinct, sorted strings of valInput.
         /// </summary>
         protected void FillFolderListParam(int valInput, int listInput, string extension = "*.3dm") {
-            var phase = this.Phase;
             if (this.Locked) {
                 return;
             }
             Param_String valParam = this.Params.Input[valInput] as Param_String;
-            var valParamphase = valParam.Phase;
             var valTree = valParam.VolatileData as GH_Structure<GH_String>;
             if (valTree.IsEmpty) {
                 return;
@@ -491,7 +479,6 @@ namespace Selreto {
                     return;
                 }
                     GH_ValueList valListSource = p as GH_ValueList;
-                    var valListSourcePhase = valListSource.Phase;
                     listSources.Add(valListSource);
                 }
             }
@@ -508,9 +495,9 @@ namespace Selreto {
                 
             }
             var valListItems = new List<GH_ValueListItem>();
-            foreach (string layerPath in finalValList) {
-                string valString = "\"" + layerPath + "\"";
-                var layerListItem = new GH_ValueListItem(layerPath, valString);
+            foreach (string text in finalValList) {
+                string valString = "\"" + text + "\"";
+                var layerListItem = new GH_ValueListItem(text, valString);
                 valListItems.Add(layerListItem);
             }
             UpdateValList(listInput, valListItems);
@@ -548,8 +535,7 @@ namespace Selreto {
                         // The list's layout is refreshed before its bounds are read.
                         valueList.Attributes.ExpireLayout();
                         valueList.Attributes.PerformLayout();
-                        float w = valueList.Attributes.Bounds.Width;
-                        valueList.Attributes.Pivot = new PointF(this.Attributes.Bounds.Left - valueList.Attributes.Bounds.Width - offset, (float)valueList.Attributes.Pivot.Y);
+                        valueList.Attributes.Pivot = new PointF(this.Attributes.Bounds.Left - valueList.Attributes.Bounds.Width - offset, valueList.Attributes.Pivot.Y);
                     }
                 }
                 

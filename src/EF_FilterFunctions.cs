@@ -301,7 +301,7 @@ namespace Selreto
                     continue;
                 }
                 string value = getValue(goos[i], key);
-                List<GH_Path> tempValPaths = new List<GH_Path>();
+                List<GH_Path> tempValPaths;
                 // An item whose value is null is not placed and adds a single null path to pathLists.
                 if (value != null)
                 {

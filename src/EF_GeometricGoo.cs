@@ -211,7 +211,7 @@ namespace Selreto
 
         public virtual GeometryBase Geometry
         {
-            get { return (GeometryBase)m_value; }
+            get { return m_value; }
         }
         #endregion
 

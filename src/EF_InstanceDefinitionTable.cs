@@ -18,9 +18,9 @@ namespace Selreto
 	    public static EF_InstanceDefinition AddInstanceDefinition(List<IGH_GeometricGoo> goos, List<SelretoAttributes2> attributes, string name, Plane plane, Guid compId, Guid docId, string folder)
         {
 			RhinoDoc doc = RhinoDoc.ActiveDoc;
-	        EF_InstanceDefinition ifefound = Find(name, docId);
+	        EF_InstanceDefinition existing = Find(name, docId);
 	        var inst = doc.InstanceDefinitions.Find(name);
-	        if (ifefound == null)
+	        if (existing == null)
 	        {
 		        var def = new EF_InstanceDefinition(goos, attributes, name, plane, compId, docId, folder);
 		        defs.Add(def);
@@ -28,14 +28,14 @@ namespace Selreto
 			}
 	        else
 	        {
-		        if (ifefound.overwriteGhDef)
+		        if (existing.overwriteGhDef)
 		        {
-			        ifefound.SetDefinition(goos, attributes, name, plane, compId, docId, folder);
+			        existing.SetDefinition(goos, attributes, name, plane, compId, docId, folder);
 			        // Clearing the flag means later calls with this name and document return the
 			        // stored definition unchanged until EnableOverwriteAll sets the flag again.
-			        ifefound.overwriteGhDef = false;
+			        existing.overwriteGhDef = false;
 		        }
-                return ifefound;
+                return existing;
 			}
 		}
 	    public static List<EF_InstanceDefinition> InstanceDefinitions
@@ -57,13 +57,13 @@ namespace Selreto
 			var found = defs.Where(d => d.Name == name);
 			if (found != null && found.Count() != 0)
 			{
-				var foundid = found.First();
+				var definition = found.First();
 				// Only the first definition with this name is searched; returns null when no
 				// attribute has that object id.
-				var foundatt = foundid.atts.Where(a => a.Attributes.ObjectId == id).ToArray();
-				if (foundatt != null && foundatt.Length != 0)
+				var matchingAtts = definition.atts.Where(a => a.Attributes.ObjectId == id).ToArray();
+				if (matchingAtts != null && matchingAtts.Length != 0)
 				{
-					return foundatt.First();
+					return matchingAtts.First();
 				}
 				return null;
 			}

@@ -228,7 +228,6 @@ namespace Selreto
 
             foreach (IGH_GeometricGoo goo in data.AllData(true))
             {
-                var reference = goo.ReferenceID;
                 m_idCache.Add(goo.ReferenceID);
             }
         }

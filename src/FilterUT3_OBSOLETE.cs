@@ -277,7 +277,7 @@ namespace Selreto
 
                 List<GH_Path> paths = new List<GH_Path>() { };
 
-                List<GH_Path> allPafths = new List<GH_Path>() { };
+                List<GH_Path> allPaths = new List<GH_Path>() { };
 
                 // First find all the matches from indices
                 if (keyValue != null)
@@ -290,7 +290,7 @@ namespace Selreto
 
                         foreach (GH_Path p in paths)
                         {
-                            allPafths.Add(p);
+                            allPaths.Add(p);
                         }
                     }
                     // Every wildcard value is then tested with isPatternMatch, so one item can
@@ -311,7 +311,7 @@ namespace Selreto
 
                                 foreach (GH_Path p in paths)
                                 {
-                                    allPafths.Add(p);
+                                    allPaths.Add(p);
                                 }
                             }
                         }
@@ -324,7 +324,7 @@ namespace Selreto
 
                 // Sets entry i to true, keeping each boolean list aligned index for index with the
                 // geometry list.
-                foreach (GH_Path path in allPafths)
+                foreach (GH_Path path in allPaths)
                     toRet.Branch(path)[i] = true;
             }
 

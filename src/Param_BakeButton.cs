@@ -117,12 +117,11 @@ namespace Selreto
         {
             // Bake components are found again on every expiry, so ones added since the last scan
             // are included.
-            List<Component.Attributes.BakeAtt> allBakeComps = new List<Component.Attributes.BakeAtt>();
             var doc = this.OnPingDocument();
             // Not yet in a document: nothing to trigger.
             if (doc == null) return;
 
-            allBakeComps = doc.Objects.OfType<Component.Attributes.BakeAtt>().ToList();
+            List<Component.Attributes.BakeAtt> allBakeComps = doc.Objects.OfType<Component.Attributes.BakeAtt>().ToList();
 
             try
             {

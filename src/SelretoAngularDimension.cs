@@ -212,7 +212,6 @@ namespace Selreto
         public void DrawPreviewArrow(DisplayPipeline pipeline, Color color)
         {
 
-            RhinoDoc doc = RhinoDoc.ActiveDoc;
             // The arrow size comes from the active document's style at the same index as the
             // dimension's own style.
             DimensionStyle myStyle = RhinoDoc.ActiveDoc.DimStyles[m_value.DimensionStyle.Index];

@@ -82,9 +82,9 @@ namespace Selreto
         {
             get
             {
-                var str = m_value as IGH_PreviewData;
-                if (str != null)
-                    return str.ClippingBox;
+                var preview = m_value as IGH_PreviewData;
+                if (preview != null)
+                    return preview.ClippingBox;
                 else
                     return BoundingBox.Empty;
             }
@@ -92,16 +92,16 @@ namespace Selreto
 
         public void DrawViewportMeshes(GH_PreviewMeshArgs args)
         {
-            var str = m_value as IGH_PreviewData;
-            if (str != null)
-                str.DrawViewportMeshes(args);
+            var preview = m_value as IGH_PreviewData;
+            if (preview != null)
+                preview.DrawViewportMeshes(args);
         }
 
         public void DrawViewportWires(GH_PreviewWireArgs args)
         {
-            var str = m_value as IGH_PreviewData;
-            if (str != null)
-                str.DrawViewportWires(args);
+            var preview = m_value as IGH_PreviewData;
+            if (preview != null)
+                preview.DrawViewportWires(args);
         }
 
         /// <summary>

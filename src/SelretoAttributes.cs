@@ -58,15 +58,15 @@ namespace Selreto
             }
             
             ColorSource = att.ColorSource;
-            LayerIndex = (int)att.LayerIndex;
+            LayerIndex = att.LayerIndex;
             Material = FrontUTFunctions.getMaterial(att, doc);
-            MaterialIndex = (int)att.MaterialIndex;
+            MaterialIndex = att.MaterialIndex;
             MaterialSource = att.MaterialSource;
             Name = att.Name;
             ObjectColor = att.ObjectColor;
             ObjectId = att.ObjectId;
             PlotColor = att.PlotColor;
-            var customKeys = (NameValueCollection) att.GetUserStrings();
+            var customKeys = att.GetUserStrings();
             // User strings are added on top of any already present. Existing keys are not cleared
             // first.
             foreach (string key in customKeys) { SetUserString(key, customKeys[key]); }

@@ -93,14 +93,14 @@ namespace Selreto
 
         public override bool LoadGeometry(RhinoDoc doc)
         {
-            RhinoObject box_obj = doc.Objects.Find(this.ReferenceID);
+            RhinoObject rhinoObject = doc.Objects.Find(this.ReferenceID);
 
-            if (box_obj == null)
+            if (rhinoObject == null)
             {
                 return false;
             }
 
-            HatchObject myHatch = box_obj as HatchObject;
+            HatchObject myHatch = rhinoObject as HatchObject;
 
             if (myHatch == null)
             {
@@ -139,7 +139,6 @@ namespace Selreto
         public override bool BakeGeometry(RhinoDoc doc, ObjectAttributes att, out Guid obj_guid)
         {
             Guid id;
-            id = new Guid();
             // AddHatch returns Guid.Empty if the hatch cannot be added.
             id = doc.Objects.AddHatch(m_value, att);
 

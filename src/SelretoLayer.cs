@@ -175,13 +175,13 @@ namespace Selreto
         static Rhino.DocObjects.Material CreateMaterial(string name)
         {
             Rhino.DocObjects.Material thisMaterial = new Rhino.DocObjects.Material();
-            string[] matdefaults = name.Split('[', ']', ',', '=');
-            int r = int.Parse(matdefaults[2]);
-            int g = int.Parse(matdefaults[4]);
-            int b = int.Parse(matdefaults[6]);
-            int a = int.Parse(matdefaults[8]);
+            string[] parts = name.Split('[', ']', ',', '=');
+            int a = int.Parse(parts[2]);
+            int r = int.Parse(parts[4]);
+            int g = int.Parse(parts[6]);
+            int b = int.Parse(parts[8]);
 
-            thisMaterial.DiffuseColor = Color.FromArgb(r, g, b, a);
+            thisMaterial.DiffuseColor = Color.FromArgb(a, r, g, b);
             thisMaterial.Name = name;
 
             return thisMaterial;

@@ -150,14 +150,14 @@ namespace Selreto
         /// </summary>
         private Plane GetTextPlane()
         {
-            Vector3d lastSeg = this.PolyCrv.TangentAtEnd;
+            Vector3d endTangent = this.PolyCrv.TangentAtEnd;
 
-            Point3d Attapoint = this.PolyCrv.PointAtEnd;
+            Point3d endPoint = this.PolyCrv.PointAtEnd;
 
-            Plane.ClosestPoint(Attapoint);
+            Plane.ClosestPoint(endPoint);
 
-            Vector3d TextAxis = Vector3d.CrossProduct(this.Plane.ZAxis, lastSeg);
-            Plane TextPlane = new Rhino.Geometry.Plane(Attapoint + lastSeg * this.DimStyle.TextGap, lastSeg, TextAxis);
+            Vector3d TextAxis = Vector3d.CrossProduct(this.Plane.ZAxis, endTangent);
+            Plane TextPlane = new Rhino.Geometry.Plane(endPoint + endTangent * this.DimStyle.TextGap, endTangent, TextAxis);
 
             return TextPlane;
         }
@@ -185,50 +185,48 @@ namespace Selreto
             Plane textPlane = GetTextPlane();
             // Mirroring across this plane, spanned by the text X axis and the normal, reverses the
             // text's Y direction.
-            Plane worldPlane = new Plane(textPlane.Origin, textPlane.XAxis, textPlane.ZAxis);
+            Plane mirrorPlane = new Plane(textPlane.Origin, textPlane.XAxis, textPlane.ZAxis);
 
             // The curves are duplicated so that mirroring leaves the stored previews unchanged.
-            // Here originalTextFlip holds copies of previewText, and originalText holds copies of
-            // previewTextFlip.
-            List<GH_Curve> originalTextFlip = new List<GH_Curve>();
+            List<GH_Curve> textCopies = new List<GH_Curve>();
             foreach(var x in this.previewText)
             {
-                originalTextFlip.Add(x.DuplicateCurve());
+                textCopies.Add(x.DuplicateCurve());
             }
 
-            List<GH_Curve> originalText = new List<GH_Curve>();
+            List<GH_Curve> flippedTextCopies = new List<GH_Curve>();
             foreach(var x in this.previewTextFlip)
             {
-                originalText.Add(x.DuplicateCurve());
+                flippedTextCopies.Add(x.DuplicateCurve());
             }
 
             //Mirror the text curve
             if (FrontUTFunctions.ScreenFlipY(textPlane) && FrontUTFunctions.ScreenFlipX(textPlane))
             {
-                foreach (GH_Curve crv in originalTextFlip)
+                foreach (GH_Curve crv in textCopies)
                 {
-                    crv.Transform(Rhino.Geometry.Transform.Mirror(worldPlane));
-                    fixedList.Add(crv as IGH_PreviewData);
+                    crv.Transform(Rhino.Geometry.Transform.Mirror(mirrorPlane));
+                    fixedList.Add(crv);
                 }
             }
             else if (FrontUTFunctions.ScreenFlipY(textPlane) && !FrontUTFunctions.ScreenFlipX(textPlane))
             {
-                foreach (GH_Curve crv in originalText)
+                foreach (GH_Curve crv in flippedTextCopies)
                 {
-                    crv.Transform(Rhino.Geometry.Transform.Mirror(worldPlane));
-                    fixedList.Add(crv as IGH_PreviewData);
+                    crv.Transform(Rhino.Geometry.Transform.Mirror(mirrorPlane));
+                    fixedList.Add(crv);
                 }
             }
             else if (!FrontUTFunctions.ScreenFlipY(textPlane) && FrontUTFunctions.ScreenFlipX(textPlane))
             {
-                foreach (GH_Curve crv in originalText)
-                    fixedList.Add(crv as IGH_PreviewData);
+                foreach (GH_Curve crv in flippedTextCopies)
+                    fixedList.Add(crv);
             }
             else
             {
-                foreach (GH_Curve crv in originalTextFlip)
+                foreach (GH_Curve crv in textCopies)
                 {
-                    fixedList.Add(crv as IGH_PreviewData);
+                    fixedList.Add(crv);
                 }
             }
             return fixedList;

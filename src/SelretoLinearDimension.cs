@@ -133,14 +133,14 @@ namespace Selreto
 
         public override bool LoadGeometry(RhinoDoc doc)
         {
-            RhinoObject box_obj = doc.Objects.Find(this.ReferenceID);
+            RhinoObject rhinoObject = doc.Objects.Find(this.ReferenceID);
 
-            if (box_obj == null)
+            if (rhinoObject == null)
             {
                 return false;
             }
 
-            LinearDimensionObject linearDimObj = box_obj as LinearDimensionObject;
+            LinearDimensionObject linearDimObj = rhinoObject as LinearDimensionObject;
 
             if (linearDimObj == null)
             {

@@ -81,16 +81,16 @@ namespace Selreto
                 return false;
             }
 
-            RadialDimensionObject linearDimObj = rhino_obj as RadialDimensionObject;
+            RadialDimensionObject radialDimObj = rhino_obj as RadialDimensionObject;
 
-            if (linearDimObj == null)
+            if (radialDimObj == null)
             {
                 return false;
             }
 
             // The document geometry is duplicated, so later edits to this wrapper leave the
             // document object unchanged.
-            this.m_value = linearDimObj.Geometry.Duplicate() as RadialDimension;
+            this.m_value = radialDimObj.Geometry.Duplicate() as RadialDimension;
             return true;
         }
 

@@ -107,20 +107,20 @@ namespace Selreto
 
         private void DrawPreview(DisplayPipeline pipeline, Color c)
         {
-            Color black = System.Drawing.Color.Black;
+            Color textColor = System.Drawing.Color.Black;
 
             // The text colour contrasts with the fill: fills brighter than 0.5 get black text,
             // darker ones white. The border is always black.
             if(c.GetBrightness() > 0.5)
             {
-                black = Color.Black;
+                textColor = Color.Black;
             }
             else
             {
-                black = Color.White;
+                textColor = Color.White;
             }
 
-            pipeline.DrawDot(m_value, c, black, Color.Black);
+            pipeline.DrawDot(m_value, c, textColor, Color.Black);
            
         }
 

@@ -79,10 +79,9 @@ namespace Selreto
             var temporaryNewObjects = new List<Guid>();
             for (int i = 0; i <= items.Count - 1; i++)
             {
-                Plane orPln = new Plane();
                 // Planes are reused cyclically. With 5 objects and 2 planes, objects use planes
                 // 0,1,0,1,0.
-                orPln = orientationPlane[i % orientationPlane.Count].Value;
+                Plane orPln = orientationPlane[i % orientationPlane.Count].Value;
                 var newObj = orientToWorldXY(items[i], orPln, ref doc);
                 movedobjects.Add(newObj);
                 temporaryNewObjects.Add(newObj);
@@ -195,7 +194,7 @@ namespace Selreto
         /// </summary>
         public bool IsFileLocked(string filename)
         {
-            bool Locked = false;
+            bool isLocked = false;
             try
             {
                 FileStream fs =
@@ -205,9 +204,9 @@ namespace Selreto
             }
             catch
             {
-                Locked = true;
+                isLocked = true;
             }
-            return Locked;
+            return isLocked;
         }
 
         /// <summary>
@@ -218,11 +217,11 @@ namespace Selreto
         /// </summary>
         private Guid orientToWorldXY(Guid objID, Plane orPln, ref RhinoDoc doc)
         {
-            Plane XYorigin = new Plane(new Point3d(0, 0, 0), new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
-            Transform o = Transform.PlaneToPlane(orPln, XYorigin);
+            Plane worldXY = Plane.WorldXY;
+            Transform toWorldXY = Transform.PlaneToPlane(orPln, worldXY);
             RhinoObject obj = doc.Objects.FindId(objID);
             obj.Attributes.SetUserString("Do_Not_Trigger_Update", "True");
-            var newobj = doc.Objects.Transform(objID, o, false);
+            var newobj = doc.Objects.Transform(objID, toWorldXY, false);
             doc.Objects.FindId(newobj).Attributes.GetUserString("Do_Not_Trigger_Update");
             obj.Attributes.DeleteUserString("Do_Not_Trigger_Update");
             return newobj;

@@ -137,9 +137,8 @@ namespace Selreto
 
             for (int i = 0; i <= idList.Count - 1; i++)
             {
-                Plane activePlane = new Plane();
                 // Cycling example: five objects and two planes use planes 0, 1, 0, 1, 0.
-                activePlane = planeList[i % planeList.Count].Value;
+                Plane activePlane = planeList[i % planeList.Count].Value;
 
 
                 // With deleteOriginal false the transform makes a copy and returns its id. The
@@ -293,8 +292,7 @@ namespace Selreto
         /// </summary>
         private Guid orientToWorldXY(Guid objID, Plane orPln, ref RhinoDoc doc)
         {
-            // Same plane as Plane.WorldXY.
-            var worldXY = new Plane(new Point3d(0, 0, 0), new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
+            var worldXY = Plane.WorldXY;
 
             var xform = Transform.PlaneToPlane(orPln, worldXY);
             return doc.Objects.Transform(objID, xform, false);
@@ -311,7 +309,7 @@ namespace Selreto
         /// </summary>
         private Guid orientToWorldXYAtt(Guid objID, Plane orPln, ref RhinoDoc doc)
         {
-            var worldXY = new Plane(new Point3d(0, 0, 0), new Vector3d(1, 0, 0), new Vector3d(0, 1, 0));
+            var worldXY = Plane.WorldXY;
 
             var xform = Transform.PlaneToPlane(orPln, worldXY);
 
