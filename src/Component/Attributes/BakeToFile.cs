@@ -120,8 +120,8 @@ namespace Selreto.Component.Attributes
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Error, "The output path must be a .3dm file");
 
             // Layers are added to and deleted from the active document during the bake. Undo
-            // recording is switched off for this and switched back on in the catch block and
-            // whenever the try block is left.
+            // recording is switched off for this and switched back on whenever the try block is
+            // left.
             doc.UndoRecordingEnabled = false;
             try
             {
@@ -306,7 +306,6 @@ namespace Selreto.Component.Attributes
             }
             catch (Exception ex)
             {
-                doc.UndoRecordingEnabled = true;
                 // SelretoException carries a specific reason, such as unsupported blocks or
                 // angular dimensions, and is shown as an error.
                 if (ex is SelretoException elexEx)
@@ -319,7 +318,6 @@ namespace Selreto.Component.Attributes
             {
                 doc.UndoRecordingEnabled = true;
             }
-            doc.UndoRecordingEnabled = true;
             DA.SetDataList(0, messages);
         }
         /// <summary>
