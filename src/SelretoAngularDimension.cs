@@ -322,12 +322,8 @@ namespace Selreto
             {
                 this.arc.Transform(xform);
             }
-            IGH_GeometricGoo goo = base.Transform(xform);
-            if (this.arc != Arc.Unset)
-            {
-                SetPreviewData();
-            }
-            return goo;
+            // The base transforms m_value and then rebuilds the preview, now from the moved arc.
+            return base.Transform(xform);
         }
 
         public override IGH_GeometricGoo DuplicateGeometry()
