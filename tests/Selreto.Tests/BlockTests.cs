@@ -363,6 +363,26 @@ namespace Selreto.Tests
         }
 
         [Fact]
+        public void ImportLinkedBlock_PartsTakeTheColourOfTheirLayerInTheFile()
+        {
+            var file = new Rhino.FileIO.File3dm();
+            file.AllLayers.Add(new Layer { Name = "Red", Color = System.Drawing.Color.Red });
+            file.Objects.AddCurve(Line(0, 1), new ObjectAttributes { LayerIndex = 0, ColorSource = ObjectColorSource.ColorFromLayer });
+            Assert.True(file.Write(Path.Combine(dir, "Part.3dm"), 5));
+            var host = new Host();
+            var import = host.Add(new Component_ImportBlock());
+            host.Wire(import.Params.Input[0], dir);
+            var decon = host.Add(new Component_DeconstructBlock());
+            decon.Params.Input[0].AddSource(import.Params.Output[0]);
+            var att = host.Add(new Component_RhinoAtt());
+            att.Params.Input[0].AddSource(decon.Params.Output[2]);
+            host.Solve();
+
+            Assert.Equal("Red", Goos(att.Params.Output[1]).Single().ToString());
+            Assert.Equal(System.Drawing.Color.Red.ToArgb(), ((SelretoColor)Goos(att.Params.Output[2]).Single()).Value.ToArgb());
+        }
+
+        [Fact]
         public void ExportAsExternalBlock_NumbersRepeatedNamesAndWaitsForActivate()
         {
             var host = new Host();

@@ -141,9 +141,9 @@ namespace Selreto.Component.Attributes
 
             if (col.source == ObjectColorSource.ColorFromLayer)
             {
-                // Colour from layer reads the layer table of the active document, so the layer
-                // index must point into that table.
-                col.Value = Rhino.RhinoDoc.ActiveDoc.Layers[att.LayerIndex].Color;
+                // Colour from layer reads the layer resolved above, so a layer index of -1 uses
+                // the colour of the layer carried by eAtt2.
+                col.Value = layer.Value.Color;
             }
             else if (col.source == ObjectColorSource.ColorFromParent)
             {
