@@ -70,10 +70,6 @@ namespace Selreto
 
         protected override void SolveInstance(IGH_DataAccess DA)
         {
-            // Undo recording stays off while objects are baked. The finally block below turns it
-            // back on.
-            RhinoDoc.ActiveDoc.UndoRecordingEnabled = false;
-
             bool groupObj = GetValue("groupObject", false);
 
             List<string> bakedGuids = new List<string>();
@@ -93,6 +89,9 @@ namespace Selreto
 
             bakedGuids = new List<string>();
            
+            // Undo recording stays off while objects are baked. The finally block below turns it
+            // back on.
+            RhinoDoc.ActiveDoc.UndoRecordingEnabled = false;
             try
             {
                 SelretoAttributes att = new SelretoAttributes();

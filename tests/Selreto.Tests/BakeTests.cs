@@ -316,6 +316,19 @@ namespace Selreto.Tests
         }
 
         [Fact]
+        public void BakeObsolete_WaitsForTheButtonWithUndoRecordingOn()
+        {
+            Host h = new Host();
+            Component_Bake2_OBSOLETE bake = h.Add(new Component_Bake2_OBSOLETE());
+            h.Wire(bake.Params.Input[0], TwoBranches());
+            h.Solve();
+            Assert.Empty(h.Rhino.Objects);
+            Assert.True(h.Rhino.UndoRecordingEnabled);
+            Host.PressButton(bake);
+            Assert.Equal(3, h.Rhino.Objects.Count());
+        }
+
+        [Fact]
         public void BakeToFile_WritesObjectsWithAttributesAndLayersToFile()
         {
             Host h = new Host();
