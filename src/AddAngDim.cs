@@ -252,7 +252,7 @@ namespace Selreto
             P2 = OR + vec2;
 
             var vec3 = ((P1 + P2) / 2) - OR;
-            vec3.Unitize();
+            if (!vec3.Unitize()) { vec3.PerpendicularTo(vec1); vec3.Unitize(); }
             vec3 = vec3 * offset;
             // Mirroring the through-point across OR makes the arc run the long way round. In the
             // example it becomes (-70.7,-70.7,0), which gives a 270° arc.

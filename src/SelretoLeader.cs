@@ -49,6 +49,7 @@ namespace Selreto
             Plane = plane;
             DimStyle = style;
             PolyCrv = new PolylineCurve(pts);
+            this.m_value = Leader.Create(text, plane, style, this.pts);
             this.SetPreviewData();
         }
         /// <summary>

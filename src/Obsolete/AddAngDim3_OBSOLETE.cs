@@ -107,7 +107,7 @@ namespace Selreto.Obsolete
             // agree.
             if (Math.Round(orgAngle) != Math.Round(angleDim.NumericValue))
                 angleDim = TryRandomMove(OR, P1, P2, offset, flip, orgAngle);
-
+            angleDim.ParentDimensionStyle = style ?? doc.DimStyles.Current;
 
 
             var dim = new Selreto.SelretoAngularDimension(angleDim, arc);
@@ -164,7 +164,7 @@ namespace Selreto.Obsolete
             P2 = OR + vec2;
 
             var vec3 = (P1 + P2) / 2 - OR;
-            vec3.Unitize();
+            if (!vec3.Unitize()) { vec3.PerpendicularTo(vec1); vec3.Unitize(); }
             vec3 *= offset;
             if (large) vec3 = -vec3;
             P3 = OR + vec3;

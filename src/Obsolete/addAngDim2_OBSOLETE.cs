@@ -182,7 +182,7 @@ namespace Selreto.Obsolete
             }
 
             var vec3 = (P1 + P2) / 2 - OR;
-            vec3.Unitize();
+            if (!vec3.Unitize()) { vec3.PerpendicularTo(vec1); vec3.Unitize(); }
             vec3 *= offset;
             P3 = OR + vec3;
             SelretoAngularDimension dim;

@@ -325,7 +325,7 @@ namespace Selreto.Obsolete
                         // centred on the origin. Example: O=(0,0,0), offset 100, P1 on +X, P2 on
                         // +Y gives (100,0,0), (0,100,0) and bisector point (70.7,70.7,0).
                         Vector3d midOff = (P13d + P23d) / 2 - O3d;
-                        midOff.Unitize();
+                        if (!midOff.Unitize()) { midOff.PerpendicularTo(v1); midOff.Unitize(); }
                         midOff = midOff * offsetD;
                         offPoint3d = O3d + midOff;
 

@@ -191,6 +191,15 @@ namespace Selreto.Tests
         }
 
         [Fact]
+        public void LeaderDefinedByTextPlaneStyleAndPointsHasAPreviewBox()
+        {
+            var host = new Host();
+            var leader = new SelretoLeader("Note", Plane.WorldXY, host.Rhino.DimStyles.Current, new[] { new Point3d(0, 0, 0), new Point3d(5, 5, 0) });
+
+            Host.Near(new Point3d(5, 5, 0), leader.ClippingBox.Max);
+        }
+
+        [Fact]
         public void DefineLinearDimension_BakesMeasuredLengthAlignedToPoints()
         {
             var host = new Host();
@@ -234,6 +243,42 @@ namespace Selreto.Tests
             Host.Near(new Point3d(2, 2, 0), dim.Plane.Origin);
             Assert.Equal("corner", dim.PlainText);
             Assert.Equal("Default", dim.DimensionStyle.Name);
+        }
+
+        [Theory]
+        [InlineData(typeof(AddAngDim))]
+        [InlineData(typeof(Selreto.Obsolete.AddAngDim3_OBSOLETE))]
+        [InlineData(typeof(Selreto.Obsolete.addAngDim2_OBSOLETE))]
+        public void DefineAngularDimension_StraightAngleGivesAHalfCircleInTheNamedStyle(Type type)
+        {
+            var host = new Host();
+            host.Rhino.DimStyles.Add("Arch");
+            var comp = host.Add((GH_Component)Activator.CreateInstance(type));
+            host.Wire(comp.Params.Input[0], new Point3d(0, 0, 0));
+            host.Wire(comp.Params.Input[1], new Point3d(5, 0, 0));
+            host.Wire(comp.Params.Input[2], new Point3d(-9, 0, 0));
+            host.Wire(comp.Params.Input[3], 10.0);
+            host.Wire(comp.Params.Input[5], "Arch");
+            host.Solve();
+            var dim = (AngularDimension)Host.Values(comp.Params.Output[0]).Single();
+
+            Assert.Equal(180, dim.NumericValue, 6);
+            Assert.Equal("Arch", dim.DimensionStyle.Name);
+        }
+
+        [Fact]
+        public void ObsoleteAngularDimension_BakesAStraightAngle()
+        {
+            var host = new Host();
+            var comp = host.Add(new Selreto.Obsolete.addAngDim_OBSOLETE());
+            host.Wire(comp.Params.Input[0], new Point3d(0, 0, 0));
+            host.Wire(comp.Params.Input[1], new Point3d(5, 0, 0));
+            host.Wire(comp.Params.Input[2], new Point3d(-9, 0, 0));
+            host.Wire(comp.Params.Input[3], 10.0);
+            host.Wire(comp.Params.Input[8], true);
+            host.Solve();
+
+            Assert.Equal(180, Assert.IsType<AngularDimension>(Assert.Single(host.Rhino.Objects).Geometry).NumericValue, 6);
         }
 
         [Fact]

@@ -74,6 +74,8 @@ namespace Rhino.Geometry
             return true;
         }
         public void Transform(Transform xf) { this = xf * this; }
+        // Any vector at right angles to other: its XY part turned a quarter, or for a steep vector its YZ part.
+        public bool PerpendicularTo(Vector3d other) { this = Math.Abs(other.Z) < Math.Abs(other.X) + Math.Abs(other.Y) ? new Vector3d(-other.Y, other.X, 0) : new Vector3d(0, -other.Z, other.Y); return !IsZero; }
         public static Vector3d CrossProduct(Vector3d a, Vector3d b) => new Vector3d(a.Y * b.Z - a.Z * b.Y, a.Z * b.X - a.X * b.Z, a.X * b.Y - a.Y * b.X);
         public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
         public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
