@@ -80,7 +80,7 @@ namespace Selreto.Obsolete
             Dictionary<string, List<GH_Path>> keyHashPath = new Dictionary<string, List<GH_Path>>();
             Dictionary<string, List<GH_Path>> keyHashPathPattern = new Dictionary<string, List<GH_Path>>();
             GH_Structure<GH_String> valTreeGrafted = valTree.Duplicate();
-            valTreeGrafted.Graft(GH_GraftMode.Flatten);
+            valTreeGrafted.Graft(GH_GraftMode.GraftAll);
 
             var headers = valTreeGrafted.Duplicate().Paths;
 

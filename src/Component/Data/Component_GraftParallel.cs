@@ -202,7 +202,7 @@ namespace Selreto.Component.Data
 
             // The copy is grafted so the tree read from input 0 keeps its shape.
             graftedTree = tree.ShallowDuplicate();
-            graftedTree.Graft(GH_GraftMode.Flatten);
+            graftedTree.Graft(GH_GraftMode.GraftAll);
 
             GH_Structure<IGH_Goo> cleanTree = new GH_Structure<IGH_Goo>();
             if (boolCleanTree)

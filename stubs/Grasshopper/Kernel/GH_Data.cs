@@ -8,7 +8,7 @@ using Grasshopper.Kernel.Types;
 namespace Grasshopper.Kernel.Data
 {
     public enum GH_SimplificationMode { None, CollapseLeadingOverlaps, CollapseAllOverlaps, CollapseAll }
-    [Flags] public enum GH_GraftMode { None = 0, GraftNullItems = 1, GraftEmptyLists = 2, GraftAll = 3, Greedy = 3, Flatten = 3 }
+    [Flags] public enum GH_GraftMode { None = 0, GraftNullItems = 1, GraftEmptyLists = 2, GraftAll = 3, Greedy = 3 }
 
     public class GH_Path : IComparable<GH_Path>, IEquatable<GH_Path>
     {
