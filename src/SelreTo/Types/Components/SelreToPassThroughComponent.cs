@@ -206,10 +206,9 @@ namespace SelreTo.Types.Components
                         break;
                     case ("Hidden"):
                         isHidden = false;
-                        // hiddenIsSet records whether a value arrived. The stored isHidden is then
-                        // the negation of the input, so an empty input leaves isHidden true.
+                        // hiddenIsSet records whether a value arrived. An empty input leaves
+                        // isHidden false.
                         hiddenIsSet = DA.GetData("Hidden", ref isHidden);
-                        isHidden = !isHidden;
                         break;
                     case ("Linetype"):
                         linetypeName = null;
