@@ -90,7 +90,7 @@ namespace Selreto.Obsolete
             var arc = GetArc(OR,P1,P2,offset,flip);
 
             //Check Dimension
-            var style = doc.DimStyles.FindName(_DimStyle);
+            var style = Selreto.FrontUTFunctions.FindStyleByName(_DimStyle);
             var angleDim = new AngularDimension(arc, 0);
             var orgAngle = arc.AngleDegrees;
             // The dimension built from the arc can report a different angle than the arc's sweep.
@@ -107,7 +107,7 @@ namespace Selreto.Obsolete
             // agree.
             if (Math.Round(orgAngle) != Math.Round(angleDim.NumericValue))
                 angleDim = TryRandomMove(OR, P1, P2, offset, flip, orgAngle);
-            angleDim.ParentDimensionStyle = style ?? doc.DimStyles.Current;
+            angleDim.ParentDimensionStyle = style;
 
 
             var dim = new Selreto.SelretoAngularDimension(angleDim, arc);
